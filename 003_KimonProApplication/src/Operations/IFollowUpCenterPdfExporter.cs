@@ -1,0 +1,11 @@
+/*
+ * Defines the exporter that turns a follow-up center PDF request into a result.
+ */
+using KimonPro.Application.Analysis;
+
+namespace KimonPro.Application.Operations;
+
+public interface IFollowUpCenterPdfExporter
+{
+    FollowUpCenterPdfResult Export(FollowUpCenterPdfRequest request);
+}

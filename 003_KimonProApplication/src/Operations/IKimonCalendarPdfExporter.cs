@@ -1,0 +1,12 @@
+/*
+ * Defines the exporter that turns a calendar PDF request into a result.
+ */
+using KimonPro.Core.Domain;
+using KimonPro.Core.Enums;
+
+namespace KimonPro.Application.Operations;
+
+public interface IKimonCalendarPdfExporter
+{
+    KimonCalendarPdfResult Export(KimonCalendarPdfRequest request);
+}

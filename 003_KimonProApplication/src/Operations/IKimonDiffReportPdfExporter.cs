@@ -1,0 +1,12 @@
+/*
+ * Defines the exporter that turns a diff report PDF request into a result.
+ */
+using KimonPro.Application.Analysis;
+using KimonPro.Rulesets;
+
+namespace KimonPro.Application.Operations;
+
+public interface IKimonDiffReportPdfExporter
+{
+    KimonDiffPdfResult Export(KimonDiffPdfRequest request);
+}

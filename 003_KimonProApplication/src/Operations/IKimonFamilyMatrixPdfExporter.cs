@@ -1,0 +1,12 @@
+/*
+ * Defines the exporter that turns a family matrix PDF request into a result.
+ */
+using KimonPro.Application.Analysis;
+using KimonPro.Rulesets;
+
+namespace KimonPro.Application.Operations;
+
+public interface IKimonFamilyMatrixPdfExporter
+{
+    KimonFamilyPdfResult Export(KimonFamilyPdfRequest request);
+}

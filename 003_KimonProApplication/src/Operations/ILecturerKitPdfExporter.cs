@@ -1,0 +1,11 @@
+/*
+ * Defines the exporter that turns a lecturer kit PDF request into a result.
+ */
+using KimonPro.Application.Analysis;
+
+namespace KimonPro.Application.Operations;
+
+public interface ILecturerKitPdfExporter
+{
+    LecturerKitPdfResult Export(LecturerKitPdfRequest request);
+}

@@ -1,0 +1,10 @@
+/*
+ * Describes loading and saving report layout settings as one unit.
+ */
+namespace KimonPro.Application.Operations;
+
+public interface IReportLayoutStore
+{
+    ReportLayoutSettings Load();
+    void Save(ReportLayoutSettings settings);
+}

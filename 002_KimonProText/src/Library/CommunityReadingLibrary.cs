@@ -58,24 +58,24 @@ public static class PremiumLibraryKeys
     public static string StarKey(KimonPro.Core.Domain.Star star)
         => star switch
         {
-            KimonPro.Core.Domain.Star.Hoho => "天蓬",
-            KimonPro.Core.Domain.Star.Hosei => "天芮",
-            KimonPro.Core.Domain.Star.Hotyu => "天冲",
-            KimonPro.Core.Domain.Star.Hoyu => "天輔",
-            KimonPro.Core.Domain.Star.Hokin => "天禽",
-            KimonPro.Core.Domain.Star.Hoshin => "天心",
-            KimonPro.Core.Domain.Star.Hotyo => "天柱",
-            KimonPro.Core.Domain.Star.Hojin => "天任",
-            KimonPro.Core.Domain.Star.Hoei => "天英",
+            KimonPro.Core.Domain.Star.Tenpo => "天蓬",
+            KimonPro.Core.Domain.Star.Tenzei => "天芮",
+            KimonPro.Core.Domain.Star.Tensho => "天冲",
+            KimonPro.Core.Domain.Star.Tenpu => "天輔",
+            KimonPro.Core.Domain.Star.Tenkin => "天禽",
+            KimonPro.Core.Domain.Star.Tenshin => "天心",
+            KimonPro.Core.Domain.Star.Tenchu => "天柱",
+            KimonPro.Core.Domain.Star.Tennin => "天任",
+            KimonPro.Core.Domain.Star.Tenei => "天英",
             _ => throw new System.ArgumentOutOfRangeException(nameof(star))
         };
 
     public static string DeityKey(KimonPro.Core.Domain.Deity deity)
         => deity switch
         {
-            KimonPro.Core.Domain.Deity.Chokufu => "直符",
-            KimonPro.Core.Domain.Deity.Toja    => "螣蛇",
-            KimonPro.Core.Domain.Deity.Taiin   => "太陰",
+            KimonPro.Core.Domain.Deity.Chifu => "直符",
+            KimonPro.Core.Domain.Deity.Tota    => "螣蛇",
+            KimonPro.Core.Domain.Deity.Taion   => "太陰",
             KimonPro.Core.Domain.Deity.Rikugo  => "六合",
             KimonPro.Core.Domain.Deity.Byakko  => "白虎",
             KimonPro.Core.Domain.Deity.Genbu   => "玄武",
@@ -87,15 +87,15 @@ public static class PremiumLibraryKeys
     public static string PalaceKey(KimonPro.Core.Domain.Palace palace)
         => palace switch
         {
-            KimonPro.Core.Domain.Palace.Kan => "坎一宮",
-            KimonPro.Core.Domain.Palace.Kon => "坤二宮",
-            KimonPro.Core.Domain.Palace.Shin => "震三宮",
-            KimonPro.Core.Domain.Palace.Son => "巽四宮",
-            KimonPro.Core.Domain.Palace.Chu => "中五宮",
-            KimonPro.Core.Domain.Palace.Ken => "乾六宮",
-            KimonPro.Core.Domain.Palace.Da => "兌七宮",
-            KimonPro.Core.Domain.Palace.Gon => "艮八宮",
-            KimonPro.Core.Domain.Palace.Ri => "離九宮",
+            KimonPro.Core.Domain.Palace.Kan1 => "坎一宮",
+            KimonPro.Core.Domain.Palace.Kon2 => "坤二宮",
+            KimonPro.Core.Domain.Palace.Shin3 => "震三宮",
+            KimonPro.Core.Domain.Palace.Son4 => "巽四宮",
+            KimonPro.Core.Domain.Palace.Chu5 => "中五宮",
+            KimonPro.Core.Domain.Palace.Ken6 => "乾六宮",
+            KimonPro.Core.Domain.Palace.Da7 => "兌七宮",
+            KimonPro.Core.Domain.Palace.Gon8 => "艮八宮",
+            KimonPro.Core.Domain.Palace.Ri9 => "離九宮",
             _ => throw new System.ArgumentOutOfRangeException(nameof(palace))
         };
 
@@ -105,7 +105,7 @@ public static class PremiumLibraryKeys
             HoiPurpose.General   => "総合",
             HoiPurpose.Wealth    => "求財",
             HoiPurpose.Love      => "恋愛",
-            HoiPurpose.Negotiate => "交渉",
+            HoiPurpose.Negotiation => "交渉",
             HoiPurpose.Health    => "健康",
             HoiPurpose.Study     => "学業",
             HoiPurpose.Travel    => "旅行",

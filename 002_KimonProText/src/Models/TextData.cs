@@ -16,8 +16,8 @@ namespace KimonPro.Text.Models
         string Meaning,
         IReadOnlyList<string> Keywords,
         PurposePoints Points,
-        string Element = null,
-        string Palace = null);
+        string? Element = null,
+        string? Palace = null);
 
     public sealed record ThemeReadingEntry(string Theme, string Level, string Text);
 

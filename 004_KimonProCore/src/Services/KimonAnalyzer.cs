@@ -136,7 +136,7 @@ public sealed class KimonAnalyzer : IKimonAnalyzer
 
         if (p == chart.ZhiShi.Palace
             && Array.IndexOf(heavenStems, Stem.Hinoto) >= 0
-            && chart.ZhiShi.Door is Door.Kyu or Door.Sei or Door.Kai)
+            && chart.ZhiShi.Mon is Door.Kyu or Door.Sei or Door.Kai)
         {
             list.Add("gyokujo_shumon");
         }

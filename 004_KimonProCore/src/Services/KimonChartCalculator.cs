@@ -115,7 +115,7 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
         var kyokusu = _kyokusu.Lookup(solarTerm.TermId, yuan);
 
         // 時盤 uses the hour pillar, 日盤 the day pillar.
-        var relevantPillar = kind == BanKind.Hour ? pillars.Hour : pillars.Day;
+        var relevantPillar = kind == BanKind.Toki ? pillars.Hour : pillars.Day;
         // Stem difference taken mod 10; example: day stem index 2 and hour stem index 8 give (8 -
         // 2 + 10) % 10 = 6, so the flag is set.
         bool isGofuguji = (pillars.Hour.Stem - pillars.Day.Stem + 10) % 10 == 6;
@@ -236,7 +236,8 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
         // The table has an entry for all twelve branches, so this lookup cannot miss.
         var maStar = MaStarTable[relevantPillar.Branch];
         // The two empty branches are taken from the 符頭 pillar, not from the hour or day pillar.
-        IReadOnlyList<Branch> kongWang = [futou.Kong1, futou.Kong2];
+        var futouXun = _xun.Lookup(futou.SexagenaryIndex / 10 * 10);
+        IReadOnlyList<Branch> kongWang = [futouXun.Kong1, futouXun.Kong2];
 
         return new KimonChart
         {

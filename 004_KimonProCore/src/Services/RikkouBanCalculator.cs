@@ -70,7 +70,7 @@ public sealed class RikkouBanCalculator : IRikkouBanCalculator
         KimonChart chart = _chartCalculator.BuildBoard(
             BanKind.RikkouNen, momentJst, pillars, term,
             _calendar.GetFuTou(pillars.Year), yuan, Dun.Yin, center, pillars.Year,
-            reverse15: false, profile);
+            isGofuguji: false, profile);
 
         // The span runs from the onset of the term in force at noon on 10 February of the
         // effective year to the matching onset one year later.
@@ -105,7 +105,7 @@ public sealed class RikkouBanCalculator : IRikkouBanCalculator
         KimonChart chart = _chartCalculator.BuildBoard(
             BanKind.RikkouGetsu, momentJst, pillars, term,
             _calendar.GetFuTou(pillars.Month), yuan, Dun.Yin, center, pillars.Month,
-            reverse15: false, profile);
+            isGofuguji: false, profile);
 
         int master = MonthCenterTable[YearBranchGroup(pillars.Year.Branch)][monthBranch];
         (DateTime from, DateTime to) = SetsuSpan(term);

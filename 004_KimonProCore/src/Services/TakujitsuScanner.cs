@@ -56,14 +56,14 @@ public sealed class TakujitsuScanner : ITakujitsuScanner
     public IReadOnlyList<HoiTimeSlot> ScanHours(DateOnly day, HoiPurpose purpose, KimonProfile profile)
     {
         var slots = new List<HoiTimeSlot>();
-        // Yields twelve slots starting at 00:00. The last one ends at 00:00 because (22 + 2) % 24
-        // is 0.
+        // Yields the twelve 時辰, which change on odd hours: 23:00–01:00 (子), 01:00–03:00 (丑), …
+        // 21:00–23:00 (亥).
         for (int h = 0; h < 24; h += 2)
         {
-            var start = new TimeOnly(h, 0);
-            var end = new TimeOnly((h + 2) % 24, 0);
-            // Each slot is judged at its midpoint, for example 03:00 for the 02:00–04:00 slot.
-            DateTime moment = day.ToDateTime(start).AddHours(1);
+            var start = new TimeOnly((h + 23) % 24, 0);
+            var end = new TimeOnly(h + 1, 0);
+            // Each slot is judged at its midpoint, for example 02:00 for the 01:00–03:00 slot.
+            DateTime moment = day.ToDateTime(new TimeOnly(h, 0));
             KimonChart chart = _calculator.Calculate(moment, BanKind.Toki, profile);
             HoiScoreBoard board = _scorer.Score(chart, purpose);
             // The stable descending sort gives ties to the first direction in board order. An

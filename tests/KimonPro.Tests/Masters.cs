@@ -19,4 +19,7 @@ public static class Masters
     public static KimonCalendar Calendar => _calendar.Value;
     public static KimonChartCalculator Charts => _charts.Value;
     public static KimonAnalyzer Analyzer => _analyzer.Value;
+
+    private static readonly Lazy<HoiScorer> _scorer = new(() => new HoiScorer(Analyzer, Kimon("m_hoi_score.csv"), Kimon("m_yojin.csv"), Kimon("m_kakkyoku.csv")));
+    public static HoiScorer Scorer => _scorer.Value;
 }

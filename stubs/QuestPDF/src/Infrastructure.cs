@@ -1,0 +1,60 @@
+// Stand-in for the QuestPDF library, which is not used here: only the members this code calls, with real layout drawn through SkiaSharp.
+namespace QuestPDF.Infrastructure
+{
+    /// <summary>A slot that takes one child element; the fluent extension methods fill it.</summary>
+    public interface IContainer { }
+
+    /// <summary>Receives the page definitions of a document.</summary>
+    public interface IDocumentContainer
+    {
+        void Page(Action<QuestPDF.Fluent.PageDescriptor> handler);
+    }
+
+    /// <summary>A document that can be written as PDF or rendered to images.</summary>
+    public interface IDocument
+    {
+        void Compose(IDocumentContainer container);
+    }
+
+    /// <summary>A horizontal rule whose colour can still be set.</summary>
+    public interface ILine { }
+
+    public enum ImageFormat { Jpeg, Png, Webp }
+
+    public enum ImageCompressionQuality { Best, VeryHigh, High, Medium, Low, VeryLow }
+
+    public sealed class ImageGenerationSettings
+    {
+        public ImageFormat ImageFormat { get; set; } = ImageFormat.Png;
+        public ImageCompressionQuality ImageCompressionQuality { get; set; } = ImageCompressionQuality.High;
+        public int RasterDpi { get; set; } = 288;
+    }
+
+    /// <summary>Text style; unset values are inherited from the enclosing default style.</summary>
+    public sealed record TextStyle
+    {
+        internal string? Family { get; init; }
+        internal float? Size { get; init; }
+        internal string? Color { get; init; }
+        internal int? Weight { get; init; }
+        internal float? Height { get; init; }
+
+        public static TextStyle Default { get; } = new();
+
+        /// <summary>Values set here win over the parent's.</summary>
+        internal TextStyle Over(TextStyle parent) => new()
+        {
+            Family = Family ?? parent.Family,
+            Size = Size ?? parent.Size,
+            Color = Color ?? parent.Color,
+            Weight = Weight ?? parent.Weight,
+            Height = Height ?? parent.Height,
+        };
+    }
+}
+
+namespace QuestPDF.Elements.Table
+{
+    /// <summary>A table cell; ColumnSpan may be set on it.</summary>
+    public interface ITableCellContainer : QuestPDF.Infrastructure.IContainer { }
+}

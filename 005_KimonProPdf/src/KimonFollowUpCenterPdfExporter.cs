@@ -102,7 +102,7 @@ public sealed class KimonFollowUpCenterPdfExporter : IFollowUpCenterPdfExporter
                                 // washi fill, so the stripes start with a white row.
                                 var fill = i % 2 == 1 ? p.Washi : "#FFFFFF";
                                 KimonToolPdf.Body(table.Cell(), p, fill, $"{ev.Date:M月d日}", 9.2f, false, true);
-                                KimonToolPdf.Body(table.Cell(), p, fill, ev.Kind, 8.6f, ink: p.Enji);
+                                KimonToolPdf.Body(table.Cell(), p, fill, ev.Kind, 8.6f, color: p.Enji);
                                 // Detail goes on a second line only when it is not blank, so a
                                 // title without detail keeps the cell to one line.
                                 KimonToolPdf.Body(table.Cell(), p, fill, ev.Title + (string.IsNullOrWhiteSpace(ev.Detail) ? "" : "\n" + ev.Detail), 8.8f);

@@ -3,7 +3,7 @@
  * the output directory. Export creates one PdfReportContext and shares it with every page. Pages
  * are added in a fixed order: cover, year overview, one page per entry in Months, then a closing
  * page. BizPdf.Save then reports the path, size and page count used in the result. The overview
- * and month pages read the same per-month statistics, using the Soup statistic for the figures the
+ * and month pages read the same per-month statistics, using the General statistic for the figures the
  * headings call 総合 (overall). DirectionTable draws any list of labelled rows of direction
  * averages.
  */
@@ -86,9 +86,9 @@ public sealed class KimonMonthlyDeepPdfExporter : IKimonMonthlyDeepPdfExporter
     private static void AddOverview(IDocumentContainer container, PdfReportContext ctx, KimonMonthlyDeepContent c)
     {
         var p = ctx.Palette;
-        // Column headers come from the first month's Soup directions. Months must therefore not be
+        // Column headers come from the first month's General directions. Months must therefore not be
         // empty, and every month is expected to list its directions in the same order.
-        var dirNames = c.Months[0].Stat(HoiPurpose.Soup).Directions.Select(d => d.DirectionName).ToList();
+        var dirNames = c.Months[0].Stat(HoiPurpose.General).Directions.Select(d => d.DirectionName).ToList();
         container.Page(page =>
         {
             PdfReportComponents.ConfigurePage(page, ctx);
@@ -125,7 +125,7 @@ public sealed class KimonMonthlyDeepPdfExporter : IKimonMonthlyDeepPdfExporter
                     // later row.
                     foreach (var m in c.Months)
                     {
-                        var stat = m.Stat(HoiPurpose.Soup);
+                        var stat = m.Stat(HoiPurpose.General);
                         KimonToolPdf.Body(table.Cell(), p, p.Washi, $"{m.Month}月", 8.2f, true, true, null, 2.4f);
                         foreach (var d in stat.Directions)
                         {
@@ -186,7 +186,7 @@ public sealed class KimonMonthlyDeepPdfExporter : IKimonMonthlyDeepPdfExporter
             {
                 // The overall best direction feeds the page heading, where its average is
                 // formatted by the same Avg helper the tables use.
-                var best = m.Stat(HoiPurpose.Soup).Best;
+                var best = m.Stat(HoiPurpose.General).Best;
                 PdfReportComponents.AddHeading(column, ctx, $"{m.Month}月　方位スコアの推移", $"月初の節気：{m.StartTerm}　総合の最良方位：{best.DirectionName}（平均{KimonMonthAnalyzer.Avg(best.Average)}）");
                 // The boundary line is skipped for months with no term change.
                 if (m.TermBoundaries.Count > 0)

@@ -10,7 +10,6 @@ using System.Globalization;
 using FortuneKit.Application.Models;
 using FortuneKit.Application.Results;
 using FortuneKit.Pdf;
-using KimonPro.Application.Navigation;
 using KimonPro.Application.Operations;
 using KimonPro.Core;
 using QuestPDF.Fluent;
@@ -96,13 +95,13 @@ public sealed class KimonTakujitsuReportPdfExporter : IKimonTakujitsuReportPdfEx
                         // The best day is taken from Top[0], which relies on Top being ordered
                         // best-first. An empty Top list shows a dash instead of throwing.
                         var bestDay = b.Top.Count > 0 ? $"{b.Top[0].Date:M/d}（{b.Top[0].Weekday}）" : "―";
-                        KimonToolPdf.Body(table.Cell(), p, bg, b.PurposeLabel, 9f, bold: true, color: p.Navy, padding: 3f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(b.Min), 9f, true, padding: 3f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, b.PurposeLabel, 9f, bold: true, color: p.Navy, pad: 3f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(b.Min), 9f, true, pad: 3f);
                         // The invariant culture keeps the decimal point as a dot whatever the OS
                         // locale, so an average of -12.34 prints as -12.3.
-                        KimonToolPdf.Body(table.Cell(), p, bg, b.Average.ToString("0.0", CultureInfo.InvariantCulture), 9f, true, padding: 3f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(b.Max), 9f, true, true, padding: 3f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, bestDay, 9f, padding: 3f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, b.Average.ToString("0.0", CultureInfo.InvariantCulture), 9f, true, pad: 3f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(b.Max), 9f, true, true, pad: 3f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, bestDay, 9f, pad: 3f);
                     }
                 });
                 column.Item().PaddingTop(14).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(12).Text(
@@ -154,11 +153,11 @@ public sealed class KimonTakujitsuReportPdfExporter : IKimonTakujitsuReportPdfEx
             {
                 var l = lines[i];
                 var bg = i % 2 == 1 ? p.Washi : "#FFFFFF";
-                KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(l.Rank), 9.4f, true, padding: 4f);
-                KimonToolPdf.Body(table.Cell(), p, bg, l.Date.ToString("yyyy年M月d日", CultureInfo.InvariantCulture), 9.4f, padding: 4f);
-                KimonToolPdf.Body(table.Cell(), p, bg, l.Weekday, 9.4f, true, padding: 4f);
-                KimonToolPdf.Body(table.Cell(), p, bg, l.DunJu, 9.4f, true, padding: 4f);
-                KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(l.Score), 9.8f, true, true, top ? p.Navy : p.Enji, padding: 4f);
+                KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(l.Rank), 9.4f, true, pad: 4f);
+                KimonToolPdf.Body(table.Cell(), p, bg, l.Date.ToString("yyyy年M月d日", CultureInfo.InvariantCulture), 9.4f, pad: 4f);
+                KimonToolPdf.Body(table.Cell(), p, bg, l.Weekday, 9.4f, true, pad: 4f);
+                KimonToolPdf.Body(table.Cell(), p, bg, l.DunJu, 9.4f, true, pad: 4f);
+                KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(l.Score), 9.8f, true, true, top ? p.Navy : p.Enji, pad: 4f);
             }
         });
     }
@@ -199,16 +198,16 @@ public sealed class KimonTakujitsuReportPdfExporter : IKimonTakujitsuReportPdfEx
                         // checked before the stripe, so weekend colouring always replaces the
                         // alternation.
                         var bg = row.Weekday == "日" ? "#FBEFEF" : row.Weekday == "土" ? "#EEF3FA" : i % 2 == 1 ? p.Washi : "#FFFFFF";
-                        KimonToolPdf.Body(table.Cell(), p, bg, row.Date.ToString("yyyy/M/d", CultureInfo.InvariantCulture), 8f, padding: 2f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, row.Weekday, 8f, true, padding: 2f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, row.DunJu, 8f, true, padding: 2f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, row.Date.ToString("yyyy/M/d", CultureInfo.InvariantCulture), 8f, pad: 2f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, row.Weekday, 8f, true, pad: 2f);
+                        KimonToolPdf.Body(table.Cell(), p, bg, row.DunJu, 8f, true, pad: 2f);
                         // Cells are placed in sequence, so Scores must have exactly as many
                         // entries as PurposeLabels to keep the grid aligned, and IsTop must be at
                         // least as long as Scores. A top-10 score is shown bold in navy. A score
                         // outside the top 10 is shown in enji when negative, for example -4, and
                         // otherwise gets no colour.
                         for (var k = 0; k < row.Scores.Count; k++)
-                            KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(row.Scores[k]), 8.4f, true, row.IsTop[k], row.IsTop[k] ? p.Navy : row.Scores[k] < 0 ? p.Enji : null, padding: 2f);
+                            KimonToolPdf.Body(table.Cell(), p, bg, KimonToolPdf.Num(row.Scores[k]), 8.4f, true, row.IsTop[k], row.IsTop[k] ? p.Navy : row.Scores[k] < 0 ? p.Enji : null, pad: 2f);
                     }
                 });
             });

@@ -78,7 +78,7 @@ public partial class MainWindow
     /// <summary>FortuneKit.Wpf の汎用ビューを兼ねる画面をここで束ねる。</summary>
     private static FrameworkElement? TryCreateSharedFortuneKitView(AppScreen screen) => screen switch
     {
-        AppScreen.Activation => new FortuneKit.Wpf.Views.ActivationView(),
+        AppScreen.ManualActivation => new FortuneKit.Wpf.Views.ActivationView(),
         AppScreen.AiAssistant => new FortuneKit.Wpf.Views.AiAssistantView(),
         AppScreen.SocialPost => new FortuneKit.Wpf.Views.SocialPostView(),
         _ => null

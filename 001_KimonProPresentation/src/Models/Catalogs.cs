@@ -2,8 +2,7 @@
  * Supplies read-only reference data for the catalog screens. Master rows mix the profile's Id,
  * DisplayName and three rule axes with fixed text for the settings that have only one supported
  * choice. The glossary is a fixed list of term and description pairs. PalaceGeography maps each of
- * the nine palaces to a kanji name, a compass direction, a cell on a 3×3 grid and, for the outer
- * palaces, the branches placed there.
+ * the nine palaces to a kanji name, a compass direction and a cell on a 3×3 grid.
  */
 using KimonPro.Core.Domain;
 using KimonPro.Core.Services;
@@ -14,15 +13,11 @@ namespace KimonPro.Presentation.Models;
 /// <summary>
 /// Read-only catalog views for Screens A (流派 master) and D (用語集) built from the profile and a fixed glossary.
 /// </summary>
-public sealed record MasterRow(string Category, string Name, string Value, string Note);
-
-public sealed record GlossaryEntry(string Term, string Description);
-
-/// <summary>
+/// <remarks>
 /// BuildMasterRows builds a new list on every call, taking the three axis values' text from
 /// RuleSetAxisLabels.LabelOf with the axis key and the profile value. Glossary is initialised once,
 /// so every read returns the same list.
-/// </summary>
+/// </remarks>
 public static class MasterCatalog
 {
     /// <summary>Screen A: 流派 master rows — profile governing rules.</summary>
@@ -73,51 +68,51 @@ public static class MasterCatalog
 public static class PalaceGeography
 {
     /// <summary>
-    /// Falls back to the enum's own text when the palace has no entry, so a value outside P1 to P9
+    /// Falls back to the enum's own text when the palace has no entry, so a value outside Kan1 to Ri9
     /// is still shown, for example as its number.
     /// </summary>
     public static string NameOf(Palace palace) =>
         KanjiName.GetValueOrDefault(palace, $"{palace}");
 
     /// <summary>
-    /// Returns an empty string when the palace has no entry. P5 has its own entry ("中央"), so the
+    /// Returns an empty string when the palace has no entry. Chu5 has its own entry ("中央"), so the
     /// centre still gets a direction text.
     /// </summary>
     public static string DirectionOf(Palace palace) =>
         DirectionName.GetValueOrDefault(palace, string.Empty);
 
     /// <summary>
-    /// Each name ends with the palace number in kanji followed by 宮, for example P1 gives "坎一宮" and
-    /// P9 gives "離九宮".
+    /// Each name ends with the palace number in kanji followed by 宮, for example Kan1 gives "坎一宮" and
+    /// Ri9 gives "離九宮".
     /// </summary>
     public static readonly IReadOnlyDictionary<Palace, string> KanjiName = new Dictionary<Palace, string>
     {
-        [Palace.P1] = "坎一宮",
-        [Palace.P2] = "坤二宮",
-        [Palace.P3] = "震三宮",
-        [Palace.P4] = "巽四宮",
-        [Palace.P5] = "中五宮",
-        [Palace.P6] = "乾六宮",
-        [Palace.P7] = "兌七宮",
-        [Palace.P8] = "艮八宮",
-        [Palace.P9] = "離九宮",
+        [Palace.Kan1] = "坎一宮",
+        [Palace.Kon2] = "坤二宮",
+        [Palace.Shin3] = "震三宮",
+        [Palace.Son4] = "巽四宮",
+        [Palace.Chu5] = "中五宮",
+        [Palace.Ken6] = "乾六宮",
+        [Palace.Da7] = "兌七宮",
+        [Palace.Gon8] = "艮八宮",
+        [Palace.Ri9] = "離九宮",
     };
 
     /// <summary>
-    /// Opposite directions always pair palaces whose numbers add up to 10: P1 north and P9 south,
-    /// P2 south-west and P8 north-east, P3 east and P7 west, P4 south-east and P6 north-west.
+    /// Opposite directions always pair palaces whose numbers add up to 10: Kan1 north and Ri9 south,
+    /// Kon2 south-west and Gon8 north-east, Shin3 east and Da7 west, Son4 south-east and Ken6 north-west.
     /// </summary>
     public static readonly IReadOnlyDictionary<Palace, string> DirectionName = new Dictionary<Palace, string>
     {
-        [Palace.P1] = "北",
-        [Palace.P2] = "南西",
-        [Palace.P3] = "東",
-        [Palace.P4] = "南東",
-        [Palace.P5] = "中央",
-        [Palace.P6] = "北西",
-        [Palace.P7] = "西",
-        [Palace.P8] = "北東",
-        [Palace.P9] = "南",
+        [Palace.Kan1] = "北",
+        [Palace.Kon2] = "南西",
+        [Palace.Shin3] = "東",
+        [Palace.Son4] = "南東",
+        [Palace.Chu5] = "中央",
+        [Palace.Ken6] = "北西",
+        [Palace.Da7] = "西",
+        [Palace.Gon8] = "北東",
+        [Palace.Ri9] = "南",
     };
 
     /// <summary>
@@ -125,22 +120,11 @@ public static class PalaceGeography
     /// </summary>
     public static readonly IReadOnlyDictionary<Palace, (int Row, int Col)> GridPosition = new Dictionary<Palace, (int Row, int Col)>
     {
-        // Row 0 is the top of the grid, so south (P9) sits at the top centre and north (P1) at the
-        // bottom centre, with east (P3) in the left column. Every row, column and diagonal adds up
+        // Row 0 is the top of the grid, so south (Ri9) sits at the top centre and north (Kan1) at the
+        // bottom centre, with east (Shin3) in the left column. Every row, column and diagonal adds up
         // to 15, for example 4+9+2 and 4+5+6.
-        [Palace.P4] = (0, 0), [Palace.P9] = (0, 1), [Palace.P2] = (0, 2),
-        [Palace.P3] = (1, 0), [Palace.P5] = (1, 1), [Palace.P7] = (1, 2),
-        [Palace.P8] = (2, 0), [Palace.P1] = (2, 1), [Palace.P6] = (2, 2),
-    };
-
-    /// <summary>
-    /// 地支（支）と宮の対応。
-    /// 中央五宮へは対応させず、12支を外周8宮へ対応させ、四隅の宮には2支ずつ割り当てる。
-    /// </summary>
-    public static readonly IReadOnlyDictionary<Branch, Palace> BranchToPalace = new Dictionary<Branch, Palace>
-    {
-        [Branch.Zi] = Palace.P1, [Branch.Chou] = Palace.P8, [Branch.Yin] = Palace.P8, [Branch.Mao] = Palace.P3,
-        [Branch.Chen] = Palace.P4, [Branch.Si] = Palace.P4, [Branch.Wu] = Palace.P9, [Branch.Wei] = Palace.P2,
-        [Branch.Shen] = Palace.P2, [Branch.You] = Palace.P7, [Branch.Xu] = Palace.P6, [Branch.Hai] = Palace.P6,
+        [Palace.Son4] = (0, 0), [Palace.Ri9] = (0, 1), [Palace.Kon2] = (0, 2),
+        [Palace.Shin3] = (1, 0), [Palace.Chu5] = (1, 1), [Palace.Da7] = (1, 2),
+        [Palace.Gon8] = (2, 0), [Palace.Kan1] = (2, 1), [Palace.Ken6] = (2, 2),
     };
 }

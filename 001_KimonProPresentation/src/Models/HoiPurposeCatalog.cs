@@ -9,9 +9,9 @@ namespace KimonPro.Presentation.Models;
 /// <summary>方位ナビの目的（HOI 目的）と表示名の対応。</summary>
 public static class HoiPurposeCatalog
 {
-    public static readonly IReadOnlyList<HoiPurpose> All;
+    public static readonly IReadOnlyList<HoiPurpose> All = Enum.GetValues<HoiPurpose>();
 
-    public static IReadOnlyList<string> Labels { get; }
+    public static IReadOnlyList<string> Labels { get; } = All.Select(Label).ToArray();
 
     public static string Label(HoiPurpose purpose) => purpose switch
     {

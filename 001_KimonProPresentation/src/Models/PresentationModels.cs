@@ -4,9 +4,6 @@
  * notifications.
  */
 using CommunityToolkit.Mvvm.ComponentModel;
-using KimonPro.Application.Services;
-using KimonPro.Core.Models;
-using KimonPro.Core.ValueObjects;
 
 namespace KimonPro.Presentation.Models;
 
@@ -67,3 +64,22 @@ public sealed record GlossaryEntry(string Term, string Meaning);
 
 /// <summary>マスター一覧 1 行。</summary>
 public sealed record MasterRow(string Group, string Label, string Value, string Note);
+
+/// <summary>顧客一覧 1 行。</summary>
+public sealed record CustomerListItem(
+    string CustomerId,
+    string DisplayName,
+    string Kana,
+    DateOnly BirthDate,
+    TimeOnly? BirthTime,
+    string GenderLabel,
+    string LastReadingTheme);
+
+/// <summary>誕生日アラート 1 行。</summary>
+public sealed record CustomerAlert(string DisplayName, string DateLabel, string Label);
+
+/// <summary>鑑定履歴 1 行。</summary>
+public sealed record ReadingHistoryRow(string DateLabel, string Theme, string RuleSetName);
+
+/// <summary>流派一覧 1 行。</summary>
+public sealed record RuleSetViewItem(string RuleSetId, string DisplayName, string Description, bool IsEditable);

@@ -4,7 +4,6 @@
  * branch enum values, and Ju joins the Ju number with the yuan label.
  */
 using KimonPro.Core.Domain;
-using KimonPro.Core.Timing;
 using KimonPro.Rulesets;
 using KimonPro.Text;
 

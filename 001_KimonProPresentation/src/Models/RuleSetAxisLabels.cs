@@ -15,21 +15,21 @@ public static class RuleSetAxisLabels
 {
     public static readonly (string Label, DayBoundaryMode Value)[] DayBoundary =
     {
-        ("夜0時（正子）で日付を切替（標準）", DayBoundaryMode.ChineseZi),
-        ("夜23時から翌日扱い（遅い子＝夜子時を翌日）", DayBoundaryMode.LatePeriod),
-        ("子の刻（23-1時）を前半/後半で当日/翌日に分割", DayBoundaryMode.SplitPeriod),
+        ("夜0時（正子）で日付を切替（標準）", DayBoundaryMode.Midnight),
+        ("夜23時から翌日扱い（遅い子＝夜子時を翌日）", DayBoundaryMode.LateZiNextDay),
+        ("子の刻（23-1時）を前半/後半で当日/翌日に分割", DayBoundaryMode.ZiSplit),
     };
 
     public static readonly (string Label, ZhiShiCountOrigin Value)[] ZhiShiOrigin =
     {
-        ("実宮起点（標準・yifanzi/qfdk準拠）", ZhiShiCountOrigin.RealPalace),
-        ("寄宮起点（askqimen流）", ZhiShiCountOrigin.InherentPalace),
+        ("実宮起点（標準・yifanzi/qfdk準拠）", ZhiShiCountOrigin.RawPalace),
+        ("寄宮起点（askqimen流）", ZhiShiCountOrigin.YadorePalace),
     };
 
     public static readonly (string Label, DoorFollowMode Value)[] DoorFollow =
     {
         ("剛体リング（標準・陰陽遁共通の固定順で回転）", DoorFollowMode.RigidRing),
-        ("陰遁で逆順に布置（askqimen流）", DoorFollowMode.MirroredForYinDun),
+        ("陰遁で逆順に布置（askqimen流）", DoorFollowMode.ReverseInYin),
     };
 
     public static IReadOnlyList<string> Labels<T>((string Label, T Value)[] axis)

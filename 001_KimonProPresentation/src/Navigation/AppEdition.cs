@@ -2,8 +2,6 @@
  * Fixes the shipped edition at Premium, and the boolean helpers compare against that single value,
  * so IsPro is false here.
  */
-using FortuneKit.Presentation.Navigation;
-
 namespace KimonPro.Presentation.Navigation;
 
 /// <summary>

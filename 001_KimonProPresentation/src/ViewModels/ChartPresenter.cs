@@ -27,8 +27,8 @@ public sealed class ChartPresenter
         HeaderLine = $"{document.ProfileDisplayName} - {kindLabel} - {chart.Moment:yyyy/MM/dd HH:mm}（{overview.SolarTermName}）";
         var dunLabel = DunLabel(chart.Dun);
         var yuanLabel = YuanLabel(chart.Yuan);
-        // The dun label, the ju number and the yuan label are concatenated, so Dun.Yoko, JuNumber
-        // 3 and Yuan.Joen give "陽遁3局-上元".
+        // The dun label, the ju number and the yuan label are concatenated, so Dun.Yang, JuNumber
+        // 3 and Yuan.Upper give "陽遁3局-上元".
         JuLabel = $"{dunLabel}{chart.JuNumber}局-{yuanLabel}";
         FuTouXunshuLabel = $"符頭{overview.FuTouKanji}日 旬首の儀{overview.XunshuGiKanji}";
         ZhiFuLabel = $"値符 {overview.ZhiFuText}";
@@ -41,7 +41,7 @@ public sealed class ChartPresenter
 
         // The MaStar branch is resolved to a palace once, before the loop, and each cell then only
         // compares its own palace against that result.
-        var maStarPalace = PalaceGeography.BranchToPalace.GetValueOrDefault(chart.MaStar);
+        var maStarPalace = BaguaBranchMap.BranchToPalace.GetValueOrDefault(chart.MaStar);
 
         PalaceCells = document.Palaces
             .Select(p =>
@@ -51,25 +51,25 @@ public sealed class ChartPresenter
                 // formations named A and B give "A-B".
                 var kakkyoku = p.Kakkyoku.Count == 0 ? "" : string.Join("-", p.Kakkyoku.Select(k => k.Name));
                 return new KimonPalaceCell(
-                    Row: row,
-                    Column: col,
+                    GridRow: row,
+                    GridCol: col,
                     Palace: p.Palace,
-                    Kanji: p.PalaceNameKanji,
-                    Direction: p.DirectionName,
-                    Deity: p.DeityName,
-                    Star: p.StarName,
-                    StarStem: p.HeavenStemKanji,
-                    Door: p.DoorName,
-                    DoorStem: p.EarthStemKanji,
-                    HasChinYadore: p.Palace == chart.ZhiFu.Item2,
-                    HasShisha: p.Palace == chart.ZhiShi.Item2,
-                    IsChinYadorePalace: p.Palace == chart.ChinYadorePalace,
+                    PalaceName: p.PalaceNameKanji,
+                    DirectionName: p.DirectionName,
+                    DeityName: p.DeityName,
+                    StarName: p.StarName,
+                    HeavenStemKanji: p.HeavenStemKanji,
+                    DoorName: p.DoorName,
+                    EarthStemKanji: p.EarthStemKanji,
+                    IsZhiFu: p.Palace == chart.ZhiFu.Item2,
+                    IsZhiShi: p.Palace == chart.ZhiShi.Item2,
+                    IsChinYadore: p.Palace == chart.ChinYadorePalace,
                     IsKuBo: p.IsKuBo,
                     IsMaStarPalace: p.Palace == maStarPalace,
                     IsMonpaku: p.IsMonpaku,
                     IsGekikei: p.IsGekikei,
                     IsNyubo: p.IsNyubo,
-                    Kakkyoku: kakkyoku);
+                    KakkyokuSummary: kakkyoku);
             })
             .ToArray();
 
@@ -79,9 +79,9 @@ public sealed class ChartPresenter
             DunLabel: dunLabel,
             JuNumber: chart.JuNumber,
             YuanLabel: yuanLabel,
-            XunshuGi: overview.XunshuGiKanji,
-            FuTou: overview.FuTouKanji,
-            Flags: overview.SpecialFlagTexts);
+            XunshuGiKanji: overview.XunshuGiKanji,
+            FuTouKanji: overview.FuTouKanji,
+            FlagTexts: overview.SpecialFlagTexts);
 
         // HasGlobalKakkyoku tests the same count, so the placeholder sentence appears exactly when
         // that property is false.
@@ -113,15 +113,15 @@ public sealed class ChartPresenter
     public IReadOnlyList<KimonHoiNavSection> HoiNav => Document.HoiNav;
     public KimonTakujitsuSection Takujitsu => Document.Takujitsu;
 
-    public static string DunLabel(Dun dun) => dun == Dun.Yoko ? "陽遁" : "陰遁";
+    public static string DunLabel(Dun dun) => dun == Dun.Yang ? "陽遁" : "陰遁";
 
     /// <summary>
-    /// Every value other than Joen and Chuen falls through to the third label.
+    /// Every value other than Upper and Middle falls through to the third label.
     /// </summary>
     public static string YuanLabel(Yuan yuan) => yuan switch
     {
-        Yuan.Joen => "上元",
-        Yuan.Chuen => "中元",
+        Yuan.Upper => "上元",
+        Yuan.Middle => "中元",
         _ => "下元",
     };
 

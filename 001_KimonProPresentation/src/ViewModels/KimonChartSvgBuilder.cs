@@ -41,7 +41,7 @@ public static class KimonChartSvgBuilder
         // Prefer the section whose purpose is Total, otherwise take the first one. When HoiNav is
         // empty the result is null, so the row list is empty and HoiScoreSvg draws its placeholder
         // instead of bars.
-        var hoiSection = presenter.HoiNav.FirstOrDefault(h => h.Purpose == Core.Services.HoiPurpose.Total)
+        var hoiSection = presenter.HoiNav.FirstOrDefault(h => h.Purpose == Core.Services.HoiPurpose.General)
             ?? presenter.HoiNav.FirstOrDefault();
         var hoiRows = hoiSection is null
             ? new List<HoiDirectionRow>()

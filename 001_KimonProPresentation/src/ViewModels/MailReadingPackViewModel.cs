@@ -13,7 +13,7 @@ using CommunityToolkit.Mvvm.Input;
 using KimonPro.Application.Operations;
 using KimonPro.Application.Readings;
 using KimonPro.Presentation.Navigation;
-using SelsaNo.Application.Operations;
+using FortuneKit.Application.Operations;
 
 namespace KimonPro.Presentation.ViewModels;
 
@@ -196,13 +196,12 @@ public sealed partial class MailReadingPackViewModel : ObservableObject
                 CustomerName: addressee,
                 CategoryLabel: category.Label,
                 TargetChars: TargetChars,
-                DraftText: DraftText,
-                GreetingText: Fill(GreetingTemplate),
-                ClosingText: Fill(ClosingTemplate),
-                DisclaimerText: Fill(DisclaimerTemplate),
+                DraftBody: DraftText,
+                Greeting: Fill(GreetingTemplate),
+                Closing: Fill(ClosingTemplate),
+                Disclaimer: Fill(DisclaimerTemplate),
                 OutputDirectory: exportFolder,
-                Practitioner: practitioner,
-                DefaultForSelectedCustomer: false));
+                Profile: practitioner));
             // When there is no output path, only the exporter's message is shown; otherwise the
             // path follows on a second line.
             Status = string.IsNullOrEmpty(result.OutputPath) ? result.Message : $"{result.Message}\n{result.OutputPath}";

@@ -51,7 +51,7 @@ public static class RikkouSvgBuilder
             var (row, col) = pos;
             // For example, row 1 and column 2 give x = 14 + 380 = 394 and y = 46 + 190 = 236.
             double x = pad + col * cell, y = top + row * cell;
-            if (p == Palace.C)
+            if (p == Palace.Chu5)
                 DrawCenter(sb, x, y, cell, board);
             else
                 DrawPalace(sb, x, y, cell, board, p, scores);
@@ -105,7 +105,7 @@ public static class RikkouSvgBuilder
         // JuNumber indexes Numerals from 1, so 3 shows as 陰三局, and the 陰 prefix is always drawn.
         sb.Append($"<text x='{F(x + cell / 2)}' y='{F(y + cell / 2 - 22)}' text-anchor='middle' font-size='15' font-weight='bold' fill='{Ink}'>陰{Numerals[chart.JuNumber - 1]}局-{yuan}</text>");
         sb.Append($"<text x='{F(x + cell / 2)}' y='{F(y + cell / 2 + 2)}' text-anchor='middle' font-size='12' fill='{Ink}'>旬首{Esc(StemOf(chart.XunshuGi))} 中宮{Esc(KyuseiNames[board.CenterKyusei - 1])}</text>");
-        sb.Append($"<text x='{F(x + cell / 2)}' y='{F(y + cell / 2 + 24)}' text-anchor='middle' font-size='9' fill='{Sub}'>地盤干-{Esc(StemOf(chart.DiPan[Palace.C]))}</text>");
+        sb.Append($"<text x='{F(x + cell / 2)}' y='{F(y + cell / 2 + 24)}' text-anchor='middle' font-size='9' fill='{Sub}'>地盤干-{Esc(StemOf(chart.DiPan[Palace.Chu5]))}</text>");
     }
 
     /// <summary>言葉吉凶スコアの評価語。4以上=吉 / -3～3=平 / -4以下=凶。</summary>
@@ -129,18 +129,18 @@ public static class RikkouSvgBuilder
     /// </summary>
     private static string DeityName(Deity d) => d switch
     {
-        Deity.ZhiFu => "直符", Deity.TengShe => "騰蛇", Deity.TaiYin => "太陰", Deity.LiuHe => "六合",
-        Deity.GouChen => "勾陳", Deity.ZhuQue => "朱雀", Deity.JiuDi => "九地", _ => "九天"
+        Deity.Chifu => "直符", Deity.Tota => "騰蛇", Deity.Taion => "太陰", Deity.Rikugo => "六合",
+        Deity.Byakko => "白虎", Deity.Genbu => "玄武", Deity.Kyuchi => "九地", _ => "九天"
     };
     private static string StarName(Star s) => s switch
     {
-        Star.TianPeng => "天蓬", Star.TianRui => "天芮", Star.TianChong => "天冲", Star.TianFu => "天輔",
-        Star.TianQin => "天禽", Star.TianXin => "天心", Star.TianZhu => "天柱", Star.TianRen => "天任", _ => "天英"
+        Star.Tenpo => "天蓬", Star.Tenzei => "天芮", Star.Tensho => "天冲", Star.Tenpu => "天輔",
+        Star.Tenkin => "天禽", Star.Tenshin => "天心", Star.Tenchu => "天柱", Star.Tennin => "天任", _ => "天英"
     };
     private static string DoorName(Door d) => d switch
     {
-        Door.Xiu => "休門", Door.Sheng => "生門", Door.Shang => "傷門", Door.Du => "杜門",
-        Door.Jing => "景門", Door.Si => "死門", Door.Jing2 => "驚門", _ => "開門"
+        Door.Kyu => "休門", Door.Sei => "生門", Door.Sho => "傷門", Door.To => "杜門",
+        Door.Kei => "景門", Door.Shi => "死門", Door.Kyo => "驚門", _ => "開門"
     };
 
     /// <summary>

@@ -114,7 +114,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return null;
         }
         // Any label other than exactly 日盤, including null, selects the hour chart.
-        var kind = SelectedBanKindLabel == "日盤" ? BanKind.DayBan : BanKind.HourBan;
+        var kind = SelectedBanKindLabel == "日盤" ? BanKind.Hi : BanKind.Toki;
         var purpose = HoiPurposeCatalog.Parse(SelectedPurposeLabel);
         var profile = CurrentSelectedProfile();
         var baseDate = DateOnly.FromDateTime(moment);
@@ -389,7 +389,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             {
                 var moment = new DateTime(year, 1, 1, 12, 0, 0);
                 var doc = _readingComposer.Compose(new KimonReadingRequest(
-                    IntakeDisplayName, null, moment, BanKind.DayBan,
+                    IntakeDisplayName, null, moment, BanKind.Hi,
                     CurrentSelectedProfile(), HoiPurpose.General, null, null));
                 // If no theme is labelled 総合, the row shows a dash and a score of 0.
                 var theme = doc.Themes.FirstOrDefault(t => t.ThemeLabel == "総合");
@@ -418,7 +418,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             {
                 var moment = new DateTime(FortuneYear, m, 1, 12, 0, 0);
                 var doc = _readingComposer.Compose(new KimonReadingRequest(
-                    IntakeDisplayName, null, moment, BanKind.DayBan,
+                    IntakeDisplayName, null, moment, BanKind.Hi,
                     CurrentSelectedProfile(), HoiPurpose.General, null, null));
                 var theme = doc.Themes.FirstOrDefault(t => t.ThemeLabel == "総合");
                 MonthlyFortunes.Add(new FortuneCycleRow($"{m}月",
@@ -446,7 +446,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             {
                 var moment = new DateTime(FortuneYear, FortuneMonth, d, 12, 0, 0);
                 var doc = _readingComposer.Compose(new KimonReadingRequest(
-                    IntakeDisplayName, null, moment, BanKind.DayBan,
+                    IntakeDisplayName, null, moment, BanKind.Hi,
                     CurrentSelectedProfile(), HoiPurpose.General, null, null));
                 var theme = doc.Themes.FirstOrDefault(t => t.ThemeLabel == "総合");
                 DailyFortunes.Add(new FortuneCycleRow($"{d}日",
@@ -498,9 +498,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // The standard preset's id returns its fixed description before any axis is checked.
         if (p.Id == "JP_STANDARD_JIKA_TENBAN") return "標準条件（実宮起点-剛体リング-夜0時切替）";
         var diffs = new List<string>();
-        if (p.DayBoundary != DayBoundaryMode.MidnightZi) diffs.Add(RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DayBoundary, p.DayBoundary));
-        if (p.ZhiShiOrigin != ZhiShiCountOrigin.HourBranchStart) diffs.Add(RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.ZhiShiOrigin, p.ZhiShiOrigin));
-        if (p.DoorFollow != DoorFollowMode.Fixed) diffs.Add(RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DoorFollow, p.DoorFollow));
+        if (p.DayBoundary != DayBoundaryMode.Midnight) diffs.Add(RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DayBoundary, p.DayBoundary));
+        if (p.ZhiShiOrigin != ZhiShiCountOrigin.RawPalace) diffs.Add(RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.ZhiShiOrigin, p.ZhiShiOrigin));
+        if (p.DoorFollow != DoorFollowMode.RigidRing) diffs.Add(RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DoorFollow, p.DoorFollow));
         // A profile differing only in day boundary yields that one label; two differing axes are
         // joined with a hyphen; none yields the same-as-standard text.
         return diffs.Count == 0 ? "標準条件と同一" : string.Join("-", diffs);

@@ -18,7 +18,6 @@ using FortuneKit.Presentation.ViewModels;
 using KimonPro.Application.Compatibility;
 using KimonPro.Application.Operations;
 using KimonPro.Application.Readings;
-using KimonPro.Application.Themes;
 using KimonPro.Core.Domain;
 using KimonPro.Core.Services;
 using KimonPro.Presentation.Models;
@@ -85,16 +84,16 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             int y = yearScores[best], m = monthScores[best];
             var pillars = monthBoard.Chart.Pillars;
 
-            // The range label prints the day before ValidTo as the last day, and IsTargetDirection
+            // The range label prints the day before ValidTo as the last day, and IsTarget
             // is true on every row whenever a fixed target was chosen.
             RikkouMonths.Add(new RikkouMonthRow(
                 MonthLabel: RikkouLabels.GanZhi(pillars.Month) + "月",
-                RangeLabel: $"{monthBoard.ValidFrom:M/d}〜{monthBoard.ValidTo.AddDays(-1):M/d}",
-                YearJuLabel: RikkouLabels.Ju(monthBoard.Chart),
-                BestDirection: PalaceGeography.DirectionOf(best),
-                YearScore: y, MonthScore: m, CombinedScore: y + m,
+                PeriodLabel: $"{monthBoard.ValidFrom:M/d}〜{monthBoard.ValidTo.AddDays(-1):M/d}",
+                JuLabel: RikkouLabels.Ju(monthBoard.Chart),
+                DirectionName: PalaceGeography.DirectionOf(best),
+                YearScore: y, MonthScore: m, Total: y + m,
                 Verdict: RikkouVerdict.Of(y, m),
-                IsTargetDirection: target is not null));
+                IsTarget: target is not null));
             // The next pass starts from the day after this board's ValidTo, which chains the month
             // boards end to end.
             cursor = monthBoard.ValidTo.AddDays(1);
@@ -126,7 +125,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     public ObservableCollection<MonthlyRevenueDto> MonthlyRevenue { get; } = new();
 
     /// <summary>予約の相談テーマ候補。</summary>
-    public IReadOnlyList<string> ReadingThemeOptions { get; } = MasterCatalog.ReadingThemes;
+    public IReadOnlyList<string> ReadingThemeOptions { get; } = KimonCockpitThemes.Labels;
 
     /// <summary>
     /// The toolkit generates AddAppointmentCommand from this method.
@@ -495,7 +494,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return;
         }
         // 毎回確認する設定なら保存先を選ばせ、選んだ場所を次回の保存先として記録する。
-        var folder = PdfSaveFolderDisplay;
+        var folder = string.IsNullOrWhiteSpace(PdfSaveFolder)
+            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DocumentsFolderName, "Exports")
+            : PdfSaveFolder;
         // When asking each time, cancelling returns before any folder setting is changed.
         if (AskPdfLocationEachTime)
         {

@@ -13,7 +13,6 @@ using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Practice;
-using FortuneKit.Presentation.Localization;
 using FortuneKit.Presentation.ViewModels;
 using KimonPro.Application.Operations;
 using KimonPro.Application.Readings;
@@ -73,7 +72,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase {
                 ReadingEditorText ?? PreviewText ?? "",
                 KimonTextReportSummary.Build(doc),
                 outputDir,
-                asRtf ? TextReportFormat.Rtf : TextReportFormat.PlainText,
+                asRtf ? TextReportFormat.Rtf : TextReportFormat.Txt,
                 CurrentProfile());
             var result = _textReportExporter.Export(request);
             OfficeTextExportStatus = string.IsNullOrEmpty(result.OutputPath)

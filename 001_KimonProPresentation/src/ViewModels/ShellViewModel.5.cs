@@ -63,11 +63,11 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return;
         }
 
-        // A disallowed screen falls back to Koh in trial mode and to Kh160 otherwise.
+        // A disallowed screen falls back to IntakeExecution in trial mode and to Dashboard otherwise.
         if (!AppScreenPolicy.IsAllowed(value))
         {
             // その環境に無い画面は前の表示を出さずに表示中画面切り替え
-            SelectedScreen = IsTrial ? AppScreen.Koh : AppScreen.Kh160;
+            SelectedScreen = IsTrial ? AppScreen.IntakeExecution : AppScreen.Dashboard;
             return;
         }
         OnPropertyChanged(nameof(CurrentScreenTitle));

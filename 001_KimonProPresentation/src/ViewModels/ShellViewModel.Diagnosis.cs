@@ -61,15 +61,15 @@ public sealed partial class ShellViewModel
         // 14:30:52.123. A successful save swaps in the stored ID; otherwise the time-based one
         // stays.
         var item = new CustomerListItem($"C-{DateTime.Now:HHmmssfff}", NewCustomerDisplayName.Trim(),
-            NewCustomerKana.Trim(), birthDate, birthTime, GenderLabel(gender), "未実行");
+            (NewCustomerKana ?? "").Trim(), birthDate, birthTime, GenderLabel(gender), "未実行");
         var saveFailed = false;
         // A failed save does not stop registration. The customer is still listed, and saveFailed
         // keeps the failure message from being overwritten by the success message at the end.
         try
         {
             var detail = _createCustomer.ExecuteAsync(
-                new CreateCustomerRequest(NewCustomerDisplayName.Trim(), NewCustomerKana.Trim(), birthDate, birthTime,
-                    gender, "", NewCustomerMemo.Trim()),
+                new CreateCustomerRequest(NewCustomerDisplayName.Trim(), (NewCustomerKana ?? "").Trim(), birthDate, birthTime,
+                    gender, "", (NewCustomerMemo ?? "").Trim()),
                 CancellationToken.None).GetAwaiter().GetResult();
             item = item with { CustomerId = detail.CustomerId };
         }
@@ -403,7 +403,7 @@ public sealed partial class ShellViewModel
             var now = DateTime.Now;
             // The chart is the 時盤 for the moment of the call, so repeating the command later can
             // rank directions differently.
-            var chart = _chartCalculator.Calculate(now, BanKind.Ji, profile);
+            var chart = _chartCalculator.Calculate(now, BanKind.Toki, profile);
             var board = _hoiScorer.Score(chart, purpose);
             // The top score is taken first so that every direction tied at the top is flagged, not
             // only the first one. The zero fallback avoids calling Max on an empty board.

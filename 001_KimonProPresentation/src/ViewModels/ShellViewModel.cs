@@ -13,6 +13,9 @@ using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Customers;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Practice;
+using FortuneKit.Application.Startup;
+using FortuneKit.Diagnostics;
+using FortuneKit.Licensing;
 using FortuneKit.Presentation.Services;
 using FortuneKit.Presentation.ViewModels;
 using KimonPro.Application.Compatibility;
@@ -145,10 +148,10 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         "\n\n----\n※体験版では、遁甲盤と鑑定文の閲覧までをお試しいただけます。PDF鑑定書-相性鑑定-顧客管理-方位ナビ-択日-予約管理は製品版の機能です。";
 
     [ObservableProperty]
-    private int _fortuneYear;
+    private int _fortuneYear = DateTime.Today.Year;
 
     [ObservableProperty]
-    private int _fortuneMonth;
+    private int _fortuneMonth = DateTime.Today.Month;
 
     [ObservableProperty]
     private CustomerListItem? _selectedCustomer;
@@ -177,93 +180,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty]
     private string? _alertSummary;
 
-    [ObservableProperty]
-    private CustomerListItem? _selectedCompatibilityCustomerB;
-
-    [ObservableProperty]
-    private KimonCompatibilityDocument? _lastCompatibility;
-
-    [ObservableProperty]
-    private string? _groupSummary;
-
-    [ObservableProperty]
-    private string? _hoiPurposeLabel;
-
-    [ObservableProperty]
-    private string? _hoiStatus;
-
-    [ObservableProperty]
-    private DateTime _hoiComputedAt;
-
-    /// <summary>
-    /// Setting this also raises PropertyChanged for HasHoiDeepReading, so bindings on that name
-    /// refresh together with the text; the name is a string literal, so renaming that property
-    /// means editing this attribute too.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("HasHoiDeepReading")]
-    private string? _hoiDeepReadingText;
-
-    [ObservableProperty]
-    private string? _takujitsuFromText;
-
-    [ObservableProperty]
-    private string? _takujitsuToText;
-
-    [ObservableProperty]
-    private string? _takujitsuPurposeLabel;
-
-    [ObservableProperty]
-    private string? _takujitsuStatus;
-
     private readonly IRikkouBanCalculator _rikkouCalculator;
 
-    [ObservableProperty]
-    private string? _rikkouMoveDateText;
-
-    [ObservableProperty]
-    private string? _rikkouPurposeLabel;
-
-    [ObservableProperty]
-    private string? _rikkouTargetDirection;
-
-    [ObservableProperty]
-    private string? _rikkouStatus;
-
-    [ObservableProperty]
-    private string? _rikkouYearSummary;
-
-    [ObservableProperty]
-    private string? _rikkouMonthSummary;
-
-    [ObservableProperty]
-    private string? _rikkouYearSvg;
-
-    [ObservableProperty]
-    private string? _rikkouMonthSvg;
-
     private const string RikkouAnyDirection = "（指定なし）";
-
-    [ObservableProperty]
-    private string? _newAppointmentName;
-
-    [ObservableProperty]
-    private string? _newAppointmentDate;
-
-    [ObservableProperty]
-    private string? _newAppointmentFee;
-
-    [ObservableProperty]
-    private string? _newAppointmentTheme;
-
-    [ObservableProperty]
-    private string? _revenueSummaryText;
-
-    [ObservableProperty]
-    private bool _isPreviewBusy;
-
-    [ObservableProperty]
-    private string? _previewStatus;
 
     private string? _previewKind;
 
@@ -271,17 +190,130 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
     private readonly IIcsExporter _icsExporter;
 
-    [ObservableProperty]
-    private string? _officeTextExportStatus;
+    /// <summary>
+    /// Takes the services the desktop registers and creates the rest: lists, option tables, the
+    /// library and presentation view models, then the menu, customers and appointments.
+    /// </summary>
+    public ShellViewModel(
+        KimonReadingComposer readingComposer,
+        IKimonCompatibilityComposer compatibilityComposer,
+        IKimonChartCalculator chartCalculator,
+        IHoiScorer hoiScorer,
+        ITakujitsuScanner takujitsuScanner,
+        IRikkouBanCalculator rikkouCalculator,
+        KimonTextRepository premiumText,
+        ExportPdfReportUseCase exportPdf,
+        IReadingReportPreviewer previewer,
+        DeleteCustomerUseCase deleteCustomer,
+        IConfirmationDialog confirmationDialog,
+        PolishReadingTextUseCase polishText,
+        InitializeCustomerStoreUseCase initializeCustomerStore,
+        SearchCustomersUseCase searchCustomers,
+        CreateCustomerUseCase createCustomer,
+        CreateReadingSessionUseCase createReadingSession,
+        ListReadingSessionsUseCase listReadingSessions,
+        InitializePracticeStoreUseCase initializePractice,
+        CreateAppointmentUseCase createAppointment,
+        ListAppointmentsUseCase listAppointments,
+        GetRevenueSummaryUseCase getRevenue,
+        GetMonthlyRevenueUseCase getMonthlyRevenue,
+        ITextReportExporter textReportExporter,
+        IIcsExporter icsExporter,
+        ReportStudioViewModel reportStudio,
+        LiveCockpitViewModel liveCockpit,
+        MailReadingPackViewModel mailReadingPack,
+        GetStartupRouteUseCase startupRoute,
+        GetLicenseStatusUseCase licenseStatus,
+        ActivateLicenseUseCase activateLicense,
+        CreateManualActivationRequestUseCase createActivationRequest,
+        RunFirstDiagnosticsUseCase firstDiagnostics,
+        AskAiAssistantUseCase askAiAssistant,
+        GenerateSocialPostUseCase generateSocialPost,
+        CreateBackupUseCase createBackup,
+        RestoreBackupUseCase restoreBackup,
+        IPractitionerProfileStore profileStore,
+        IAppStateStore appState,
+        ISaveLocationPicker saveLocationPicker)
+        : base(startupRoute, licenseStatus, activateLicense, createActivationRequest, firstDiagnostics,
+            askAiAssistant, generateSocialPost, createBackup, restoreBackup, profileStore, appState, saveLocationPicker)
+    {
+        _readingComposer = readingComposer;
+        _compatibilityComposer = compatibilityComposer;
+        _chartCalculator = chartCalculator;
+        _hoiScorer = hoiScorer;
+        _takujitsuScanner = takujitsuScanner;
+        _rikkouCalculator = rikkouCalculator;
+        _premiumText = premiumText;
+        _exportPdf = exportPdf;
+        _previewer = previewer;
+        _deleteCustomer = deleteCustomer;
+        _confirmationDialog = confirmationDialog;
+        _polishText = polishText;
+        _initializeCustomerStore = initializeCustomerStore;
+        _searchCustomers = searchCustomers;
+        _createCustomer = createCustomer;
+        _createReadingSession = createReadingSession;
+        _listReadingSessions = listReadingSessions;
+        _initializePractice = initializePractice;
+        _createAppointment = createAppointment;
+        _listAppointments = listAppointments;
+        _getRevenue = getRevenue;
+        _getMonthlyRevenue = getMonthlyRevenue;
+        _textReportExporter = textReportExporter;
+        _icsExporter = icsExporter;
+        ReportStudio = reportStudio;
+        LiveCockpit = liveCockpit;
+        MailReadingPack = mailReadingPack;
+        Library = new LibraryViewerViewModel();
+        Presentation = new PresentationModeViewModel();
 
-    [ObservableProperty]
-    private string? _icsFromDateText;
+        var standard = KimonProfilePresets.Standard;
+        _userProfile = KimonProfilePresets.UserDefined(standard.DayBoundary, standard.ZhiShiOrigin, standard.DoorFollow);
+        _userDayBoundary = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DayBoundary, standard.DayBoundary);
+        _userZhiShiOrigin = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.ZhiShiOrigin, standard.ZhiShiOrigin);
+        _userDoorFollow = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DoorFollow, standard.DoorFollow);
+        UserDayBoundaryOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.DayBoundary);
+        UserZhiShiOriginOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.ZhiShiOrigin);
+        UserDoorFollowOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.DoorFollow);
+        GlossaryRows = MasterCatalog.Glossary;
 
-    [ObservableProperty]
-    private string? _icsDaysText;
+        NavItems = new();
+        EditionNavItems = BuildEditionNavItems();
+        Customers = new();
+        RuleSets = new();
+        RuleSetComparisonRows = new();
+        BanKindOptions = ["時盤", "日盤"];
+        PurposeOptions = HoiPurposeCatalog.Labels;
+        _selectedBanKindLabel = BanKindOptions[0];
+        _selectedPurposeLabel = PurposeOptions[0];
+        YearlyFortunes = new();
+        MonthlyFortunes = new();
+        DailyFortunes = new();
+        FortuneYearOptions = Enumerable.Range(DateTime.Today.Year - 3, 7).ToArray();
+        FortuneMonthOptions = Enumerable.Range(1, 12).ToArray();
+        GroupMembers = new();
+        BirthdayAlerts = new();
+        ReadingHistory = new();
+        GenderOptions = ["男", "女", "不明"];
+        GroupPairs = new();
+        HoiPurposeOptions = HoiPurposeCatalog.Labels;
+        HoiDirections = new();
+        HoiTimeSlots = new();
+        TakujitsuPurposeOptions = HoiPurposeCatalog.Labels;
+        TakujitsuDays = new();
+        RikkouDirectionOptions = [RikkouAnyDirection, .. PalaceGeography.DirectionName
+            .Where(kv => kv.Key != Palace.Chu5).Select(kv => kv.Value)];
+        RikkouDirections = new();
+        RikkouMonths = new();
+        _hoiPurposeLabel = _takujitsuPurposeLabel = _rikkouPurposeLabel = HoiPurposeOptions[0];
+        _rikkouTargetDirection = RikkouAnyDirection;
 
-    [ObservableProperty]
-    private string? _icsExportStatus;
+        ApplyTrialRestrictions();
+        LoadCustomers();
+        LoadPractice();
+        SyncNavSelection();
+        ApplyStartupRoute();
+    }
 
     /// <summary>
     /// The trial check comes first, so a trial build reports the trial name even when

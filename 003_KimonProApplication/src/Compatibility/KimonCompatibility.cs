@@ -36,7 +36,7 @@ public sealed record KimonCompatibilityDocument
     public required KimonAnalysis SharedAnalysis { get; init; }
     public required GanZhi PersonADayPillar { get; init; }
     public required GanZhi PersonBDayPillar { get; init; }
-    public required JikkanKokuoEntry DayStemRelation { get; init; }
+    public required JikkanKokuoEntry? DayStemRelation { get; init; }
     public required bool IsBranchLiuHe { get; init; }
     public required IReadOnlyList<string> RelationshipNotes { get; init; }
     public required string AiSummary { get; init; }

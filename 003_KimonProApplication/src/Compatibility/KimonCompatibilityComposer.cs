@@ -20,12 +20,12 @@ public sealed class KimonCompatibilityComposer : IKimonCompatibilityComposer
     /// </summary>
     private static readonly HashSet<(Branch First, Branch Second)> LiuHePairs =
     [
-        (Branch.Zi, Branch.Chou), (Branch.Chou, Branch.Zi),
-        (Branch.Yin, Branch.Hai), (Branch.Hai, Branch.Yin),
-        (Branch.Mao, Branch.Xu), (Branch.Xu, Branch.Mao),
-        (Branch.Chen, Branch.You), (Branch.You, Branch.Chen),
-        (Branch.Si, Branch.Shen), (Branch.Shen, Branch.Si),
-        (Branch.Wu, Branch.Wei), (Branch.Wei, Branch.Wu),
+        (Branch.Ne, Branch.Ushi), (Branch.Ushi, Branch.Ne),
+        (Branch.Tora, Branch.I), (Branch.I, Branch.Tora),
+        (Branch.U, Branch.Inu), (Branch.Inu, Branch.U),
+        (Branch.Tatsu, Branch.Tori), (Branch.Tori, Branch.Tatsu),
+        (Branch.Mi, Branch.Saru), (Branch.Saru, Branch.Mi),
+        (Branch.Uma, Branch.Hitsuji), (Branch.Hitsuji, Branch.Uma),
     ];
 
     private IKimonCalendar calendar;
@@ -54,7 +54,7 @@ public sealed class KimonCompatibilityComposer : IKimonCompatibilityComposer
         GanZhi dayA = calendar.GetFourPillars(request.PersonA.BirthDate.ToDateTime(TimeOnly.MinValue), request.Profile.DayBoundary).Day;
         GanZhi dayB = calendar.GetFourPillars(request.PersonB.BirthDate.ToDateTime(TimeOnly.MinValue), request.Profile.DayBoundary).Day;
         // The shared chart depends only on the request moment and profile, not on either person.
-        KimonChart sharedChart = chartCalculator.Calculate(request.MomentJst, BanKind.Earth, request.Profile);
+        KimonChart sharedChart = chartCalculator.Calculate(request.MomentJst, BanKind.Toki, request.Profile);
         KimonAnalysis sharedAnalysis = analyzer.Analyze(sharedChart, request.Profile);
         // The key joins A's stem kanji before B's, so swapping the two people can find a different
         // entry or none. The first match wins, and no match leaves the relation null.

@@ -1,7 +1,6 @@
 /*
  * Defines the exporter that turns a follow-up center PDF request into a result.
  */
-using KimonPro.Application.Analysis;
 
 namespace KimonPro.Application.Operations;
 

@@ -2,7 +2,6 @@
  * Defines the exporter that turns a calendar PDF request into a result.
  */
 using KimonPro.Core.Domain;
-using KimonPro.Core.Enums;
 
 namespace KimonPro.Application.Operations;
 

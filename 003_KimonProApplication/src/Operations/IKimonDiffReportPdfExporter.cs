@@ -1,7 +1,6 @@
 /*
  * Defines the exporter that turns a diff report PDF request into a result.
  */
-using KimonPro.Application.Analysis;
 using KimonPro.Rulesets;
 
 namespace KimonPro.Application.Operations;

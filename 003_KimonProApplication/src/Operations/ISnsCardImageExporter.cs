@@ -2,7 +2,6 @@
  * Defines the card image exporter: Export yields one result, while ExportWeek yields a list of
  * results from the same request.
  */
-using KimonPro.Application.Analysis;
 
 namespace KimonPro.Application.Operations;
 

@@ -39,13 +39,13 @@ public static class KimonCalendarBuilder
         {
             var date = new DateOnly(year, month, d);
             KimonChart dayChart = calculator.Calculate(
-                date.ToDateTime(new TimeOnly(12, 0)), BanKind.Day, profile);
+                date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile);
             var hours = new List<string>(12);
             for (int h = 0; h < 12; h++)
             {
                 // h*2 gives 0:00, 2:00 … 22:00, one chart per label.
                 DateTime at = date.ToDateTime(new TimeOnly(h * 2, 0));
-                KimonChart timeChart = calculator.Calculate(at, BanKind.Time, profile);
+                KimonChart timeChart = calculator.Calculate(at, BanKind.Toki, profile);
                 string cell = KimonToolLabels.DunJu(timeChart);
                 // Markers are appended in this fixed order, so a cell with both flags ends in
                 // "伏不".
@@ -58,11 +58,11 @@ public static class KimonCalendarBuilder
             rows.Add(new KimonCalendarDayRow(
                 Date: date,
                 Weekday: KimonToolLabels.Weekday(date),
-                DayKanshi: KanjiText.ToKanji(dayChart.Pillars.Day),
+                DayPillar: KanjiText.ToKanji(dayChart.Pillars.Day),
                 DunJu: KimonToolLabels.DunJu(dayChart),
-                YuanLabel: KimonToolLabels.YuanLabel(dayChart.Yuan),
-                TermName: dayChart.SolarTerm.TermName,
-                TermEntryNote: termNote,
+                Yuan: KimonToolLabels.YuanLabel(dayChart.Yuan),
+                SolarTerm: dayChart.SolarTerm.TermName,
+                TermNote: termNote,
                 HourCells: hours));
         }
 

@@ -19,9 +19,9 @@ public static class KimonCockpitSnapshotBuilder
         var overview = doc.Overview;
         var chart = doc.Chart;
 
-        // Only BanKind.RealClockKin gets the first label; every other kind falls back to the
+        // Only BanKind.Toki gets the first label; every other kind falls back to the
         // second.
-        var modeLabel = overview.Kind == BanKind.RealClockKin ? "時盤" : "日盤";
+        var modeLabel = overview.Kind == BanKind.Toki ? "時盤" : "日盤";
         var header = $"{doc.Subject.DisplayName} 様　{overview.MomentJst:yyyy年M月d日 H時mm分}の{modeLabel}";
         var chartLine = $"{KimonToolLabels.DunLabel(chart.Dun)}{overview.JuNumber}局・{KimonToolLabels.YuanLabel(overview.Yuan)}／節気 {overview.SolarTermName}／符頭 {overview.FuTouKanji}・旬首の儀 {overview.XunshuGiKanji}";
         var flagLine = $"値符 {overview.ZhiFuText}／値使 {overview.ZhiShiText}";

@@ -128,19 +128,19 @@ public static class KimonCompleteReport
         // doc.Palaces.
         foreach (var palace in new[]
         {
-            Palace.Kan, Palace.Kon, Palace.Shin, Palace.Son, Palace.Chu,
-            Palace.Kyo, Palace.Gon, Palace.Ri, Palace.Gen
+            Palace.Kan1, Palace.Kon2, Palace.Shin3, Palace.Son4, Palace.Chu5,
+            Palace.Ken6, Palace.Da7, Palace.Gon8, Palace.Ri9
         })
         {
             // The centre row comes from chart data alone and shows its earth stem plus the palace
             // where 天禽星 lodges. It is written even when doc.Palaces has no centre section.
-            if (palace == Palace.Chu)
+            if (palace == Palace.Chu5)
             {
                 var yohome = chart.ChinYadorePalace;
                 rows.Add(new KimonCompleteRow(
                     GroupNinePalaces,
                     KimonTextKeys.KanjiName(palace) + "（" + KimonTextKeys.DirectionName(palace) + "）",
-                    "地盤" + KanjiText.ToKanji(chart.DiPan[Palace.Chu]),
+                    "地盤" + KanjiText.ToKanji(chart.DiPan[Palace.Chu5]),
                     $"天禽星は{KimonTextKeys.KanjiName(yohome)}（{KimonTextKeys.DirectionName(yohome)}）に寄宮。中宮には八門・八神は配されません。"));
                 continue;
             }
@@ -314,7 +314,7 @@ public static class KimonCompleteReport
 
     // === 本文（アプリ層が描く・階層はここで決める）===
 
-    private static string KindLabel(BanKind kind) => kind == BanKind.JiBan ? "時盤" : "日盤";
+    private static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
 
     /// <summary>
     /// Any value other than Yin is labelled 陽遁.

@@ -52,7 +52,7 @@ public static class KimonDailyScores
         // never runs and the result is empty.
         for (var day = from; day <= to; day = day.AddDays(1))
         {
-            var chart = calculator.Calculate(day.ToDateTime(new TimeOnly(12, 0)), BanKind.AfterUp, profile);
+            var chart = calculator.Calculate(day.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile);
 
             // Presizing to the purpose count keeps this list aligned one-to-one with the purposes
             // array.

@@ -120,7 +120,7 @@ public static class KimonDiffBuilder
             boardChanges, unchanged, palaceRows, unchangedPalaces, kakChanges, purpose);
     }
 
-    private static string ChartKind(BanKind kind) => kind == BanKind.Hour ? "時盤" : "日盤";
+    private static string ChartKind(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
 
     private static string Summarize(KimonReadingDocument doc)
     {

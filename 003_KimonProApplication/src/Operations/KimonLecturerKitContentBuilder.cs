@@ -12,7 +12,6 @@ using System.Globalization;
 using System.Linq;
 using KimonPro.Application.Readings;
 using KimonPro.Core.Domain;
-using KimonPro.Rulesets.Kimon;
 using KimonPro.Text;
 using KimonPro.Text.Models;
 
@@ -34,7 +33,7 @@ public static class KimonLecturerKitContentBuilder
         var c = doc.Chart;
         var o = doc.Overview;
         // This requires some palace to hold the Chokufu deity; First throws when none does.
-        var value = doc.Palaces.First(p => p.Deity == Deity.Chokufu);
+        var value = doc.Palaces.First(p => p.Deity == Deity.Chifu);
         var palaceList = string.Join("／", doc.Palaces
             .OrderBy(p => p.Palace)
             .Select(p => $"{p.PalaceNameKanji}（{p.DirectionName}）＝{p.StarName}・{p.DoorName}・{p.DeityName}"));

@@ -1,7 +1,7 @@
 /*
  * Builds the twelve-month report body. It fetches each month of the year from the analyzer, then
  * walks the months in order and writes one trend sentence per month about the best direction for
- * the Total purpose.
+ * the General purpose.
  */
 namespace KimonPro.Application.Operations;
 
@@ -31,7 +31,7 @@ public static class KimonMonthlyDeepBuilder
         KimonMonthAnalysis? prev = null;
         foreach (var month in months)
         {
-            var best = month.Stat(KimonPro.Core.Services.HoiPurpose.Total).Best;
+            var best = month.Stat(KimonPro.Core.Services.HoiPurpose.General).Best;
             // Month 1 has no predecessor, since prev starts as null, so it only states its best
             // direction and average.
             if (prev is null)
@@ -40,7 +40,7 @@ public static class KimonMonthlyDeepBuilder
             }
             else
             {
-                var prevBest = prev.Stat(KimonPro.Core.Services.HoiPurpose.Total).Best;
+                var prevBest = prev.Stat(KimonPro.Core.Services.HoiPurpose.General).Best;
                 // Months are compared by palace, not by name, and the average shown is always the
                 // current month's.
                 trends.Add(prevBest.Palace == best.Palace

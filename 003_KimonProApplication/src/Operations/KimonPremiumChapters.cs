@@ -99,7 +99,7 @@ public static class KimonPremiumChapters
 
             // Chinen has no entry of its own in the star map, so its position comes from
             // ChinYadorePalace instead.
-            var place = star == Star.Chinen
+            var place = star == Star.Tenkin
                 ? PlaceLabel(chart.ChinYadorePalace) + "（天芮星と同宮で運行）"
                 : chart.Stars.Where(kv => kv.Value == star).Select(kv => PlaceLabel(kv.Key))
                     .FirstOrDefault() ?? "盤上に配置なし";
@@ -194,7 +194,7 @@ public static class KimonPremiumChapters
     [
         ("総合", HoiPurpose.General, "general"),
         ("恋愛", HoiPurpose.Love, "love"),
-        ("仕事", HoiPurpose.Career, "work"),
+        ("仕事", HoiPurpose.Negotiation, "work"),
         ("金運", HoiPurpose.Wealth, "money"),
         ("健康", HoiPurpose.Health, "health"),
     ];

@@ -50,17 +50,18 @@ public static class KimonDirectionWheel
 
     /// <summary>The purposes scored on the wheel, in column order.</summary>
     public static readonly IReadOnlyList<HoiPurpose> Purposes =
-        new[] { HoiPurpose.Base, HoiPurpose.恵方, HoiPurpose.HoiNav, HoiPurpose.Monthly };
+        new[] { HoiPurpose.General, HoiPurpose.Wealth, HoiPurpose.Love, HoiPurpose.Negotiation,
+                HoiPurpose.Health, HoiPurpose.Study, HoiPurpose.Travel };
 
     /// <summary>
     /// Clockwise from 北 — the radial layout of the wheel.
     /// </summary>
     public static readonly IReadOnlyList<Palace> ClockwisePalaces =
-        new[] { Palace.North, Palace.NorthEast, Palace.East, Palace.SouthEast,
-                Palace.South, Palace.SouthWest, Palace.West, Palace.NorthWest };
+        new[] { Palace.Kan1, Palace.Gon8, Palace.Shin3, Palace.Son4,
+                Palace.Ri9, Palace.Kon2, Palace.Da7, Palace.Ken6 };
 
     /// <summary>
-    /// HoiNav is searched again for every palace and purpose pair, 8 × 4 lookups in all. If a
+    /// HoiNav is searched again for every palace and purpose pair, 8 × 7 lookups in all. If a
     /// purpose has duplicate sections, or a palace has duplicate entries, the first match wins.
     /// </summary>
     public static KimonWheelModel Build(KimonReadingDocument doc)
@@ -74,10 +75,10 @@ public static class KimonDirectionWheel
             {
                 var section = doc.HoiNav.FirstOrDefault(n => n.Purpose == purpose);
                 // A missing section and a missing palace entry both give 0, so they look the same
-                // as a real score of 0. For example, with no Monthly section, every spoke's fourth
+                // as a real score of 0. For example, with no Travel section, every spoke's last
                 // score is 0.
                 int score = section?.AllDirections.FirstOrDefault(d => d.Palace == palace)?.Score ?? 0;
-                // Scores are added in Purposes order, so Scores[1] is always the 恵方 score.
+                // Scores are added in Purposes order, so Scores[0] is always the 総合 score.
                 scores.Add(score);
             }
             spokes.Add(new KimonWheelSpoke(

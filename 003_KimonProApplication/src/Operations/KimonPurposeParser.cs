@@ -18,10 +18,10 @@ public static class KimonPurposeParser
         foreach (var candidate in KimonDirectionWheel.Purposes)
         {
             // The match is exact and case-sensitive after trimming. A null, unknown or differently
-            // cased label falls through to GenelYonelim.
+            // cased label falls through to General.
             if (string.Equals(KimonTextKeys.Label(candidate), label?.Trim(), StringComparison.Ordinal))
                 return candidate;
         }
-        return HoiPurpose.GenelYonelim;
+        return HoiPurpose.General;
     }
 }

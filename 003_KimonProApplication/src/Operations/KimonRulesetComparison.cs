@@ -31,21 +31,21 @@ public static class KimonRulesetComparisonBuilder
     /// </summary>
     public static readonly IReadOnlyList<(DayBoundaryMode Mode, string Label)> DayBoundaryLabels =
     [
-        (DayBoundaryMode.LateNight0, "夜0時切替"),
-        (DayBoundaryMode.Changeover23, "23時切替"),
-        (DayBoundaryMode.ZiPortionSplit, "子刻分割"),
+        (DayBoundaryMode.Midnight, "夜0時切替"),
+        (DayBoundaryMode.LateZiNextDay, "23時切替"),
+        (DayBoundaryMode.ZiSplit, "子刻分割"),
     ];
 
     public static readonly IReadOnlyList<(ZhiShiCountOrigin Origin, string Label)> ZhiShiOriginLabels =
     [
-        (ZhiShiCountOrigin.ActualPalace, "実宮起点"),
-        (ZhiShiCountOrigin.RelocatedPalace, "寄宮起点"),
+        (ZhiShiCountOrigin.RawPalace, "実宮起点"),
+        (ZhiShiCountOrigin.YadorePalace, "寄宮起点"),
     ];
 
     public static readonly IReadOnlyList<(DoorFollowMode Mode, string Label)> DoorFollowLabels =
     [
         (DoorFollowMode.RigidRing, "剛体リング"),
-        (DoorFollowMode.YinReverse, "陰遁逆順"),
+        (DoorFollowMode.ReverseInYin, "陰遁逆順"),
     ];
 
     /// <summary>流派比較の対象列。先頭は日本標準、以降は境界×直使起点×八門追従の
@@ -61,7 +61,7 @@ public static class KimonRulesetComparisonBuilder
                 {
                     // Skips one of the 3×2×2 = 12 combinations, leaving 11 variant columns plus
                     // the standard column.
-                    if (mode == DayBoundaryMode.LateNight0 && origin == ZhiShiCountOrigin.ActualPalace && door == DoorFollowMode.RigidRing)
+                    if (mode == DayBoundaryMode.Midnight && origin == ZhiShiCountOrigin.RawPalace && door == DoorFollowMode.RigidRing)
                     {
                         continue;
                     }
@@ -86,7 +86,7 @@ public static class KimonRulesetComparisonBuilder
         foreach (var (profile, label, isStandard) in EnumerateProfiles())
         {
             var request = new KimonReadingRequest(
-                "流派比較", null, moment, kind, profile, HoiPurpose.PosAction, null, null);
+                "流派比較", null, moment, kind, profile, HoiPurpose.General, null, null);
             var doc = composer.Compose(request);
             var best = purposes.Select(p => doc.HoiNav.First(n => n.Purpose == p)).Select(n => $"{n.BestDirectionName}（{n.BestScore}点）").ToList();
 

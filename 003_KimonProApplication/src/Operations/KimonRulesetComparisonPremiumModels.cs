@@ -2,7 +2,6 @@
  * Defines the exporter that turns a ruleset comparison PDF request into a result, and keeps beside
  * it the refusal notices for eight further premium-only business features.
  */
-using KimonPro.Application.Analysis;
 using KimonPro.Rulesets;
 
 namespace KimonPro.Application.Operations;

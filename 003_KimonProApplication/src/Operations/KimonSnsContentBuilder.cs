@@ -1,5 +1,5 @@
 /*
- * Turns noon day charts (BanKind.Sho) into Japanese text for social-media cards. The three
+ * Turns noon day charts (BanKind.Hi) into Japanese text for social-media cards. The three
  * direction builders share one pattern: calculate the chart for noon of the date, score it, and
  * take the top-scoring direction. The formation builder instead composes a full reading and lists
  * its formations. Each returns an SnsCardContent, and FirstSentence trims long meanings to their
@@ -27,12 +27,12 @@ public static class KimonSnsContentBuilder
 {
     /// <summary>
     /// Builds one row per purpose in KimonDirectionWheel.Purposes. The headline and subheadline are
-    /// filled only when HoiPurpose.Overall is among those purposes; otherwise they stay empty
+    /// filled only when HoiPurpose.General is among those purposes; otherwise they stay empty
     /// strings.
     /// </summary>
     public static SnsCardContent BuildTodayHoi(DateOnly date, KimonProfile profile, IKimonChartCalculator calculator, IHoiScorer scorer)
     {
-        KimonChart chart = calculator.Calculate(date.ToDateTime(new TimeOnly(12, 0)), BanKind.Sho, profile);
+        KimonChart chart = calculator.Calculate(date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile);
         var rows = new List<(string Label, string Value)>();
         string headline = "", sub = "";
         foreach (HoiPurpose p in KimonDirectionWheel.Purposes)
@@ -41,7 +41,7 @@ public static class KimonSnsContentBuilder
             // (int)Palace is smaller. First throws if the scorer returns no directions.
             HoiDirectionScore best = scorer.Score(chart, p).Directions.OrderByDescending(d => d.Score).ThenBy(d => (int)d.Palace).First();
             rows.Add((KimonTextKeys.Label(p), $"{KimonTextKeys.DirectionName(best.Palace)}（{best.Score}点）"));
-            if (p == HoiPurpose.Overall) { headline = KimonTextKeys.DirectionName(best.Palace); sub = $"総合の最良方位　{best.Score}点"; }
+            if (p == HoiPurpose.General) { headline = KimonTextKeys.DirectionName(best.Palace); sub = $"総合の最良方位　{best.Score}点"; }
         }
         return new SnsCardContent(
             $"{date:yyyy年M月d日}の吉方位", headline, sub, rows,
@@ -59,8 +59,8 @@ public static class KimonSnsContentBuilder
         for (int i = 0; i < 7; i++)
         {
             DateOnly d = weekStart.AddDays(i);
-            KimonChart chart = calculator.Calculate(d.ToDateTime(new TimeOnly(12, 0)), BanKind.Sho, profile);
-            HoiDirectionScore best = scorer.Score(chart, HoiPurpose.Overall).Directions.OrderByDescending(x => x.Score).ThenBy(x => (int)x.Palace).First();
+            KimonChart chart = calculator.Calculate(d.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile);
+            HoiDirectionScore best = scorer.Score(chart, HoiPurpose.General).Directions.OrderByDescending(x => x.Score).ThenBy(x => (int)x.Palace).First();
             rows.Add(($"{d:M/d}（{KimonToolLabels.Weekday(d)}）", $"{KimonTextKeys.DirectionName(best.Palace)}（{best.Score}点）"));
         }
         return new SnsCardContent("今週の吉方位", $"{weekStart:M/d}〜{weekStart.AddDays(6):M/d}", "総合の最良方位", rows,
@@ -69,8 +69,8 @@ public static class KimonSnsContentBuilder
 
     public static SnsCardContent BuildTodayDoor(DateOnly date, KimonProfile profile, IKimonChartCalculator calculator, IHoiScorer scorer, KimonTextRepository text)
     {
-        KimonChart chart = calculator.Calculate(date.ToDateTime(new TimeOnly(12, 0)), BanKind.Sho, profile);
-        HoiDirectionScore best = scorer.Score(chart, HoiPurpose.Overall).Directions.OrderByDescending(d => d.Score).ThenBy(d => (int)d.Palace).First();
+        KimonChart chart = calculator.Calculate(date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile);
+        HoiDirectionScore best = scorer.Score(chart, HoiPurpose.General).Directions.OrderByDescending(d => d.Score).ThenBy(d => (int)d.Palace).First();
         // The card shows the door sitting in the palace of today's best Overall direction.
         Door door = chart.Doors[best.Palace];
         // entry may be null. In that case the name falls back to door.ToString(), other fields
@@ -89,7 +89,7 @@ public static class KimonSnsContentBuilder
 
     public static SnsCardContent BuildTodayKakkyoku(DateOnly date, KimonProfile profile, KimonReadingComposer composer)
     {
-        KimonReadingDocument read = composer.Compose(new KimonReadingRequest("SNS", null, date.ToDateTime(new TimeOnly(12, 0)), BanKind.Sho, profile));
+        KimonReadingDocument read = composer.Compose(new KimonReadingRequest("SNS", null, date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile));
         // Global formations come before per-palace ones. Duplicates by Id keep their first
         // occurrence, so unique[0] is a global formation whenever one exists.
         var unique = read.GlobalKakkyoku.Concat(read.Palaces.SelectMany(p => p.Kakkyoku)).GroupBy(k => k.Id).Select(g => g.First()).ToList();

@@ -36,7 +36,7 @@ public static class KimonTakujitsuReportBuilder
         var dunJu = new Dictionary<DateOnly, string>();
         for (var d = from; d <= to; d = d.AddDays(1))
             dunJu[d] = KimonToolLabels.DunJu(
-                calculator.Calculate(d.ToDateTime(new TimeOnly(12, 0)), BanKind.Ten, profile));
+                calculator.Calculate(d.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile));
 
         var scans = new List<IReadOnlyList<TakujitsuCandidate>>();
         var blocks = new List<KimonTakujitsuPurposeBlock>();

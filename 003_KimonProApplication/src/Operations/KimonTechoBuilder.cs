@@ -51,9 +51,9 @@ public static class KimonTechoBuilder
         var data = new List<DayData>();
         for (DateOnly d = first; d <= last; d = d.AddDays(1))
         {
-            // Each day is charted once, at noon with BanKind.Yin; every purpose then reuses that
+            // Each day is charted once, at noon with BanKind.Hi; every purpose then reuses that
             // chart.
-            KimonChart chart = calculator.Calculate(d.ToDateTime(new TimeOnly(12, 0)), BanKind.Yin, profile);
+            KimonChart chart = calculator.Calculate(d.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile);
             var totals = new int[purposes.Count];
             var byDirection = new Dictionary<Palace, int>[purposes.Count];
             for (int i = 0; i < purposes.Count; i++)

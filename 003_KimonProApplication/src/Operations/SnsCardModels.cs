@@ -2,7 +2,6 @@
  * Lists the template, size and colour choices for SNS cards; templates start at one, so default
  * zero names no template.
  */
-using KimonPro.Application.Analysis;
 
 namespace KimonPro.Application.Operations;
 

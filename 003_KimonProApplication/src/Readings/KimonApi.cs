@@ -50,13 +50,13 @@ internal static class KimonTextKeys
     /// </summary>
     public static string ToTextId(this Star star) => star switch
     {
-        Star.Tempou => "tempou",
+        Star.Tenpo => "tempou",
         Star.Tenzei => "tenzei",
-        Star.Tenchu => "tenchu",
-        Star.Tenho => "tenho",
+        Star.Tensho => "tenchu",
+        Star.Tenpu => "tenho",
         Star.Tenkin => "tenkin",
         Star.Tenshin => "tenshin",
-        Star.Tenchu2 => "tenchu2",
+        Star.Tenchu => "tenchu2",
         Star.Tennin => "tennin",
         Star.Tenei => "tenei",
         _ => throw new ArgumentOutOfRangeException(nameof(star)),
@@ -84,9 +84,9 @@ internal static class KimonTextKeys
     /// </summary>
     public static string ToTextId(this Deity deity) => deity switch
     {
-        Deity.Chokufu => "chokufu",
-        Deity.Tousha => "tousha",
-        Deity.Taiin => "taiin",
+        Deity.Chifu => "chokufu",
+        Deity.Tota => "tousha",
+        Deity.Taion => "taiin",
         Deity.Rikugo => "rikugo",
         Deity.Byakko => "byakko",
         Deity.Genbu => "genbu",
@@ -132,15 +132,15 @@ internal static class KimonTextKeys
     private static readonly IReadOnlyDictionary<Palace, string> PalaceKanjiNames =
         new Dictionary<Palace, string>
         {
-            [Palace.Kan] = "坎一宮",
-            [Palace.Kon] = "坤二宮",
-            [Palace.Shin] = "震三宮",
-            [Palace.Son] = "巽四宮",
-            [Palace.Chu] = "中五宮",
-            [Palace.Ken] = "乾六宮",
-            [Palace.Da] = "兌七宮",
-            [Palace.Gon] = "艮八宮",
-            [Palace.Ri] = "離九宮",
+            [Palace.Kan1] = "坎一宮",
+            [Palace.Kon2] = "坤二宮",
+            [Palace.Shin3] = "震三宮",
+            [Palace.Son4] = "巽四宮",
+            [Palace.Chu5] = "中五宮",
+            [Palace.Ken6] = "乾六宮",
+            [Palace.Da7] = "兌七宮",
+            [Palace.Gon8] = "艮八宮",
+            [Palace.Ri9] = "離九宮",
         };
 
     /// <summary>
@@ -150,15 +150,15 @@ internal static class KimonTextKeys
     private static readonly IReadOnlyDictionary<Palace, string> PalaceDirectionNames =
         new Dictionary<Palace, string>
         {
-            [Palace.Kan] = "北",
-            [Palace.Kon] = "南西",
-            [Palace.Shin] = "東",
-            [Palace.Son] = "南東",
-            [Palace.Chu] = "中央",
-            [Palace.Ken] = "北西",
-            [Palace.Da] = "西",
-            [Palace.Gon] = "北東",
-            [Palace.Ri] = "南",
+            [Palace.Kan1] = "北",
+            [Palace.Kon2] = "南西",
+            [Palace.Shin3] = "東",
+            [Palace.Son4] = "南東",
+            [Palace.Chu5] = "中央",
+            [Palace.Ken6] = "北西",
+            [Palace.Da7] = "西",
+            [Palace.Gon8] = "北東",
+            [Palace.Ri9] = "南",
         };
 
     /// <summary>

@@ -94,7 +94,7 @@ public static class KimonDeepReading
             AddItem(stars, KyuseiPalaceLibrary.Find(PremiumLibraryKeys.StarKey(s.Star), PremiumLibraryKeys.PalaceKey(palace)), where);
             // 寄宮では中宮の五黄も重ねて読む
             if (palace == doc.Chart.ChinYadorePalace)
-                AddItem(stars, KyuseiPalaceLibrary.Find(PremiumLibraryKeys.StarKey(Star.WuHuang),
+                AddItem(stars, KyuseiPalaceLibrary.Find(PremiumLibraryKeys.StarKey(Star.Tenkin),
                     PremiumLibraryKeys.PalaceKey(palace)), where + "・寄宮");
 
             AddItem(deities, HasshinPurposeLibrary.Find(PremiumLibraryKeys.DeityKey(s.Deity), purposeKey), where);
@@ -202,7 +202,7 @@ public static class KimonDeepReading
         // and is skipped if absent.
         AddDoorAt(doors, chart, Door.Kai, HoiPurpose.Love);
         AddDeityAt(deities, chart, Deity.Byakko, HoiPurpose.Love);
-        AddDeityAt(deities, chart, Deity.Rokushu, HoiPurpose.Conflict);
+        AddDeityAt(deities, chart, Deity.Rikugo, HoiPurpose.Negotiation);
 
         return Groups(doors, [], deities, [], [], [], []);
     }

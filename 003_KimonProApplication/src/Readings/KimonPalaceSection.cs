@@ -26,8 +26,8 @@ public sealed record KimonPalaceSection
     public required string HeavenStemKanji { get; init; } // 天盤干
     public required string EarthStemKanji { get; init; }  // 地盤干
 
-    public required string JikkanKokuoName { get; init; }      // 十干十二旺
-    public required string JikkanKokuoMeaning { get; init; }   // 表示用
+    public required string? JikkanKokuoName { get; init; }      // 十干十二旺
+    public required string? JikkanKokuoMeaning { get; init; }   // 表示用
 
     /// <summary>
     /// Each entry carries its own name and meaning, so the list can be shown without the catalog.

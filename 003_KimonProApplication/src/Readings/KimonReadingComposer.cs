@@ -32,7 +32,7 @@ public sealed class KimonReadingComposer
     /// one section, in this order.
     /// </summary>
     private static readonly IReadOnlyList<HoiPurpose> AllPurposes =
-        [HoiPurpose.Money, HoiPurpose.Health, HoiPurpose.Travel, HoiPurpose.Marriage, HoiPurpose.Work, HoiPurpose.Love];
+        [HoiPurpose.General, HoiPurpose.Wealth, HoiPurpose.Love, HoiPurpose.Negotiation, HoiPurpose.Health, HoiPurpose.Study, HoiPurpose.Travel];
 
     public KimonReadingComposer(
         IKimonChartCalculator chartCalculator,
@@ -105,15 +105,15 @@ public sealed class KimonReadingComposer
             Yuan = chart.Yuan,
             FuTouKanji = KanjiText.ToKanji(chart.FuTou),
             XunshuGiKanji = KanjiText.ToKanji(chart.XunshuGi),
-            ZhiFuText = $"{ZhiFuStarLabel(chart.ZhiFu.Star)}・{KimonTextKeys.KanjiName(chart.ZhiFu.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiFu.Palace)}）",
-            ZhiShiText = $"{DoorDisplayName(chart.ZhiShi.Door)}・{KimonTextKeys.KanjiName(chart.ZhiShi.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiShi.Palace)}）",
+            ZhiFuText = $"{ZhiFuStarLabel(chart.ZhiFu.Hoshi)}・{KimonTextKeys.KanjiName(chart.ZhiFu.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiFu.Palace)}）",
+            ZhiShiText = $"{DoorDisplayName(chart.ZhiShi.Mon)}・{KimonTextKeys.KanjiName(chart.ZhiShi.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiShi.Palace)}）",
             SpecialFlagTexts = flags,
         };
     }
 
     /// <summary>値符が天禽のときは寄宮の伝統形として固定の表記を返す。</summary>
     private string ZhiFuStarLabel(Star star) =>
-        star == Star.天禽 ? "天禽(禽芮)" : StarDisplayName(star);
+        star == Star.Tenkin ? "天禽(禽芮)" : StarDisplayName(star);
 
     /// <summary>
     /// Builds one section per palace that has a door, so every such palace must also have a star, a
@@ -295,26 +295,26 @@ public sealed class KimonReadingComposer
             {
                 // When no palace holds 生門, the value-door palace stands in. BuildThemeLead uses
                 // the same fallback, so the lead names the palace that was actually scored.
-                var palace = FindPalaceOfDoor(chart, Door.生門) ?? chart.ZhiShi.Palace;
+                var palace = FindPalaceOfDoor(chart, Door.Sei) ?? chart.ZhiShi.Palace;
                 return PalaceScore(chart, readingByPalace, palace) * 2.5;
             }
             case KimonThemeIds.Love:
             {
                 // Falls back to the value-star palace when 六合 is not on the chart.
-                var palace = FindPalaceOfDeity(chart, Deity.六合) ?? chart.ZhiFu.Palace;
+                var palace = FindPalaceOfDeity(chart, Deity.Rikugo) ?? chart.ZhiFu.Palace;
                 return PalaceScore(chart, readingByPalace, palace) * 2.5;
             }
             case KimonThemeIds.Health:
             {
-                if (FindPalaceOfStar(chart, Star.天芮) is not { } sickPalace) return 0;
+                if (FindPalaceOfStar(chart, Star.Tenzei) is not { } sickPalace) return 0;
                 return PalaceScore(chart, readingByPalace, sickPalace) * 3.0;
             }
             case KimonThemeIds.Relationship:
             {
                 // Averages whichever of the two deity palaces exist: scores 2 and -1 give 0.5 ×
                 // 2.5 = 1.25. With neither present the anchor is 0.
-                var palaceLiu = FindPalaceOfDeity(chart, Deity.六合);
-                var palaceYin = FindPalaceOfDeity(chart, Deity.太陰);
+                var palaceLiu = FindPalaceOfDeity(chart, Deity.Rikugo);
+                var palaceYin = FindPalaceOfDeity(chart, Deity.Taion);
                 var scores = new List<double>();
                 if (palaceLiu is { } p1) scores.Add(PalaceScore(chart, readingByPalace, p1));
                 if (palaceYin is { } p2) scores.Add(PalaceScore(chart, readingByPalace, p2));
@@ -346,27 +346,27 @@ public sealed class KimonReadingComposer
         {
             case KimonThemeIds.Money:
             {
-                var palace = FindPalaceOfDoor(chart, Door.生門) ?? chart.ZhiShi.Palace;
+                var palace = FindPalaceOfDoor(chart, Door.Sei) ?? chart.ZhiShi.Palace;
                 return $"金運の要となる生門は{KimonTextKeys.KanjiName(palace)}（{KimonTextKeys.DirectionName(palace)}）に位置しています。{FlagNoteShort(readingByPalace[palace])}";
             }
             case KimonThemeIds.Health:
             {
                 // Health and Love return a fixed sentence when their element is absent, rather
                 // than falling back to another palace as the Love score does.
-                if (FindPalaceOfStar(chart, Star.天芮) is not { } palace)
+                if (FindPalaceOfStar(chart, Star.Tenzei) is not { } palace)
                     return "天芮星の位置を特定できませんでした。";
                 return $"病占で重視される天芮星は{KimonTextKeys.KanjiName(palace)}（{KimonTextKeys.DirectionName(palace)}）にあります。{FlagNoteShort(readingByPalace[palace])}";
             }
             case KimonThemeIds.Love:
             {
-                if (FindPalaceOfDeity(chart, Deity.六合) is not { } palace)
+                if (FindPalaceOfDeity(chart, Deity.Rikugo) is not { } palace)
                     return "六合の位置を特定できませんでした。";
                 return $"縁を結ぶ六合は{KimonTextKeys.KanjiName(palace)}（{KimonTextKeys.DirectionName(palace)}）に位置しています。{FlagNoteShort(readingByPalace[palace])}";
             }
             case KimonThemeIds.Relationship:
             {
-                var liu = FindPalaceOfDeity(chart, Deity.六合);
-                var yin = FindPalaceOfDeity(chart, Deity.太陰);
+                var liu = FindPalaceOfDeity(chart, Deity.Rikugo);
+                var yin = FindPalaceOfDeity(chart, Deity.Taion);
                 var parts = new List<string>();
                 if (liu is { } pl) parts.Add($"六合は{KimonTextKeys.KanjiName(pl)}（{KimonTextKeys.DirectionName(pl)}）");
                 if (yin is { } py) parts.Add($"太陰は{KimonTextKeys.KanjiName(py)}（{KimonTextKeys.DirectionName(py)}）");
@@ -375,7 +375,7 @@ public sealed class KimonReadingComposer
             case KimonThemeIds.Work:
             {
                 var palace = chart.ZhiShi.Palace;
-                return $"今の動きを示す値使（{DoorDisplayName(chart.ZhiShi.Door)}）は{KimonTextKeys.KanjiName(palace)}（{KimonTextKeys.DirectionName(palace)}）に落ちています。{FlagNoteShort(readingByPalace[palace])}";
+                return $"今の動きを示す値使（{DoorDisplayName(chart.ZhiShi.Mon)}）は{KimonTextKeys.KanjiName(palace)}（{KimonTextKeys.DirectionName(palace)}）に落ちています。{FlagNoteShort(readingByPalace[palace])}";
             }
             case KimonThemeIds.Travel:
             {
@@ -383,8 +383,8 @@ public sealed class KimonReadingComposer
                 return $"移動の起点となる値使は{KimonTextKeys.KanjiName(palace)}（{KimonTextKeys.DirectionName(palace)}）にあります。{FlagNoteShort(readingByPalace[palace])}";
             }
             default:
-                return $"値符（{ZhiFuStarLabel(chart.ZhiFu.Star)}）は{KimonTextKeys.KanjiName(chart.ZhiFu.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiFu.Palace)}）、" +
-                       $"値使（{DoorDisplayName(chart.ZhiShi.Door)}）は{KimonTextKeys.KanjiName(chart.ZhiShi.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiShi.Palace)}）に位置し、この盤全体の基調を示しています。";
+                return $"値符（{ZhiFuStarLabel(chart.ZhiFu.Hoshi)}）は{KimonTextKeys.KanjiName(chart.ZhiFu.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiFu.Palace)}）、" +
+                       $"値使（{DoorDisplayName(chart.ZhiShi.Mon)}）は{KimonTextKeys.KanjiName(chart.ZhiShi.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiShi.Palace)}）に位置し、この盤全体の基調を示しています。";
         }
     }
 
@@ -554,11 +554,11 @@ public sealed class KimonReadingComposer
         // Produces line-oriented plain text with one line per chart fact and one per palace. It
         // builds its own palace lookup, so it works for any chart and analysis pair passed in.
         var sb = new System.Text.StringBuilder();
-        // Any kind other than JiBan is labelled 日盤, and any Yuan other than Joyuan or Chuyuan is
+        // Any kind other than Toki is labelled 日盤, and any Yuan other than Upper or Middle is
         // labelled 下元.
-        var kindLabel = chart.Kind == BanKind.JiBan ? "時盤" : "日盤";
+        var kindLabel = chart.Kind == BanKind.Toki ? "時盤" : "日盤";
         var dunLabel = chart.Dun == Dun.Yang ? "陽遁" : "陰遁";
-        var yuanLabel = chart.Yuan switch { Yuan.Joyuan => "上元", Yuan.Chuyuan => "中元", _ => "下元" };
+        var yuanLabel = chart.Yuan switch { Yuan.Upper => "上元", Yuan.Middle => "中元", _ => "下元" };
 
         sb.AppendLine($"【奇門遁甲盤面サマリー】盤種={kindLabel}／日時={chart.Moment:yyyy-MM-dd HH:mm}（JST）");
         sb.AppendLine($"四柱: 年柱={KanjiText.ToKanji(chart.Pillars.Year)}／月柱={KanjiText.ToKanji(chart.Pillars.Month)}／" +
@@ -567,8 +567,8 @@ public sealed class KimonReadingComposer
                       $"次節気={chart.SolarTerm.NextTermName} {chart.SolarTerm.NextOnsetJst:yyyy-MM-dd HH:mm}）");
         sb.AppendLine($"局数: {dunLabel}{chart.JuNumber}局・{yuanLabel}");
         sb.AppendLine($"符頭={KanjiText.ToKanji(chart.FuTou)}／旬首の儀={KanjiText.ToKanji(chart.XunshuGi)}");
-        sb.AppendLine($"値符={ZhiFuStarLabel(chart.ZhiFu.Star)}・{KimonTextKeys.KanjiName(chart.ZhiFu.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiFu.Palace)}）");
-        sb.AppendLine($"値使={DoorDisplayName(chart.ZhiShi.Door)}・{KimonTextKeys.KanjiName(chart.ZhiShi.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiShi.Palace)}）");
+        sb.AppendLine($"値符={ZhiFuStarLabel(chart.ZhiFu.Hoshi)}・{KimonTextKeys.KanjiName(chart.ZhiFu.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiFu.Palace)}）");
+        sb.AppendLine($"値使={DoorDisplayName(chart.ZhiShi.Mon)}・{KimonTextKeys.KanjiName(chart.ZhiShi.Palace)}（{KimonTextKeys.DirectionName(chart.ZhiShi.Palace)}）");
         sb.AppendLine($"天禽の寄宮（天芮と同宮）={KimonTextKeys.KanjiName(chart.ChinYadorePalace)}（{KimonTextKeys.DirectionName(chart.ChinYadorePalace)}）");
         sb.AppendLine($"旬空（空亡）={string.Join("・", chart.KongWang.Select(KanjiText.ToKanji))}／駅馬={KanjiText.ToKanji(chart.MaStar)}");
         sb.AppendLine($"特記フラグ: 全局伏吟(六甲時)={(chart.IsFukugin ? "あり" : "なし")}／" +
@@ -596,7 +596,7 @@ public sealed class KimonReadingComposer
             var earthStem = KanjiText.ToKanji(chart.DiPan[palace]);
             // 中宮 gets only its earth stem and skips the lookups below, which would otherwise need
             // star, door, deity and reading entries for it.
-            if (palace == Palace.中宮)
+            if (palace == Palace.Chu5)
             {
                 sb.AppendLine($"- {KimonTextKeys.KanjiName(palace)}（中央）: 地盤={earthStem}（中宮のため天盤・星・門・神は無し）");
                 continue;

@@ -159,10 +159,10 @@ internal static class PremiumOfficeCli {
         DateTime when = ParseMoment(momentDate, momentTime, DateTime.Now);
         string kind = (kindText ?? "").Trim();
         // Only the exact trimmed values "日盤", "hi" or "day" select BanKind.Hi. The comparison is
-        // case-sensitive, so "Day", an empty option or null falls to BanKind.Yo.
+        // case-sensitive, so "Day", an empty option or null falls to BanKind.Toki.
         BanKind ban = kind == "日盤" || kind == "hi" || kind == "day"
             ? BanKind.Hi
-            : BanKind.Yo;
+            : BanKind.Toki;
         KimonRulesetComparisonContent content = KimonRulesetComparisonBuilder.Build(
             when, ban, provider.GetRequiredService<KimonReadingComposer>());
 
@@ -229,11 +229,11 @@ internal static class PremiumOfficeCli {
         // date always produce the same chart.
         DateTime when = ParseMoment(momentDate, momentTime, SampleMoment);
 
-        // The reading is always composed on BanKind.Yo with the standard preset. The narrative
+        // The reading is always composed on BanKind.Toki with the standard preset. The narrative
         // built from it then goes, with the category id and target length, to
         // MailDraftBuilder.Build.
         KimonReadingDocument document = provider.GetRequiredService<KimonReadingComposer>().Compose(new KimonReadingRequest(
-            displayName, TargetDateOverride: when, Kind: BanKind.Yo, Profile: KimonProfilePresets.Standard));
+            displayName, TargetDateOverride: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
         string narrative = ShellViewModel.BuildReadingNarrative(document);
         MailDraftBuilder.MailDraftResult built = MailDraftBuilder.Build(narrative, category.Id, chars);
 
@@ -274,7 +274,7 @@ internal static class PremiumOfficeCli {
         // Blank names get a placeholder title. The composed reading feeds the steps and the quiz,
         // while the FAQ comes from the text repository alone with the argument 14.
         KimonReadingDocument readingDoc = provider.GetRequiredService<KimonReadingComposer>().Compose(
-            new KimonReadingRequest(displayName, TargetDateOverride: when, Kind: BanKind.Yo, Profile: KimonProfilePresets.Standard));
+            new KimonReadingRequest(displayName, TargetDateOverride: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
         KimonTextRepository text = provider.GetRequiredService<KimonTextRepository>();
 
         IReadOnlyList<LecturerKitStepDto> steps = KimonLecturerKitContentBuilder.BuildSteps(readingDoc, lvl, text);
@@ -543,7 +543,7 @@ internal static class PremiumOfficeCli {
         DateTime when = ParseMoment(momentDate, momentTime, SampleMoment);
 
         KimonReadingDocument document = provider.GetRequiredService<KimonReadingComposer>().Compose(new KimonReadingRequest(
-            displayName, TargetDateOverride: when, Kind: BanKind.Yo, Profile: KimonProfilePresets.Standard));
+            displayName, TargetDateOverride: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
         string narrative = ShellViewModel.BuildReadingNarrative(document);
         string summary = KimonTextReportSummary.Build(document);
         PractitionerProfile profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
@@ -677,8 +677,8 @@ internal static class PremiumOfficeCli {
                                 // The current reading uses the batch timestamp. The previous
                                 // reading is recomposed at the last session time, or is null for
                                 // KimonDiffBuilder when there was none.
-                                KimonReadingDocument thisReading = composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, now, BanKind.Yo, KimonProfilePresets.Standard));
-                                KimonReadingDocument? lastReading = lastAtThat is { } at ? composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, at, BanKind.Yo, KimonProfilePresets.Standard)) : null;
+                                KimonReadingDocument thisReading = composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, now, BanKind.Toki, KimonProfilePresets.Standard));
+                                KimonReadingDocument? lastReading = lastAtThat is { } at ? composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, at, BanKind.Toki, KimonProfilePresets.Standard)) : null;
                                 KimonDiffPdfResult result = diffExporter.Export(new KimonDiffPdfRequest(
                                     KimonDiffBuilder.Build(target.DisplayName, lastReading, thisReading), folder, printProfile, false, DesignThemeId));
                                 generated.Add(new { target.CustomerId, target.DisplayName, Kind = "diff", result.OutputPath, result.PageCount });

@@ -56,7 +56,7 @@ internal static class VerificationCli
         // general purpose, so these results do not depend on anything typed into the shell.
         foreach (var g in GoldenCases)
         {
-            var req = new KimonReadingRequest("ゴールデン検証", null, g.At, KimonPro.Core.Domain.BanKind.Moment, profile, HoiPurpose.General);
+            var req = new KimonReadingRequest("ゴールデン検証", null, g.At, KimonPro.Core.Domain.BanKind.Toki, profile, HoiPurpose.General);
             var d = composer.Compose(req);
             var ch = d.Chart;
             // Palaces are ordered by the integer value of their enum so the JSON order stays
@@ -71,7 +71,7 @@ internal static class VerificationCli
                 d.Overview.FuTouKanji, d.Overview.XunshuGiKanji,
                 d.Overview.ZhiFuText, d.Overview.ZhiShiText,
                 SpecialFlags = d.Overview.SpecialFlagTexts,
-                CenterPalaceStem = ch.DiPan[KimonPro.Core.Domain.Palace.Center].ToString(),
+                CenterPalaceStem = ch.DiPan[KimonPro.Core.Domain.Palace.Chu5].ToString(),
                 Palaces = d.Palaces.OrderBy(p => (int)p.Palace).Select(p => new
                 {
                     Palace = p.PalaceNameKanji, p.DirectionName, p.StarName, p.DoorName,
@@ -267,7 +267,7 @@ internal static class VerificationCli
         shell.IntakeDisplayName = "サンプル 太郎";
         shell.IntakeMomentDateText = "2026/08/31";
         shell.IntakeMomentTimeText = "18:37";
-        shell.SelectedBanKindLabel = "時盤";           // BanKind.Moment
+        shell.SelectedBanKindLabel = "時盤";           // BanKind.Toki
         shell.SelectedPurposeLabel = "総合";           // HoiPurpose.General
     }
 
@@ -391,30 +391,30 @@ internal static class VerificationCli
                                        // 見た目を確認できるよう未登録のまま
         shell.SelectedScreen = key switch
         {
-            "diagnostics" or "first-run" => AppScreen.Diagnostics,
-            "activation" or "manual-activation" => AppScreen.Activation,
+            "diagnostics" or "first-run" => AppScreen.FirstRunDiagnostics,
+            "activation" or "manual-activation" => AppScreen.ManualActivation,
             "dashboard" => AppScreen.Dashboard,
-            "customers" or "customer" => AppScreen.Customers,
-            "intake" => AppScreen.Intake,
-            "workbench" or "banmen" or "chart" => AppScreen.Chart,
-            "details" or "palaces" => AppScreen.Palaces,
-            "cycles" or "fortune" => AppScreen.Cycles,
-            "comparison" or "ruleset" => AppScreen.Comparison,
+            "customers" or "customer" => AppScreen.CustomerManagement,
+            "intake" => AppScreen.IntakeExecution,
+            "workbench" or "banmen" or "chart" => AppScreen.ChartWorkbench,
+            "details" or "palaces" => AppScreen.ChartDetails,
+            "cycles" or "fortune" => AppScreen.FortuneCycles,
+            "comparison" or "ruleset" => AppScreen.RuleSetComparison,
             "compatibility" => AppScreen.Compatibility,
-            "editor" or "reading-editor" => AppScreen.ReadingEditor,
-            "pdf" => AppScreen.Pdf,
+            "editor" or "reading-editor" => AppScreen.ReadingTextEditor,
+            "pdf" => AppScreen.PdfReport,
             "ruleset-settings" => AppScreen.RuleSetSettings,
-            "master-data" or "master" => AppScreen.MasterData,
-            "takujitsu" or "practice" or "hoi" => AppScreen.Takujitsu,
-            "assistant" or "ai" or "ai-assistant" or "chat" => AppScreen.Assistant,
+            "master-data" or "master" => AppScreen.MasterDataManagement,
+            "takujitsu" or "practice" or "hoi" => AppScreen.Practice,
+            "assistant" or "ai" or "ai-assistant" or "chat" => AppScreen.AiAssistant,
             "social-post" or "social" => AppScreen.SocialPost,
             "settings" => AppScreen.Settings,
             "studio" or "report-studio" => AppScreen.ReportStudio,
-            "bunko" or "library" or "reading-library" => AppScreen.ReadingLibrary,
+            "bunko" or "library" or "reading-library" => AppScreen.LibraryViewer,
             "cockpit" or "live-cockpit" or "live" => AppScreen.LiveCockpit,
             "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailReadingPack,
             "presentation-mode" or "present" or "presentation" => AppScreen.PresentationMode,
-            _ => AppScreen.Chart
+            _ => AppScreen.ChartWorkbench
         };
     }
 }

@@ -36,7 +36,6 @@ namespace QuestPDF.Fluent
         internal readonly PageSpec Spec = new();
 
         public void Size(PageSize size) => (Spec.Width, Spec.Height) = (size.Width, size.Height);
-        public void Margin(float value) => (Spec.Left, Spec.Top, Spec.Right, Spec.Bottom) = (value, value, value, value);
         public void MarginHorizontal(float value) => (Spec.Left, Spec.Right) = (value, value);
         public void MarginVertical(float value) => (Spec.Top, Spec.Bottom) = (value, value);
         public void PageColor(string color) => Spec.Color = color;
@@ -47,7 +46,6 @@ namespace QuestPDF.Fluent
         public IContainer Content() => Spec.Content = new Slot();
         public IContainer Footer() => Spec.Footer = new Slot();
         public IContainer Foreground() => Spec.Foreground = new Slot();
-        public IContainer Background() => Spec.Background = new Slot();
     }
 
     public static class GenerateExtensions
@@ -164,7 +162,6 @@ namespace QuestPDF.Fluent
 
         public TextBlockDescriptor FontSize(float value) => Set(s => s with { Size = value });
         public TextBlockDescriptor FontColor(string color) => Set(s => s with { Color = color });
-        public TextBlockDescriptor FontFamily(string family) => Set(s => s with { Family = family });
         public TextBlockDescriptor LineHeight(float? factor) => Set(s => s with { Height = factor });
         public TextBlockDescriptor SemiBold() => Set(s => s with { Weight = 600 });
         public TextBlockDescriptor Bold() => Set(s => s with { Weight = 700 });
@@ -184,8 +181,6 @@ namespace QuestPDF.Fluent
         public static TextStyle FontSize(this TextStyle style, float value) => style with { Size = value };
         public static TextStyle FontColor(this TextStyle style, string color) => style with { Color = color };
         public static TextStyle LineHeight(this TextStyle style, float? factor) => style with { Height = factor };
-        public static TextStyle SemiBold(this TextStyle style) => style with { Weight = 600 };
-        public static TextStyle Bold(this TextStyle style) => style with { Weight = 700 };
     }
 
     public static class LineExtensions
@@ -260,14 +255,12 @@ namespace QuestPDF.Fluent
         public static IContainer PaddingTop(this IContainer c, float value) => Put(c, new Padding(0, value, 0, 0));
         public static IContainer PaddingBottom(this IContainer c, float value) => Put(c, new Padding(0, 0, 0, value));
         public static IContainer PaddingLeft(this IContainer c, float value) => Put(c, new Padding(value, 0, 0, 0));
-        public static IContainer PaddingRight(this IContainer c, float value) => Put(c, new Padding(0, 0, value, 0));
         public static IContainer PaddingVertical(this IContainer c, float value) => Put(c, new Padding(0, value, 0, value));
         public static IContainer PaddingHorizontal(this IContainer c, float value) => Put(c, new Padding(value, 0, value, 0));
 
         public static IContainer Background(this IContainer c, string color) => Put(c, new Background(color));
 
         public static IContainer Border(this IContainer c, float value) => Put(c, new Border(value, value, value, value));
-        public static IContainer BorderTop(this IContainer c, float value) => Put(c, new Border(0, value, 0, 0));
         public static IContainer BorderBottom(this IContainer c, float value) => Put(c, new Border(0, 0, 0, value));
 
         /// <summary>Colours the border set just before; on any other container it adds nothing.</summary>
@@ -277,7 +270,6 @@ namespace QuestPDF.Fluent
             return c;
         }
 
-        public static IContainer AlignLeft(this IContainer c) => Put(c, new Alignment(0, null));
         public static IContainer AlignCenter(this IContainer c) => Put(c, new Alignment(0.5f, null));
         public static IContainer AlignRight(this IContainer c) => Put(c, new Alignment(1, null));
         public static IContainer AlignMiddle(this IContainer c) => Put(c, new Alignment(null, 0.5f));
@@ -285,7 +277,6 @@ namespace QuestPDF.Fluent
 
         public static IContainer Width(this IContainer c, float value) => Put(c, new Constrained { MinW = value, MaxW = value });
         public static IContainer Height(this IContainer c, float value) => Put(c, new Constrained { MinH = value, MaxH = value });
-        public static IContainer MinHeight(this IContainer c, float value) => Put(c, new Constrained { MinH = value });
 
         public static IContainer ShowEntire(this IContainer c) => Put(c, new ShowEntire());
 

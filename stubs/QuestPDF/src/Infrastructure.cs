@@ -19,15 +19,15 @@ namespace QuestPDF.Infrastructure
     /// <summary>A horizontal rule whose colour can still be set.</summary>
     public interface ILine { }
 
-    public enum ImageFormat { Jpeg, Png, Webp }
+    public enum ImageFormat { Png }
 
-    public enum ImageCompressionQuality { Best, VeryHigh, High, Medium, Low, VeryLow }
+    public enum ImageCompressionQuality { High }
 
     public sealed class ImageGenerationSettings
     {
         public ImageFormat ImageFormat { get; set; } = ImageFormat.Png;
         public ImageCompressionQuality ImageCompressionQuality { get; set; } = ImageCompressionQuality.High;
-        public int RasterDpi { get; set; } = 288;
+        public int RasterDpi { get; set; } = 72;
     }
 
     /// <summary>Text style; unset values are inherited from the enclosing default style.</summary>

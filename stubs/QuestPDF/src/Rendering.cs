@@ -81,7 +81,7 @@ internal sealed class PageSpec
     public float Left, Top, Right, Bottom;
     public string? Color;
     public TextStyle Style = TextStyle.Default;
-    public Slot? Header, Content, Footer, Foreground, Background;
+    public Slot? Header, Content, Footer, Foreground;
 }
 
 internal interface IPageSink
@@ -120,13 +120,7 @@ internal sealed class ImageSink(ImageGenerationSettings settings) : IPageSink
     public void EndPage()
     {
         using var image = _surface!.Snapshot();
-        var (format, quality) = (settings.ImageFormat, settings.ImageCompressionQuality switch
-        {
-            ImageCompressionQuality.Best => 100, ImageCompressionQuality.VeryHigh => 90, ImageCompressionQuality.High => 80,
-            ImageCompressionQuality.Medium => 60, ImageCompressionQuality.Low => 40, _ => 20
-        });
-        var encoded = format switch { ImageFormat.Jpeg => SKEncodedImageFormat.Jpeg, ImageFormat.Webp => SKEncodedImageFormat.Webp, _ => SKEncodedImageFormat.Png };
-        using var data = image.Encode(encoded, quality);
+        using var data = image.Encode(SKEncodedImageFormat.Png, 100);
         Images.Add(data.ToArray());
         _surface.Dispose();
     }
@@ -143,7 +137,7 @@ internal static class Renderer
         foreach (var page in pages)
         {
             var style = page.Style.Over(Root);
-            foreach (var slot in new[] { page.Header, page.Content, page.Footer, page.Foreground, page.Background }) slot?.Prepare(style);
+            foreach (var slot in new[] { page.Header, page.Content, page.Footer, page.Foreground }) slot?.Prepare(style);
             float w = page.Width - page.Left - page.Right, h = page.Height - page.Top - page.Bottom;
             for (var guard = 0; ; guard++)
             {
@@ -167,7 +161,6 @@ internal static class Renderer
                     using var paint = new SKPaint { Color = Element.ParseColor(page.Color) };
                     c.Canvas.DrawRect(0, 0, page.Width, page.Height, paint);
                 }
-                Place(c, page.Left, page.Top, () => page.Background?.Draw(c, w, h));
                 Place(c, page.Left, page.Top, () => page.Header?.Draw(c, w, header));
                 Place(c, page.Left, page.Top + header, () => content.Draw(c, w, body));
                 Place(c, page.Left, page.Top + h - footer, () => page.Footer?.Draw(c, w, footer));

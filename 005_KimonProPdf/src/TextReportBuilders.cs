@@ -57,7 +57,7 @@ internal static class RtfReportBuilder
     public static string Build(TextReportExportRequest request)
     {
         var sb = new StringBuilder();
-        sb.Append(@"{\rtf1\ansi\ansicpg932\deff0\uc1{\fonttbl{\f0\fnil\fcharset128 ").Append(Escape("游明朝")).Append(@";}}").Append("\r\n");
+        sb.Append(@"{\rtf1\ansi\ansicpg932\deff0\uc1{\fonttbl{\f0\fnil\fcharset128 ").Append("MS Mincho").Append(@";}}").Append("\r\n");
         sb.Append(@"\viewkind4\f0\fs21").Append("\r\n");
         foreach (var (text, heading) in TextReportParts.Lines(request))
         {

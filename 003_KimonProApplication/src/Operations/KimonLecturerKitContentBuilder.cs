@@ -32,7 +32,7 @@ public static class KimonLecturerKitContentBuilder
     {
         var c = doc.Chart;
         var o = doc.Overview;
-        // This requires some palace to hold the Chokufu deity; First throws when none does.
+        // This requires some palace to hold the Chifu deity; First throws when none does.
         var value = doc.Palaces.First(p => p.Deity == Deity.Chifu);
         var palaceList = string.Join("／", doc.Palaces
             .OrderBy(p => p.Palace)

@@ -97,7 +97,7 @@ public static class KimonPremiumChapters
                 continue;
             }
 
-            // Chinen has no entry of its own in the star map, so its position comes from
+            // Tenkin has no entry of its own in the star map, so its position comes from
             // ChinYadorePalace instead.
             var place = star == Star.Tenkin
                 ? PlaceLabel(chart.ChinYadorePalace) + "（天芮星と同宮で運行）"

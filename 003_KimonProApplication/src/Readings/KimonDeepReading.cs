@@ -198,7 +198,7 @@ public static class KimonDeepReading
         var deities = new List<KimonDeepReadingItem>();
 
         // Compatibility reads only three fixed combinations on the shared chart: the Kai door for
-        // love, Byakko for love and Rokushu for conflict. Each is placed at the palace it occupies
+        // love, Byakko for love and Rikugo for negotiation. Each is placed at the palace it occupies
         // and is skipped if absent.
         AddDoorAt(doors, chart, Door.Kai, HoiPurpose.Love);
         AddDeityAt(deities, chart, Deity.Byakko, HoiPurpose.Love);

@@ -233,17 +233,17 @@ internal static class PremiumOfficeCli {
         // built from it then goes, with the category id and target length, to
         // MailDraftBuilder.Build.
         KimonReadingDocument document = provider.GetRequiredService<KimonReadingComposer>().Compose(new KimonReadingRequest(
-            displayName, TargetDateOverride: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
+            displayName, CustomerId: null, MomentJst: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
         string narrative = ShellViewModel.BuildReadingNarrative(document);
         MailDraftBuilder.MailDraftResult built = MailDraftBuilder.Build(narrative, category.Id, chars);
 
         MailTemplateSet templates = provider.GetRequiredService<IMailTemplateStore>().Load();
         PractitionerProfile profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
-        // The PDF receives the built text rather than the raw narrative, with showHoiScore false
+        // The PDF receives the built text rather than the raw narrative, with IsTrial false
         // and no design theme in this request.
         MailReadingPdfResult result = provider.GetRequiredService<IMailReadingPdfExporter>().Export(new MailReadingPdfRequest(
             displayName, category.Label, chars, built.Text, Fill(templates.Greeting), Fill(templates.Closing), Fill(templates.Disclaimer),
-            dir, profile, showHoiScore: false));
+            dir, profile, IsTrial: false));
 
         // 作成した鑑定テキストはファイルにも残す。
         File.WriteAllText(Path.Combine(dir, "mail-draft.txt"), built.Text, new System.Text.UTF8Encoding(true));
@@ -274,7 +274,7 @@ internal static class PremiumOfficeCli {
         // Blank names get a placeholder title. The composed reading feeds the steps and the quiz,
         // while the FAQ comes from the text repository alone with the argument 14.
         KimonReadingDocument readingDoc = provider.GetRequiredService<KimonReadingComposer>().Compose(
-            new KimonReadingRequest(displayName, TargetDateOverride: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
+            new KimonReadingRequest(displayName, CustomerId: null, MomentJst: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
         KimonTextRepository text = provider.GetRequiredService<KimonTextRepository>();
 
         IReadOnlyList<LecturerKitStepDto> steps = KimonLecturerKitContentBuilder.BuildSteps(readingDoc, lvl, text);
@@ -283,7 +283,7 @@ internal static class PremiumOfficeCli {
 
         PractitionerProfile profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         LecturerKitPdfResult result = provider.GetRequiredService<ILecturerKitPdfExporter>().Export(new LecturerKitPdfRequest(
-            displayName, when, lvl, steps, faq, quiz, dir, profile, showHoiScore: false, DesignThemeId));
+            displayName, when, lvl, steps, faq, quiz, dir, profile, IsTrial: false, DesignThemeId));
         // The summary lists the titles of steps flagged IsMasked next to the counts, so masking
         // for the chosen level can be checked without opening the PDF.
         WriteJson(dir, "lecturer-kit-result.json", new {
@@ -352,7 +352,7 @@ internal static class PremiumOfficeCli {
 
         PractitionerProfile profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         FollowUpCenterPdfResult result = provider.GetRequiredService<IFollowUpCenterPdfExporter>().Export(new FollowUpCenterPdfRequest(
-            rangeFrom, rangeTo, months, customers.Count, letters, noDate, templates.Disclaimer, dir, profile, showHoiScore: false, DesignThemeId));
+            rangeFrom, rangeTo, months, customers.Count, letters, noDate, templates.Disclaimer, dir, profile, IsTrial: false, DesignThemeId));
         WriteJson(dir, "followup-result.json", new {
             Months = months, TotalCustomers = customers.Count, LetterCount = letters.Count,
             EventCount = letters.Sum(l => l.Events.Count), Errors = failures, Result = result
@@ -414,7 +414,7 @@ internal static class PremiumOfficeCli {
 
         PractitionerProfile profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         PrepSheetPdfResult result = provider.GetRequiredService<IPrepSheetPdfExporter>().Export(new PrepSheetPdfRequest(
-            target, inputs, dir, profile, showHoiScore: false, DesignThemeId));
+            target, inputs, dir, profile, IsTrial: false, DesignThemeId));
         // The date is written as yyyy-MM-dd; on a day without appointments the export still runs
         // with an empty list.
         WriteJson(dir, "prepsheet-result.json", new { Date = target.ToString("yyyy-MM-dd"), AppointmentCount = inputs.Count, Result = result });
@@ -543,9 +543,9 @@ internal static class PremiumOfficeCli {
         DateTime when = ParseMoment(momentDate, momentTime, SampleMoment);
 
         KimonReadingDocument document = provider.GetRequiredService<KimonReadingComposer>().Compose(new KimonReadingRequest(
-            displayName, TargetDateOverride: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
+            displayName, CustomerId: null, MomentJst: when, Kind: BanKind.Toki, Profile: KimonProfilePresets.Standard));
         string narrative = ShellViewModel.BuildReadingNarrative(document);
-        string summary = KimonTextReportSummary.Build(document);
+        IReadOnlyList<ReadingLineDto> summary = KimonTextReportSummary.Build(document);
         PractitionerProfile profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
 
         // The theme label is fixed, and the profile name comes from the standard preset. The

@@ -53,7 +53,7 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
 
     /// <summary>方位・択日の種別でテーマが「完全鑑定書」のとき、完全版として扱う。</summary>
     private static bool IsComplete(ReportExportRequest request) =>
-        request.Kind == ReportExportKind.Auxiliary && request.Theme == "完全鑑定書";
+        request.Kind == ReportExportKind.HoiTakujitsu && request.Theme == "完全鑑定書";
 
     /// <summary>構成プリセット＆カスタム章の保存先が注入されていれば保存済み設定を読む（なければ null＝既定構成）。</summary>
     private ReportLayoutSettings? LoadLayoutSettings() => _layoutStore?.Load();
@@ -179,14 +179,14 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
     }
 
     /// <summary>
-    /// Every kind without its own arm, Standard included, falls to the standard label. The complete
+    /// Every kind without its own arm, FullReading included, falls to the standard label. The complete
     /// edition's label is set in ExportAsync instead.
     /// </summary>
     private static string LabelOf(ReportExportKind kind) => kind switch
     {
-        ReportExportKind.Summary => "要約版鑑定書",
-        ReportExportKind.Compatibility => "相性鑑定書",
-        ReportExportKind.Auxiliary => "方位択日鑑定書",
+        ReportExportKind.GuardianSummary => "要約版鑑定書",
+        ReportExportKind.KimonCompatibility => "相性鑑定書",
+        ReportExportKind.HoiTakujitsu => "方位択日鑑定書",
         _ => "標準版鑑定書"
     };
 
@@ -198,15 +198,15 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
             .Replace("&", "_", StringComparison.Ordinal);
 
     /// <summary>
-    /// Arm order matters here. The guarded Auxiliary arm must come before the plain one, otherwise
+    /// Arm order matters here. The guarded HoiTakujitsu arm must come before the plain one, otherwise
     /// complete requests would build the ordinary direction/date edition.
     /// </summary>
     private static Document BuildDocument(ReportExportRequest request, PdfReportContext ctx, ReportLayoutSettings? layoutSettings) => request.Kind switch
     {
-        ReportExportKind.Summary => BuildSummary(request, ctx),
-        ReportExportKind.Compatibility => BuildCompatibility(request, ctx),
-        ReportExportKind.Auxiliary when IsComplete(request) => BuildComplete(request, ctx, layoutSettings),
-        ReportExportKind.Auxiliary => BuildAuxiliary(request, ctx),
+        ReportExportKind.GuardianSummary => BuildSummary(request, ctx),
+        ReportExportKind.KimonCompatibility => BuildCompatibility(request, ctx),
+        ReportExportKind.HoiTakujitsu when IsComplete(request) => BuildComplete(request, ctx, layoutSettings),
+        ReportExportKind.HoiTakujitsu => BuildAuxiliary(request, ctx),
         _ => BuildStandard(request, ctx, layoutSettings)
     };
 

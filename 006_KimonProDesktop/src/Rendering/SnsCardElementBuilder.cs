@@ -15,9 +15,9 @@ namespace KimonPro.Desktop.Rendering; public static class SnsCardElementBuilder{
 // stack. Fixing the stack width makes text wrap within the content area before the Viewbox scales
 // it.
 var contentWidth=width-pad*2;var stack=new StackPanel{Width=contentWidth,VerticalAlignment=VerticalAlignment.Center};
-// Only a weekly template with exactly seven rows and a title starting with the fixed prefix counts
-// as the seven-day layout, which gets a smaller headline.
-bool isWeeklySevenDays=template==SnsCardTemplateKind.WeeklyFortune&&content.Rows.Count==7&&content.Title.StartsWith("今週",StringComparison.Ordinal);
+// Only TodayHoi in its week form, with exactly seven rows and a title starting with the fixed
+// prefix, counts as the seven-day layout, which gets a smaller headline.
+bool isWeeklySevenDays=template==SnsCardTemplateKind.TodayHoi&&content.Rows.Count==7&&content.Title.StartsWith("今週",StringComparison.Ordinal);
 stack.Children.Add(Text(content.Title,width*0.044,muted,TextAlignment.Center,bold:true));
 // At width 1080 the headline size is 81 for the seven-day layout, 135 when it is longer than three
 // characters, and about 205 otherwise.
@@ -60,11 +60,11 @@ private static FrameworkElement BuildRows(SnsCardContent content,Brush fg,Brush 
     return grid;
 }
 /// <summary>
-/// ForestIvory uses the profile's accent colour as the background, while the other themes use fixed
+/// Ink uses the profile's accent colour as the background, while the other themes use fixed
 /// colours.
 /// </summary>
 private static(Brush bg,Brush fg,Brush muted,Brush accent)ThemeColors(SnsCardColorThemeKind theme,PractitionerProfile profile){
- return theme switch{SnsCardColorThemeKind.ForestIvory=>(Brush(profile.AccentColorHex,31,42,48),Brushes.White,Brush(185,194,202),Brush(227,201,138)),SnsCardColorThemeKind.DailyFortune=>(Brush(243,235,221),Brush(31,36,48),Brush(124,115,99),Brush(138,90,30)),_=>(Brushes.White,Brush(31,36,48),Brush(107,114,128),Brush(31,78,92))};}
+ return theme switch{SnsCardColorThemeKind.Ink=>(Brush(profile.Accent,31,42,48),Brushes.White,Brush(185,194,202),Brush(227,201,138)),SnsCardColorThemeKind.Kinari=>(Brush(243,235,221),Brush(31,36,48),Brush(124,115,99),Brush(138,90,30)),_=>(Brushes.White,Brush(31,36,48),Brush(107,114,128),Brush(31,78,92))};}
 private static SolidColorBrush Brush(byte r,byte g,byte b)=>new(Color.FromRgb(r,g,b));
 /// <summary>
 /// Any exception from parsing the hex text, or from casting a null result, falls back to the given
@@ -75,7 +75,7 @@ private static SolidColorBrush Brush(string hex,byte fr,byte fg,byte fb){try{ret
 /// The footer shows only the brand when the practitioner name is blank, otherwise the brand and
 /// name joined by a full-width space, at a fixed size of 28.
 /// </summary>
-private static FrameworkElement BuildFooter(PractitionerProfile profile,Brush fg,Brush muted,double pad){var stack=new StackPanel{Margin=new Thickness(pad,0,pad,pad)};stack.Children.Add(new Border{BorderBrush=muted,BorderThickness=new Thickness(0,1,0,0),Opacity=.4,Margin=new Thickness(0,0,0,10)});string line=string.IsNullOrWhiteSpace(profile.PractitionerName)?profile.Brand:profile.Brand+"　"+profile.PractitionerName;stack.Children.Add(Text(line,28,fg,TextAlignment.Center,bold:true));return stack;}
+private static FrameworkElement BuildFooter(PractitionerProfile profile,Brush fg,Brush muted,double pad){var stack=new StackPanel{Margin=new Thickness(pad,0,pad,pad)};stack.Children.Add(new Border{BorderBrush=muted,BorderThickness=new Thickness(0,1,0,0),Opacity=.4,Margin=new Thickness(0,0,0,10)});string line=string.IsNullOrWhiteSpace(profile.ProfessionalName)?profile.BusinessName:profile.BusinessName+"　"+profile.ProfessionalName;stack.Children.Add(Text(line,28,fg,TextAlignment.Center,bold:true));return stack;}
 /// <summary>
 /// Font size is floored at 10.
 /// </summary>

@@ -7,10 +7,10 @@ namespace KimonPro.Desktop.Rendering; public sealed class SnsCardImageExporter:I
  private const bool IsPremiumBuild=true;
  public SnsCardExportResult Export(SnsCardExportRequest request){Directory.CreateDirectory(request.OutputDirectory);var(width,height)=SizeOf(request.Size);var element=SnsCardElementBuilder.Build(request.Content,request.Template,request.ColorTheme,request.Profile,width,height);string file=SnsCardFileNaming.BuildFileName(request.Template,request.Date,request.Size,request.ColorTheme,request.WeekVariant);string output=Path.Combine(request.OutputDirectory,file);RenderElementToPng(element,output,width,height);return new SnsCardExportResult(output,width,height,new FileInfo(output).Length,"SNS素材を作成しました。");}
  /// <summary>
- /// Produces one file, marked as the week variant only for the weekly template.
+ /// Produces one file, marked as the week variant only for TodayHoi, the one template with week content.
  /// </summary>
- public IReadOnlyList<SnsCardExportResult> ExportWeek(SnsCardExportRequest request)=>new[]{Export(request with{WeekVariant=request.Template==SnsCardTemplateKind.WeeklyFortune})};
- private static(int Width,int Height)SizeOf(SnsCardSizeKind size)=>size==SnsCardSizeKind.Story?(1080,1920):(1080,1080);
+ public IReadOnlyList<SnsCardExportResult> ExportWeek(SnsCardExportRequest request)=>new[]{Export(request with{WeekVariant=request.Template==SnsCardTemplateKind.TodayHoi})};
+ private static(int Width,int Height)SizeOf(SnsCardSizeKind size)=>size==SnsCardSizeKind.Portrait?(1080,1920):(1080,1080);
 
  /// <summary>
  /// The element is never placed in a window, so it must be measured and arranged by hand, or it

@@ -69,7 +69,7 @@ public sealed class KimonTechoPdfExporter : IKimonTechoPdfExporter
             PdfReportComponents.ConfigurePage(page, ctx);
             page.Content().Column(column =>
             {
-                PdfReportComponents.AddHeading(column, ctx, "年間開運手帳", $"{c.Year}年　月ごとの吉方位と吉日　{ctx.Profile.Brand}");
+                PdfReportComponents.AddHeading(column, ctx, "年間開運手帳", $"{c.Year}年　月ごとの吉方位と吉日　{ctx.Profile.BusinessName}");
                 column.Item().PaddingTop(30).AlignCenter().Text($"{c.Year}").FontSize(52).Bold().FontColor(p.Navy);
                 column.Item().PaddingTop(4).AlignCenter().Text("年の手帳").FontSize(13).FontColor(p.SubInk);
 

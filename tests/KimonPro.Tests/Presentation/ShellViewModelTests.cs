@@ -1,0 +1,243 @@
+using FortuneKit.Application.Customers;
+using KimonPro.Presentation.Navigation;
+using KimonPro.Presentation.ViewModels;
+using KimonPro.Tests.Desktop;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace KimonPro.Tests.Presentation;
+
+/// <summary>Each screen's work run through the shell as the desktop registers it.</summary>
+[Collection(TestHost.Collection)]
+public sealed class ShellViewModelTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("kimon-shell-").FullName;
+    private readonly List<ServiceProvider> _providers = [];
+
+    public void Dispose()
+    {
+        _providers.ForEach(p => p.Dispose());
+        Directory.Delete(_dir, true);
+    }
+
+    /// <summary>A fresh container over the same data folder, as a restart of the program.</summary>
+    private ShellViewModel Start()
+    {
+        var provider = TestHost.Build(_dir);
+        _providers.Add(provider);
+        return provider.GetRequiredService<ShellViewModel>();
+    }
+
+    private static (string Id, string? Status) AddCustomer(ShellViewModel shell, string name, string birth)
+    {
+        shell.NewCustomerDisplayName = name;
+        shell.NewCustomerBirthDateText = birth;
+        shell.CreateCustomerCommand.Execute(null);
+        return (shell.SelectedCustomer!.CustomerId, shell.StatusMessage);
+    }
+
+    private static async Task Read(ShellViewModel shell, string name = "山田 花子")
+    {
+        shell.IntakeDisplayName = name;
+        shell.IntakeMomentDateText = "2024/03/25";
+        shell.IntakeMomentTimeText = "12:00";
+        await shell.ExecuteReadingCommand.ExecuteAsync(null);
+    }
+
+    private static string OutputPath(string? status) => status!.Split('\n')[^1];
+
+    [Fact]
+    public async Task ReadingRunDrawsChartWritesTextAndLogsSession()
+    {
+        var shell = Start();
+        var customer = AddCustomer(shell, "山田 花子", "1985/03/07");
+
+        await Read(shell);
+
+        Assert.Equal("鑑定を実行しました。", shell.StatusMessage);
+        Assert.Equal(AppScreen.ChartWorkbench, shell.SelectedScreen);
+        Assert.NotEmpty(shell.Presenter!.PalaceCells);
+        Assert.Contains("山田 花子 様の時盤", shell.PreviewText);
+        Assert.Equal(12, shell.MonthlyFortunes.Count);
+        var sessions = await _providers[0].GetRequiredService<ListReadingSessionsUseCase>()
+            .ExecuteAsync(customer.Id, 10, CancellationToken.None);
+        Assert.Equal("総合", Assert.Single(sessions).Theme);
+    }
+
+    [Fact]
+    public async Task CustomerIsCreatedFoundAfterRestartAndDeletedWithSessions()
+    {
+        var first = Start();
+        var customer = AddCustomer(first, "鈴木 一郎", "1970/12/01");
+        Assert.Equal("顧客「鈴木 一郎」を登録しました。", customer.Status);
+        await Read(first, "鈴木 一郎");
+
+        var shell = Start();
+        var found = Assert.Single(shell.Customers);
+        Assert.Equal(customer.Id, found.CustomerId);
+        shell.SelectedCustomer = found;
+        Assert.Single(shell.ReadingHistory);
+        shell.DeleteSelectedCustomerCommand.Execute(null);
+
+        Assert.Empty(shell.Customers);
+        Assert.Empty(Start().Customers);
+        var sessions = await _providers[^1].GetRequiredService<ListReadingSessionsUseCase>()
+            .ExecuteAsync(customer.Id, 10, CancellationToken.None);
+        Assert.Empty(sessions);
+    }
+
+    [Fact]
+    public void AppointmentIsBookedAndCountedInRevenue()
+    {
+        var shell = Start();
+        shell.NewAppointmentName = "佐藤 様";
+        shell.NewAppointmentDate = DateTime.Now.AddDays(2).ToString("yyyy/MM/dd HH:mm");
+        shell.NewAppointmentFee = "5000";
+        shell.NewAppointmentTheme = "総合";
+        shell.AddAppointmentCommand.Execute(null);
+
+        Assert.Single(shell.Appointments);
+        Assert.Contains("通算 1 件 / 5,000 円", shell.RevenueSummaryText);
+        Assert.Contains("今後の予約 1 件", shell.RevenueSummaryText);
+        Assert.Single(Start().Appointments);
+    }
+
+    [Fact]
+    public async Task PdfReportIsExportedToTheChosenFolder()
+    {
+        var shell = Start();
+        await Read(shell);
+        shell.PdfSaveFolder = Path.Combine(_dir, "pdf");
+
+        await shell.ExportPdfReportCommand.ExecuteAsync(null);
+
+        var path = OutputPath(shell.PdfStatusMessage);
+        Assert.StartsWith(shell.PdfSaveFolder, path);
+        Assert.Equal("%PDF"u8.ToArray(), File.ReadAllBytes(path)[..4]);
+    }
+
+    [Fact]
+    public async Task CalendarAndTextFilesAreExported()
+    {
+        var shell = Start();
+        shell.NewAppointmentName = "高橋 様";
+        shell.NewAppointmentDate = DateTime.Today.AddDays(3).ToString("yyyy/MM/dd") + " 10:00";
+        shell.NewAppointmentTheme = "仕事";
+        shell.AddAppointmentCommand.Execute(null);
+        shell.IcsFromDateText = DateTime.Today.ToString("yyyy/MM/dd");
+        shell.IcsDaysText = "7";
+        await Read(shell);
+
+        shell.ExportAppointmentsIcsCommand.Execute(null);
+        shell.ExportOfficeTextCommand.Execute("txt");
+
+        var ics = File.ReadAllText(OutputPath(shell.IcsExportStatus));
+        Assert.Contains("BEGIN:VEVENT", ics);
+        Assert.Contains("高橋 様", ics);
+        Assert.Contains("山田 花子", File.ReadAllText(OutputPath(shell.OfficeTextExportStatus)));
+    }
+
+    [Fact]
+    public void CompatibilityIsComputedForTwoCustomers()
+    {
+        var shell = Start();
+        AddCustomer(shell, "田中 太郎", "1980/01/15");
+        AddCustomer(shell, "田中 次子", "1982/06/20");
+
+        shell.ExecuteCompatibilityCommand.Execute(null);
+
+        Assert.Equal(AppScreen.Compatibility, shell.SelectedScreen);
+        Assert.Equal("田中 太郎", shell.LastCompatibility!.Subject.PersonB.DisplayName);
+        Assert.Equal("田中 次子", shell.LastCompatibility.Subject.PersonA.DisplayName);
+    }
+
+    [Fact]
+    public void DirectionNavigationAndDaySelectionAreComputed()
+    {
+        var shell = Start();
+        shell.HoiPurposeLabel = "求財";
+        shell.TakujitsuFromText = "2024/04/01";
+        shell.TakujitsuToText = "2024/04/30";
+        shell.RefreshTakujitsuCommand.Execute(null);
+
+        Assert.Equal(8, shell.HoiDirections.Count);
+        Assert.Contains(shell.HoiDirections, d => d.IsBest);
+        Assert.Contains("目的: 求財", shell.HoiStatus);
+        Assert.NotEmpty(shell.TakujitsuDays);
+        Assert.Equal(shell.TakujitsuDays.OrderByDescending(d => d.Score), shell.TakujitsuDays);
+    }
+
+    [Fact]
+    public void RikkouYearAndMonthBoardsAreDrawn()
+    {
+        var shell = Start();
+        shell.RikkouMoveDateText = "2024/05/01";
+        shell.RefreshRikkouCommand.Execute(null);
+
+        Assert.StartsWith("<svg", shell.RikkouYearSvg);
+        Assert.StartsWith("<svg", shell.RikkouMonthSvg);
+        Assert.Contains("白虎", shell.RikkouYearSvg);
+        Assert.DoesNotContain("朱雀", shell.RikkouYearSvg);
+        Assert.Equal(8, shell.RikkouDirections.Count);
+        Assert.Equal(12, shell.RikkouMonths.Count);
+    }
+
+    [Fact]
+    public async Task CockpitNoteIsSavedAndReloaded()
+    {
+        var shell = Start();
+        AddCustomer(shell, "中村 美咲", "1990/09/09");
+        await Read(shell, "中村 美咲");
+        shell.LiveCockpit.NoteText = "転職の相談";
+        shell.LiveCockpit.SaveNoteToHistoryCommand.Execute(null);
+
+        var again = Start();
+        again.SelectedCustomer = again.Customers[0];
+        await Read(again, "中村 美咲");
+
+        Assert.Equal("転職の相談", Assert.Single(again.LiveCockpit.NoteHistory).Text);
+    }
+
+    [Fact]
+    public async Task MailDraftIsWrittenAndTemplatesAreKept()
+    {
+        var shell = Start();
+        await Read(shell);
+        var mail = shell.MailReadingPack;
+        mail.GenerateDraftCommand.Execute(null);
+        mail.GreetingTemplate = "{customerName}様、ご依頼ありがとうございます。";
+        mail.SaveTemplatesCommand.Execute(null);
+
+        Assert.False(string.IsNullOrWhiteSpace(mail.DraftText));
+        Assert.Equal("山田 花子", mail.Addressee);
+        Assert.Equal(mail.GreetingTemplate, Start().MailReadingPack.GreetingTemplate);
+    }
+
+    [Fact]
+    public async Task ReportStudioLayoutIsReadBackByTheExporter()
+    {
+        var shell = Start();
+        await Read(shell);
+        await shell.RefreshPreviewCommand.ExecuteAsync("standard");
+        var pages = shell.PreviewPages.Count;
+
+        foreach (var chapter in shell.ReportStudio.StandardChapters.Where(c => !c.IsFixed))
+        {
+            chapter.IsEnabled = false;
+        }
+        shell.ReportStudio.SaveCommand.Execute(null);
+        await shell.RefreshPreviewCommand.ExecuteAsync("standard");
+
+        Assert.True(shell.PreviewPages.Count < pages, $"{shell.PreviewStatus}: {pages} -> {shell.PreviewPages.Count}");
+    }
+
+    [Fact]
+    public async Task EmptyRequiredFieldIsRefusedWithItsMessage()
+    {
+        var shell = Start();
+        await Read(shell, " ");
+
+        Assert.Equal("氏名を入力してください。", shell.StatusMessage);
+        Assert.Null(shell.Presenter);
+    }
+}

@@ -7,8 +7,6 @@
  * reads it back to get its size and page count for the result.
  */
 using System.Globalization;
-using FortuneKit.Application.Models;
-using FortuneKit.Application.Results;
 using FortuneKit.Pdf;
 using KimonPro.Application.Operations;
 using KimonPro.Core;

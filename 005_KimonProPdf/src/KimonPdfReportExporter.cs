@@ -166,7 +166,7 @@ public sealed class KimonPdfReportExporter
         _ => "下元"
     };
     /// <summary>
-    /// Every BanKind other than Jika prints as the day-chart label.
+    /// Every BanKind other than Toki prints as the day-chart label.
     /// </summary>
     private static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
     /// <summary>

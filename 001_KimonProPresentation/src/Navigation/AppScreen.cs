@@ -1,5 +1,5 @@
 /*
- * Lists the workspace screens, and AppScreenPolicy keeps the last five, ReportStudio through
+ * Lists the workspace screens, and AppScreenPolicy keeps the five from ReportStudio through
  * PresentationMode, Premium-only.
  */
 /*

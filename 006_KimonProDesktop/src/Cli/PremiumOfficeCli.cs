@@ -66,7 +66,7 @@ internal static class PremiumOfficeCli {
         return false;
     }
 
-    private static string PrepareDirectory(string outputDirectory) {
+    internal static string PrepareDirectory(string outputDirectory) {
         // Relative paths resolve against the process's current directory, and CreateDirectory does
         // nothing if the folder exists. The full path is what later Path.Combine calls and
         // exporters receive.
@@ -75,7 +75,7 @@ internal static class PremiumOfficeCli {
         return dir;
     }
 
-    private static void WriteJson(string directory, string fileName, object result) {
+    internal static void WriteJson(string directory, string fileName, object result) {
         // Overwrites any earlier summary of the same name, so repeated runs into one folder keep
         // only the latest result.
         File.WriteAllText(Path.Combine(directory, fileName), JsonSerializer.Serialize(result, JsonOptions), System.Text.Encoding.UTF8);
@@ -98,17 +98,17 @@ internal static class PremiumOfficeCli {
     /// non-numeric text such as "abc" yields the fallback, while "-3" parses to -3 and is left for
     /// the caller to clamp.
     /// </summary>
-    private static int ParseInt(string? text, int fallback) =>
+    internal static int ParseInt(string? text, int fallback) =>
         int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : fallback;
 
     /// <summary>
     /// Any text that DateOnly cannot parse in invariant culture, including null, returns the
     /// fallback instead of throwing.
     /// </summary>
-    private static DateOnly ParseDate(string? text, DateOnly fallback) =>
+    internal static DateOnly ParseDate(string? text, DateOnly fallback) =>
         DateOnly.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateOnly d) ? d : fallback;
 
-    private static DateTime ParseMoment(string? dateText, string? timeText, DateTime fallback) {
+    internal static DateTime ParseMoment(string? dateText, string? timeText, DateTime fallback) {
         // The date decides everything: without a valid date the whole fallback moment is used, and
         // the time text is ignored even if it is valid.
         if (!DateOnly.TryParse(dateText, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateOnly d)) {

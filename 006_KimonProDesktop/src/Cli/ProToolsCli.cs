@@ -9,8 +9,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using FortuneKit.Application.Operations;
 using FortuneKit.Licensing;
 using KimonPro.Application.Operations;
@@ -27,11 +25,6 @@ namespace KimonPro.Desktop.Cli;
 /// 作成した結果は出力先ディレクトリに <c>*-result.json</c> として書き記す。
 /// </summary>
 internal static class ProToolsCli {
-    private static readonly JsonSerializerOptions JsonOptions = new() {
-        WriteIndented = true,
-        Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
-    };
-
     /// <summary>奇門暦PDF（<c>--export-calendar-pdf DIR [--year --month]</c>）。</summary>
     public static bool ExportCalendar(IServiceProvider provider, string outputDirectory, string? yearText, string? monthText) {
         if (!RequirePremium(KimonProToolMessages.CalendarRefused)) {
@@ -40,8 +33,8 @@ internal static class ProToolsCli {
 
         // Missing or non-numeric values fall back to the current year and month; out-of-range
         // numbers stop before any folder is created.
-        int year = ParseInt(yearText, DateTime.Now.Year);
-        int month = ParseInt(monthText, DateTime.Now.Month);
+        int year = PremiumOfficeCli.ParseInt(yearText, DateTime.Now.Year);
+        int month = PremiumOfficeCli.ParseInt(monthText, DateTime.Now.Month);
         if (!CheckYear(year)) {
             return false;
         }
@@ -68,8 +61,8 @@ internal static class ProToolsCli {
 
         // The start defaults to today and the span to 30 days; the builder pulls the span into
         // 7–120 days and reports the value it used.
-        DateOnly from = ParseDate(fromText, DateOnly.FromDateTime(DateTime.Now));
-        int days = ParseInt(daysText, 30);
+        DateOnly from = PremiumOfficeCli.ParseDate(fromText, DateOnly.FromDateTime(DateTime.Now));
+        int days = PremiumOfficeCli.ParseInt(daysText, 30);
         return Run(outputDirectory, "takujitsu-pdf-result.json", dir => {
             KimonTakujitsuReportContent content = KimonTakujitsuReportBuilder.Build(from, days, KimonProfilePresets.Standard,
                 provider.GetRequiredService<ITakujitsuScanner>(), provider.GetRequiredService<IKimonChartCalculator>());
@@ -85,7 +78,7 @@ internal static class ProToolsCli {
             return false;
         }
 
-        int year = ParseInt(yearText, DateTime.Now.Year);
+        int year = PremiumOfficeCli.ParseInt(yearText, DateTime.Now.Year);
         if (!CheckYear(year)) {
             return false;
         }
@@ -110,7 +103,7 @@ internal static class ProToolsCli {
         string displayName = string.IsNullOrWhiteSpace(name) ? "サンプル 太郎" : name.Trim();
         // This reading is at --moment-date/--moment-time (now when no valid date is given). The
         // previous reading is at --from; without a valid --from the report has no previous board.
-        DateTime when = ParseMoment(momentDate, momentTime, DateTime.Now);
+        DateTime when = PremiumOfficeCli.ParseMoment(momentDate, momentTime, DateTime.Now);
         DateTime? before = DateOnly.TryParse(fromText, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateOnly f)
             ? f.ToDateTime(new TimeOnly(12, 0))
             : null;
@@ -157,10 +150,9 @@ internal static class ProToolsCli {
     /// </summary>
     private static bool Run(string outputDirectory, string jsonName, Func<string, (string OutputPath, string Message, object Summary)> export) {
         try {
-            string dir = Path.GetFullPath(outputDirectory);
-            Directory.CreateDirectory(dir);
+            string dir = PremiumOfficeCli.PrepareDirectory(outputDirectory);
             var (outputPath, message, summary) = export(dir);
-            File.WriteAllText(Path.Combine(dir, jsonName), JsonSerializer.Serialize(summary, JsonOptions), System.Text.Encoding.UTF8);
+            PremiumOfficeCli.WriteJson(dir, jsonName, summary);
             if (string.IsNullOrEmpty(outputPath)) {
                 Console.Error.WriteLine(message);
                 return false;
@@ -181,21 +173,4 @@ internal static class ProToolsCli {
     // 未認証（体験版）のあいだは体験版の印を付ける。
     private static bool IsTrial(IServiceProvider provider) =>
         !provider.GetRequiredService<ILicenseManager>().GetStatus().IsActivated;
-
-    private static int ParseInt(string? text, int fallback) =>
-        int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : fallback;
-
-    private static DateOnly ParseDate(string? text, DateOnly fallback) =>
-        DateOnly.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateOnly d) ? d : fallback;
-
-    private static DateTime ParseMoment(string? dateText, string? timeText, DateTime fallback) {
-        if (!DateOnly.TryParse(dateText, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateOnly d)) {
-            return fallback;
-        }
-
-        TimeOnly t = TimeOnly.TryParse(timeText, CultureInfo.InvariantCulture, DateTimeStyles.None, out TimeOnly parsed)
-            ? parsed
-            : new TimeOnly(12, 0);
-        return d.ToDateTime(t);
-    }
 }

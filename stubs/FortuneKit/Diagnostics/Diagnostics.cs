@@ -26,7 +26,7 @@ public interface IEnvironmentProbe
 /// 実際にこの PC を調べる: OS と .NET、CPU 数、使えるメモリ量、
 /// データ置き場（ローカルアプリデータ\製品名）に書き込めるか、その空き容量、日本語フォントの有無。
 /// </summary>
-public sealed class SystemEnvironmentProbe : IEnvironmentProbe
+public sealed class SystemEnvironmentProbe(string productName) : IEnvironmentProbe
 {
     // PDF の本文に使える明朝系・ゴシック系の日本語フォント（Windows と Linux の代表的なファイル名）。
     private static readonly string[] JapaneseFontFiles =
@@ -35,16 +35,9 @@ public sealed class SystemEnvironmentProbe : IEnvironmentProbe
         "ipaexm.ttf", "ipaexg.ttf", "ipam.ttf", "NotoSerifCJK-Regular.ttc", "NotoSansCJK-Regular.ttc",
     ];
 
-    private readonly string _productName;
-
-    public SystemEnvironmentProbe(string productName)
-    {
-        _productName = productName;
-    }
-
     public EnvironmentSnapshot Capture()
     {
-        var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _productName);
+        var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), productName);
         string? error = null;
         try
         {
@@ -112,19 +105,13 @@ public interface IDiagnosticsService
 }
 
 /// <inheritdoc cref="IDiagnosticsService"/>
-public sealed class DiagnosticsService : IDiagnosticsService
+public sealed class DiagnosticsService(IEnvironmentProbe probe) : IDiagnosticsService
 {
     private const long GiB = 1024L * 1024 * 1024;
-    private readonly IEnvironmentProbe _probe;
-
-    public DiagnosticsService(IEnvironmentProbe probe)
-    {
-        _probe = probe;
-    }
 
     public DiagnosticsReport Run()
     {
-        var s = _probe.Capture();
+        var s = probe.Capture();
         var lines = new List<string>
         {
             $"OK　OS: {s.OsDescription}",
@@ -154,24 +141,15 @@ public sealed class DiagnosticsService : IDiagnosticsService
 }
 
 /// <summary>初回起動の診断を行う。Complete で初回診断を済みにする。</summary>
-public sealed class RunFirstDiagnosticsUseCase
+public sealed class RunFirstDiagnosticsUseCase(IDiagnosticsService diagnostics, IAppStateStore appState)
 {
-    private readonly IDiagnosticsService _diagnostics;
-    private readonly IAppStateStore _appState;
-
-    public RunFirstDiagnosticsUseCase(IDiagnosticsService diagnostics, IAppStateStore appState)
-    {
-        _diagnostics = diagnostics;
-        _appState = appState;
-    }
-
-    public DiagnosticsReport Execute() => _diagnostics.Run();
+    public DiagnosticsReport Execute() => diagnostics.Run();
 
     public void Complete()
     {
-        if (!_appState.Load().FirstRunDiagnosticsDone)
+        if (!appState.Load().FirstRunDiagnosticsDone)
         {
-            _appState.Update(s => s with { FirstRunDiagnosticsDone = true });
+            appState.Update(s => s with { FirstRunDiagnosticsDone = true });
         }
     }
 }

@@ -3,8 +3,8 @@ using System.Security.Cryptography;
 
 namespace FortuneKit.Licensing;
 
-/// <summary>ライセンスの状態。State は "Activated"（認証済み）、"Trial"（未認証）、"Invalid"（保存済みトークンが無効）。</summary>
-public sealed record LicenseStatus(bool IsActivated, string State, string Detail);
+/// <summary>ライセンスの状態と、利用者に見せる説明。</summary>
+public sealed record LicenseStatus(bool IsActivated, string Detail);
 
 /// <summary>販売元へ送る申請コード。</summary>
 public sealed record ManualActivationRequest(string RequestCode);
@@ -51,20 +51,20 @@ public sealed class LicenseManager : ILicenseManager, IDisposable
         {
             if (!File.Exists(_tokenPath))
             {
-                return new LicenseStatus(false, "Trial", "ライセンス未認証（体験版）です。");
+                return new LicenseStatus(false, "ライセンス未認証（体験版）です。");
             }
 
             token = File.ReadAllText(_tokenPath).Trim();
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            return new LicenseStatus(false, "Invalid", "ライセンス情報を読み込めません: " + ex.Message);
+            return new LicenseStatus(false, "ライセンス情報を読み込めません: " + ex.Message);
         }
 
         var payload = Check(token, out var failure);
         return payload is null
-            ? new LicenseStatus(false, "Invalid", "保存されたライセンスは無効です: " + failure)
-            : new LicenseStatus(true, "Activated", $"ライセンス認証済みです（ID: {payload.LicenseId}）。");
+            ? new LicenseStatus(false, "保存されたライセンスは無効です: " + failure)
+            : new LicenseStatus(true, $"ライセンス認証済みです（ID: {payload.LicenseId}）。");
     }
 
     public ActivationResult Activate(string keyOrToken)
@@ -130,32 +130,20 @@ public sealed class LicenseManager : ILicenseManager, IDisposable
 }
 
 /// <summary>手動認証の申請コードを作る。</summary>
-public sealed class CreateManualActivationRequestUseCase
+public sealed class CreateManualActivationRequestUseCase(ILicenseManager manager)
 {
-    private readonly ILicenseManager _manager;
-
-    public CreateManualActivationRequestUseCase(ILicenseManager manager) => _manager = manager;
-
     public ManualActivationRequest Execute(string productCode, string deviceFingerprint) =>
-        _manager.CreateRequest(productCode, deviceFingerprint);
+        manager.CreateRequest(productCode, deviceFingerprint);
 }
 
 /// <summary>ライセンスキー（トークン本文、またはそれを書いたファイルのパス）で認証する。</summary>
-public sealed class ActivateLicenseUseCase
+public sealed class ActivateLicenseUseCase(ILicenseManager manager)
 {
-    private readonly ILicenseManager _manager;
-
-    public ActivateLicenseUseCase(ILicenseManager manager) => _manager = manager;
-
-    public ActivationResult Execute(string keyOrToken) => _manager.Activate(keyOrToken);
+    public ActivationResult Execute(string keyOrToken) => manager.Activate(keyOrToken);
 }
 
 /// <summary>保存済みのライセンスから現在の認証状態を読む。</summary>
-public sealed class GetLicenseStatusUseCase
+public sealed class GetLicenseStatusUseCase(ILicenseManager manager)
 {
-    private readonly ILicenseManager _manager;
-
-    public GetLicenseStatusUseCase(ILicenseManager manager) => _manager = manager;
-
-    public LicenseStatus Execute() => _manager.GetStatus();
+    public LicenseStatus Execute() => manager.GetStatus();
 }

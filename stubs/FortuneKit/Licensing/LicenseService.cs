@@ -73,27 +73,6 @@ public sealed class LicenseService : ILicenseService
     public string EncodeRequest(LicenseRequestPayload request) =>
         Base64Url.EncodeToString(JsonSerializer.SerializeToUtf8Bytes(request));
 
-    /// <summary>申請コードを読む（発行側の道具が使う）。形式が違えば FormatException。</summary>
-    public static LicenseRequestPayload DecodeRequest(string requestCode)
-    {
-        try
-        {
-            return JsonSerializer.Deserialize<LicenseRequestPayload>(Base64Url.DecodeFromChars(requestCode.Trim()))
-                ?? throw new FormatException("申請コードが空です。");
-        }
-        catch (JsonException ex)
-        {
-            throw new FormatException("申請コードの形式が正しくありません。", ex);
-        }
-    }
-
-    /// <summary>秘密鍵でトークンを作る（発行側の道具が使う。検証はこのクラスの VerifyToken と同じ形）。</summary>
-    public static string SignToken(LicenseTokenPayload payload, ECDsa privateKey)
-    {
-        var body = Base64Url.EncodeToString(JsonSerializer.SerializeToUtf8Bytes(payload));
-        return body + "." + Base64Url.EncodeToString(privateKey.SignData(Encoding.ASCII.GetBytes(body), HashAlgorithmName.SHA256));
-    }
-
     public LicenseTokenPayload? VerifyToken(string token, ECDsa publicKey, out string failure)
     {
         var parts = token.Trim().Split('.');

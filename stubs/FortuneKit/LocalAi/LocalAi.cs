@@ -9,20 +9,13 @@ public sealed record LocalAiOptions(string ProductName, string DisableEnvName, s
 /// 常に「利用できない」と答え、プロセスの起動・ダウンロード・通信は一切しない。
 /// AI を使う各サービスは、これを見てアプリから渡されたオフラインの処理で答える。
 /// </summary>
-public sealed class LlamaServerHost : IDisposable
+public sealed class LlamaServerHost
 {
     public LlamaServerHost(LocalAiOptions options)
     {
-        Options = options;
     }
-
-    public LocalAiOptions Options { get; }
 
     public bool IsAvailable() => false;
-
-    public void Dispose()
-    {
-    }
 }
 
 /// <summary>整えた文と、AI を使ったかどうか。</summary>
@@ -59,12 +52,8 @@ public sealed class LlamaServerTextPolisher : ILocalTextPolisher
 
     public LlamaServerTextPolisher(LlamaServerHost host, string systemPrompt, OfflineTextPolisher fallback)
     {
-        SystemPrompt = systemPrompt;
         _fallback = fallback;
     }
-
-    /// <summary>AI に渡す指示文（モデルサーバーがある環境でのみ使われる）。</summary>
-    public string SystemPrompt { get; }
 
     // この置き換えのホストは常に利用不可（host.IsAvailable() は false）なので、AI の経路は無く、オフラインの整形が答える。
     public Task<PolishOutcome> PolishAsync(string text, CancellationToken cancellationToken = default) =>

@@ -15,7 +15,7 @@ public sealed class OfflineSocialPostComposer : ISocialPostGenerator
     public Task<SocialPostDraft> GenerateAsync(SocialPostInput input, CancellationToken cancellationToken = default) =>
         Task.FromResult(new SocialPostDraft(Compose(input), UsedAi: false));
 
-    public string Compose(SocialPostInput input)
+    private string Compose(SocialPostInput input)
     {
         var forbidden = input.ForbiddenTerms.Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => t.Trim()).ToList();
         var tags = string.Join(" ", input.HashtagSeeds

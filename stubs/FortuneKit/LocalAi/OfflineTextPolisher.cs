@@ -10,21 +10,14 @@ namespace FortuneKit.LocalAi;
 /// 重なった句読点、ひらがなで終わる本文の行の文末（「。」を補う）、三行以上の空行（一行にする）。
 /// 見出し【…】・箇条書き・「項目: 値」の行の形はそのまま残す。最後に締めの一文を一度だけ添える。
 /// </summary>
-public sealed partial class OfflineTextPolisher : ILocalTextPolisher
+public sealed partial class OfflineTextPolisher(string trailer) : ILocalTextPolisher
 {
     private const string Japanese = @"\p{IsHiragana}\p{IsKatakana}\p{IsCJKUnifiedIdeographs}\u3001-\u303Fー々〆！？（）";
-
-    private readonly string _trailer;
-
-    public OfflineTextPolisher(string trailer)
-    {
-        _trailer = trailer;
-    }
 
     public Task<PolishOutcome> PolishAsync(string text, CancellationToken cancellationToken = default) =>
         Task.FromResult(new PolishOutcome(Polish(text), UsedAi: false));
 
-    public string Polish(string text)
+    private string Polish(string text)
     {
         var lines = (text ?? "").Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
         var sb = new StringBuilder();
@@ -48,9 +41,9 @@ public sealed partial class OfflineTextPolisher : ILocalTextPolisher
         }
 
         var body = sb.ToString();
-        if (_trailer.Length > 0 && !body.Contains(_trailer, StringComparison.Ordinal))
+        if (trailer.Length > 0 && !body.Contains(trailer, StringComparison.Ordinal))
         {
-            body = body.Length == 0 ? _trailer : body + "\n\n" + _trailer;
+            body = body.Length == 0 ? trailer : body + "\n\n" + trailer;
         }
 
         return body;

@@ -1,6 +1,7 @@
 // Stand-in for the maker's shared framework (FortuneKit), which is not available: only the members this code calls.
 using FortuneKit.Application.Operations;
-using QuestPDF.Drawing;
+using QuestPDF.Layout;
+using SkiaSharp;
 
 namespace FortuneKit.Pdf;
 
@@ -52,8 +53,7 @@ public static class PdfFonts
             {
                 var path = Path.Combine(directory, fileName);
                 if (!File.Exists(path) || !Registered.Add(familyName + "|" + Path.GetFullPath(path))) continue;
-                using var stream = File.OpenRead(path);
-                FontManager.RegisterFontWithCustomName(familyName, stream);
+                FontStore.Register(familyName, SKTypeface.FromFile(path) ?? throw new ArgumentException("使える書体ではありません: " + path));
             }
         }
     }

@@ -23,7 +23,7 @@ public sealed record BackupFormatOptions(string Magic, string ProductLabel, stri
 /// 見出しを書き換えたファイルも、パスフレーズが違うファイルも、復号の段階で拒否される。
 /// 平文はデータベースファイルそのもの（データベース自体の鍵で暗号化されたまま）なので、戻した先では同じデータベース鍵で開く。
 /// </summary>
-public sealed class EncryptedBackupService : IApplicationBackupService
+public sealed class EncryptedBackupService(string databasePath, BackupFormatOptions format) : IApplicationBackupService
 {
     private const int SaltSize = 16;
     private const int NonceSize = 12;
@@ -31,37 +31,28 @@ public sealed class EncryptedBackupService : IApplicationBackupService
     private const int KeySize = 32;
     private const int Iterations = 600_000;
     private const int MaxHeaderLineBytes = 64 * 1024;
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 
-    private readonly string _databasePath;
-    private readonly BackupFormatOptions _format;
-
-    public EncryptedBackupService(string databasePath, BackupFormatOptions format)
+    public async Task<string> CreateAsync(string backupFilePath, string passphrase, CancellationToken cancellationToken = default)
     {
-        _databasePath = databasePath;
-        _format = format;
-    }
-
-    public async Task<BackupResult> CreateAsync(string backupFilePath, string passphrase, CancellationToken cancellationToken = default)
-    {
-        if (!File.Exists(_databasePath))
+        if (!File.Exists(databasePath))
         {
-            throw new FileNotFoundException("バックアップするデータベースがありません。", _databasePath);
+            throw new FileNotFoundException("バックアップするデータベースがありません。", databasePath);
         }
 
         SqliteConnection.ClearAllPools();
         byte[] plain;
-        await using (var source = new FileStream(_databasePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        await using (var source = new FileStream(databasePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
             plain = new byte[source.Length];
             await source.ReadExactlyAsync(plain, cancellationToken).ConfigureAwait(false);
         }
 
-        var createdAt = DateTimeOffset.Now;
         var salt = RandomNumberGenerator.GetBytes(SaltSize);
         var nonce = RandomNumberGenerator.GetBytes(NonceSize);
-        var header = new BackupHeader(_format.ProductLabel, _format.RecordLabel, createdAt, "PBKDF2-SHA256", Iterations,
+        var header = new BackupHeader(format.ProductLabel, format.RecordLabel, DateTimeOffset.Now, "PBKDF2-SHA256", Iterations,
             Convert.ToBase64String(salt), "AES-256-GCM", Convert.ToBase64String(nonce), plain.Length);
-        var headerBytes = HeaderBytes(JsonSerializer.Serialize(header));
+        var headerBytes = HeaderBytes(JsonSerializer.Serialize(header, Json));
 
         var cipher = new byte[plain.Length];
         var tag = new byte[TagSize];
@@ -87,7 +78,7 @@ public sealed class EncryptedBackupService : IApplicationBackupService
         }
 
         File.Move(temporary, fullPath, overwrite: true);
-        return new BackupResult(fullPath, new FileInfo(fullPath).Length, createdAt);
+        return fullPath;
     }
 
     public async Task RestoreAsync(string backupFilePath, string passphrase, CancellationToken cancellationToken = default)
@@ -95,7 +86,7 @@ public sealed class EncryptedBackupService : IApplicationBackupService
         var data = await File.ReadAllBytesAsync(backupFilePath, cancellationToken).ConfigureAwait(false);
 
         var magicLine = ReadLine(data, 0, out var afterMagic);
-        if (magicLine is null || magicLine != _format.Magic)
+        if (magicLine is null || magicLine != format.Magic)
         {
             throw new InvalidDataException("このアプリのバックアップファイルではありません。");
         }
@@ -104,13 +95,13 @@ public sealed class EncryptedBackupService : IApplicationBackupService
         BackupHeader? header = null;
         try
         {
-            header = headerLine is null ? null : JsonSerializer.Deserialize<BackupHeader>(headerLine);
+            header = headerLine is null ? null : JsonSerializer.Deserialize<BackupHeader>(headerLine, Json);
         }
         catch (JsonException)
         {
         }
 
-        if (header is null || header.Product != _format.ProductLabel || header.Record != _format.RecordLabel)
+        if (header is null || header.Product != format.ProductLabel || header.Record != format.RecordLabel)
         {
             throw new InvalidDataException("バックアップファイルの見出しが、このアプリの形式と一致しません。");
         }
@@ -145,7 +136,7 @@ public sealed class EncryptedBackupService : IApplicationBackupService
         }
 
         SqliteConnection.ClearAllPools();
-        var target = Path.GetFullPath(_databasePath);
+        var target = Path.GetFullPath(databasePath);
         Directory.CreateDirectory(Path.GetDirectoryName(target)!);
         var temporary = target + ".restore";
         await File.WriteAllBytesAsync(temporary, plain, cancellationToken).ConfigureAwait(false);
@@ -157,7 +148,7 @@ public sealed class EncryptedBackupService : IApplicationBackupService
     }
 
     private byte[] HeaderBytes(string headerJson) =>
-        Encoding.UTF8.GetBytes(_format.Magic + "\n" + headerJson + "\n");
+        Encoding.UTF8.GetBytes(format.Magic + "\n" + headerJson + "\n");
 
     private static byte[] DeriveKey(string passphrase, byte[] salt, int iterations) =>
         Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(passphrase), salt, iterations, HashAlgorithmName.SHA256, KeySize);
@@ -170,14 +161,6 @@ public sealed class EncryptedBackupService : IApplicationBackupService
         return end < 0 ? null : Encoding.UTF8.GetString(data, start, end - start);
     }
 
-    private sealed record BackupHeader(
-        [property: System.Text.Json.Serialization.JsonPropertyName("product")] string Product,
-        [property: System.Text.Json.Serialization.JsonPropertyName("record")] string Record,
-        [property: System.Text.Json.Serialization.JsonPropertyName("createdAt")] DateTimeOffset CreatedAt,
-        [property: System.Text.Json.Serialization.JsonPropertyName("kdf")] string Kdf,
-        [property: System.Text.Json.Serialization.JsonPropertyName("iterations")] int Iterations,
-        [property: System.Text.Json.Serialization.JsonPropertyName("salt")] string Salt,
-        [property: System.Text.Json.Serialization.JsonPropertyName("cipher")] string Cipher,
-        [property: System.Text.Json.Serialization.JsonPropertyName("nonce")] string Nonce,
-        [property: System.Text.Json.Serialization.JsonPropertyName("length")] int Length);
+    private sealed record BackupHeader(string Product, string Record, DateTimeOffset CreatedAt, string Kdf, int Iterations,
+        string Salt, string Cipher, string Nonce, int Length);
 }

@@ -8,7 +8,7 @@ using SkiaSharp;
 namespace QuestPDF.Fluent
 {
     /// <summary>A document made of page definitions; composed anew for every output.</summary>
-    public sealed class Document : IDocument
+    public sealed class Document
     {
         readonly Action<IDocumentContainer> _handler;
 
@@ -16,7 +16,35 @@ namespace QuestPDF.Fluent
 
         public static Document Create(Action<IDocumentContainer> handler) => new(handler);
 
-        public void Compose(IDocumentContainer container) => _handler(container);
+        List<PageSpec> Compose()
+        {
+            var container = new DocumentContainer();
+            _handler(container);
+            return container.Pages;
+        }
+
+        public void GeneratePdf(string filePath)
+        {
+            var pages = Compose();
+            // First pass: page count and the characters each font draws; the second pass draws with font subsets.
+            var fonts = new FontSession(collect: true);
+            var total = Renderer.Render(pages, new NullSink(), fonts, 0);
+            using var stream = File.Create(filePath);
+            using var pdf = SKDocument.CreatePdf(stream, new SKDocumentPdfMetadata { Creator = "KimonPro", Producer = "SkiaSharp", RasterDpi = 300 })
+                ?? throw new InvalidOperationException("PDF output is not available.");
+            Renderer.Render(pages, new PdfSink(pdf), fonts.WithSubsets(), total);
+            pdf.Close();
+        }
+
+        public IEnumerable<byte[]> GenerateImages(ImageGenerationSettings settings)
+        {
+            var pages = Compose();
+            var fonts = new FontSession(collect: false);
+            var total = Renderer.Render(pages, new NullSink(), fonts, 0);
+            var sink = new ImageSink(settings);
+            Renderer.Render(pages, sink, fonts, total);
+            return sink.Images;
+        }
     }
 
     internal sealed class DocumentContainer : IDocumentContainer
@@ -48,39 +76,6 @@ namespace QuestPDF.Fluent
         public IContainer Foreground() => Spec.Foreground = new Slot();
     }
 
-    public static class GenerateExtensions
-    {
-        static List<PageSpec> Compose(IDocument document)
-        {
-            var container = new DocumentContainer();
-            document.Compose(container);
-            return container.Pages;
-        }
-
-        public static void GeneratePdf(this IDocument document, string filePath)
-        {
-            var pages = Compose(document);
-            // First pass: page count and the characters each font draws; the second pass draws with font subsets.
-            var fonts = new FontSession(collect: true);
-            var total = Renderer.Render(pages, new NullSink(), fonts, 0);
-            using var stream = File.Create(filePath);
-            using var pdf = SKDocument.CreatePdf(stream, new SKDocumentPdfMetadata { Creator = "KimonPro", Producer = "SkiaSharp", RasterDpi = 300 })
-                ?? throw new InvalidOperationException("PDF output is not available.");
-            Renderer.Render(pages, new PdfSink(pdf), fonts.WithSubsets(), total);
-            pdf.Close();
-        }
-
-        public static IEnumerable<byte[]> GenerateImages(this IDocument document, ImageGenerationSettings settings)
-        {
-            var pages = Compose(document);
-            var fonts = new FontSession(collect: false);
-            var total = Renderer.Render(pages, new NullSink(), fonts, 0);
-            var sink = new ImageSink(settings);
-            Renderer.Render(pages, sink, fonts, total);
-            return sink.Images;
-        }
-    }
-
     public sealed class ColumnDescriptor
     {
         internal readonly ColumnElement Element = new();
@@ -104,7 +99,7 @@ namespace QuestPDF.Fluent
             return slot;
         }
 
-        public IContainer RelativeItem(float size = 1) => Add(RowElement.Kind.Relative, size);
+        public IContainer RelativeItem() => Add(RowElement.Kind.Relative, 1);
         public IContainer ConstantItem(float size) => Add(RowElement.Kind.Constant, size);
         public IContainer AutoItem() => Add(RowElement.Kind.Auto, 0);
     }
@@ -162,7 +157,7 @@ namespace QuestPDF.Fluent
 
         public TextBlockDescriptor FontSize(float value) => Set(s => s with { Size = value });
         public TextBlockDescriptor FontColor(string color) => Set(s => s with { Color = color });
-        public TextBlockDescriptor LineHeight(float? factor) => Set(s => s with { Height = factor });
+        public TextBlockDescriptor LineHeight(float factor) => Set(s => s with { Height = factor });
         public TextBlockDescriptor SemiBold() => Set(s => s with { Weight = 600 });
         public TextBlockDescriptor Bold() => Set(s => s with { Weight = 700 });
     }
@@ -173,32 +168,6 @@ namespace QuestPDF.Fluent
         public void Span(string text) => Element.Pieces.Add(text);
         public void CurrentPageNumber() => Element.Pieces.Add(TextPiece.PageNumber);
         public void TotalPages() => Element.Pieces.Add(TextPiece.TotalPages);
-    }
-
-    public static class TextStyleExtensions
-    {
-        public static TextStyle FontFamily(this TextStyle style, string family) => style with { Family = family };
-        public static TextStyle FontSize(this TextStyle style, float value) => style with { Size = value };
-        public static TextStyle FontColor(this TextStyle style, string color) => style with { Color = color };
-        public static TextStyle LineHeight(this TextStyle style, float? factor) => style with { Height = factor };
-    }
-
-    public static class LineExtensions
-    {
-        public static ILine LineColor(this ILine line, string color)
-        {
-            ((Line)line).Color = color;
-            return line;
-        }
-    }
-
-    public static class TableExtensions
-    {
-        public static ITableCellContainer ColumnSpan(this ITableCellContainer cell, uint columns)
-        {
-            ((CellSlot)cell).Span = (int)columns;
-            return cell;
-        }
     }
 
     public static class ContainerExtensions
@@ -275,25 +244,11 @@ namespace QuestPDF.Fluent
         public static IContainer AlignMiddle(this IContainer c) => Put(c, new Alignment(null, 0.5f));
         public static IContainer AlignBottom(this IContainer c) => Put(c, new Alignment(null, 1));
 
-        public static IContainer Width(this IContainer c, float value) => Put(c, new Constrained { MinW = value, MaxW = value });
-        public static IContainer Height(this IContainer c, float value) => Put(c, new Constrained { MinH = value, MaxH = value });
+        public static IContainer Width(this IContainer c, float value) => Put(c, new Sized(value, null));
+        public static IContainer Height(this IContainer c, float value) => Put(c, new Sized(null, value));
 
         public static IContainer ShowEntire(this IContainer c) => Put(c, new ShowEntire());
 
         public static IContainer DefaultTextStyle(this IContainer c, Func<TextStyle, TextStyle> handler) => Put(c, new DefaultStyle(handler));
-    }
-}
-
-namespace QuestPDF.Drawing
-{
-    /// <summary>Fonts registered under a family name; text in that family uses them.</summary>
-    public static class FontManager
-    {
-        public static void RegisterFontWithCustomName(string fontName, Stream stream)
-        {
-            using var data = SKData.Create(stream);
-            var typeface = SKTypeface.FromData(data) ?? throw new ArgumentException("The stream holds no usable font.", nameof(stream));
-            FontStore.Register(fontName, typeface);
-        }
     }
 }

@@ -7,7 +7,7 @@ public sealed class PageSize
     public float Width { get; }
     public float Height { get; }
 
-    public PageSize(float width, float height)
+    internal PageSize(float width, float height)
     {
         Width = width;
         Height = height;

@@ -10,14 +10,11 @@ namespace QuestPDF.Infrastructure
         void Page(Action<QuestPDF.Fluent.PageDescriptor> handler);
     }
 
-    /// <summary>A document that can be written as PDF or rendered to images.</summary>
-    public interface IDocument
-    {
-        void Compose(IDocumentContainer container);
-    }
-
     /// <summary>A horizontal rule whose colour can still be set.</summary>
-    public interface ILine { }
+    public interface ILine
+    {
+        ILine LineColor(string color);
+    }
 
     public enum ImageFormat { Png }
 
@@ -25,8 +22,8 @@ namespace QuestPDF.Infrastructure
 
     public sealed class ImageGenerationSettings
     {
-        public ImageFormat ImageFormat { get; set; } = ImageFormat.Png;
-        public ImageCompressionQuality ImageCompressionQuality { get; set; } = ImageCompressionQuality.High;
+        public ImageFormat ImageFormat { get; set; }
+        public ImageCompressionQuality ImageCompressionQuality { get; set; }
         public int RasterDpi { get; set; } = 72;
     }
 
@@ -39,7 +36,12 @@ namespace QuestPDF.Infrastructure
         internal int? Weight { get; init; }
         internal float? Height { get; init; }
 
-        public static TextStyle Default { get; } = new();
+        internal static TextStyle Default { get; } = new();
+
+        public TextStyle FontFamily(string family) => this with { Family = family };
+        public TextStyle FontSize(float value) => this with { Size = value };
+        public TextStyle FontColor(string color) => this with { Color = color };
+        public TextStyle LineHeight(float factor) => this with { Height = factor };
 
         /// <summary>Values set here win over the parent's.</summary>
         internal TextStyle Over(TextStyle parent) => new()
@@ -55,6 +57,9 @@ namespace QuestPDF.Infrastructure
 
 namespace QuestPDF.Elements.Table
 {
-    /// <summary>A table cell; ColumnSpan may be set on it.</summary>
-    public interface ITableCellContainer : QuestPDF.Infrastructure.IContainer { }
+    /// <summary>A table cell that may span several columns.</summary>
+    public interface ITableCellContainer : QuestPDF.Infrastructure.IContainer
+    {
+        ITableCellContainer ColumnSpan(int columns);
+    }
 }

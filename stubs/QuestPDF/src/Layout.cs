@@ -64,6 +64,12 @@ internal class Slot : Element, IContainer
 internal sealed class CellSlot : Slot, ITableCellContainer
 {
     public int Span = 1;
+
+    public ITableCellContainer ColumnSpan(int columns)
+    {
+        Span = columns;
+        return this;
+    }
 }
 
 internal sealed class Padding(float left, float top, float right, float bottom) : Slot
@@ -118,22 +124,19 @@ internal sealed class Alignment(float? horizontal, float? vertical) : Slot
     }
 }
 
-/// <summary>Width/Height limits. A fixed size larger than the space waits for the next page.</summary>
-internal sealed class Constrained : Slot
+/// <summary>A fixed width or height. A size larger than the space waits for the next page.</summary>
+internal sealed class Sized(float? width, float? height) : Slot
 {
-    public float? MinW, MaxW, MinH, MaxH;
-
     public override Plan Measure(RenderContext c, float w, float h)
     {
-        if (!c.Force && ((MinW ?? 0) > w + Eps || (MinH ?? 0) > h + Eps)) return Plan.Wrap;
-        var cw = Math.Min(w, MaxW ?? w);
-        var ch = Math.Min(h, MaxH ?? h);
+        if (!c.Force && ((width ?? 0) > w + Eps || (height ?? 0) > h + Eps)) return Plan.Wrap;
+        var cw = Math.Min(w, width ?? w);
+        var ch = Math.Min(h, height ?? h);
         var p = base.Measure(c, cw, ch);
-        if (!p.Fits) return Plan.Wrap;
-        return p with { W = Math.Clamp(p.W, Math.Min(MinW ?? 0, cw), cw), H = Math.Clamp(p.H, Math.Min(MinH ?? 0, ch), ch) };
+        return p.Fits ? p with { W = width is null ? p.W : cw, H = height is null ? p.H : ch } : Plan.Wrap;
     }
 
-    public override void Draw(RenderContext c, float w, float h) => base.Draw(c, Math.Min(w, MaxW ?? w), Math.Min(h, MaxH ?? h));
+    public override void Draw(RenderContext c, float w, float h) => base.Draw(c, Math.Min(w, width ?? w), Math.Min(h, height ?? h));
 }
 
 /// <summary>Keeps its content on one page: if only part of it fits, it moves whole to the next page.</summary>
@@ -153,14 +156,20 @@ internal sealed class DefaultStyle(Func<TextStyle, TextStyle> handler) : Slot
 
 internal sealed class Line(float thickness) : Element, ILine
 {
-    public string Color = "#000000";
+    string _color = "#000000";
+
+    public ILine LineColor(string color)
+    {
+        _color = color;
+        return this;
+    }
 
     public override Plan Measure(RenderContext c, float w, float h) =>
         thickness <= h + Eps || c.Force ? new Plan(Fit.Full, w, thickness) : Plan.Wrap;
 
     public override void Draw(RenderContext c, float w, float h)
     {
-        using var paint = new SKPaint { Color = ParseColor(Color) };
+        using var paint = new SKPaint { Color = ParseColor(_color) };
         c.Canvas.DrawRect(0, 0, w, thickness, paint);
     }
 }

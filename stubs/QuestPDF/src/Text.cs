@@ -18,11 +18,10 @@ internal static class FontStore
     static readonly Dictionary<int, SKTypeface?> ByCharacter = [];
     static SKTypeface? _default;
 
-    public static void Register(string? family, SKTypeface typeface)
+    public static void Register(string family, SKTypeface typeface)
     {
         lock (Gate)
         {
-            family ??= typeface.FamilyName;
             if (!Families.TryGetValue(family, out var faces)) Families[family] = faces = [];
             faces.Add(typeface);
         }

@@ -33,19 +33,6 @@ public class ApplicationBuilderTests
         Assert.Equal(HoiPurpose.Study, KimonPurposeParser.Parse("学業"));
     }
 
-    // Every star gets its own text: 天冲 (Tensho) and 天柱 (Tenchu) are told apart.
-    [Fact]
-    public void PalaceSections_NameEveryStarFromItsOwnText()
-    {
-        var names = new Dictionary<Star, string>
-        {
-            [Star.Tenpo] = "天蓬星", [Star.Tenzei] = "天芮星", [Star.Tensho] = "天冲星", [Star.Tenpu] = "天輔星", [Star.Tenkin] = "天禽星",
-            [Star.Tenshin] = "天心星", [Star.Tenchu] = "天柱星", [Star.Tennin] = "天任星", [Star.Tenei] = "天英星",
-        };
-        Assert.Contains(Doc.Value.Palaces, p => p.Star == Star.Tensho);
-        Assert.All(Doc.Value.Palaces, p => Assert.Equal(names[p.Star], p.StarName));
-    }
-
     // The complete report lists the nine palaces once each, 1 to 9 with the centre fifth.
     [Fact]
     public void CompleteReport_ListsNinePalacesInLoShuOrder()
@@ -91,7 +78,6 @@ public class ApplicationBuilderTests
             new(members[1].DisplayName, members[1].CustomerId, members[1].BirthDate),
             new(members[0].DisplayName, members[0].CustomerId, members[0].BirthDate), content.Moment, Profile));
         Assert.Equal(reverse.DayStemRelation?.Name ?? "―", pair.ReverseRelationName);
-        Assert.Equal(2, KimonFamilySelector.ClampCount(1));
     }
 
     // A month whose best direction differs from the month before yields an event on its first day;

@@ -106,7 +106,7 @@ public static class TestHost
         services.AddTransient<GenerateSocialPostUseCase>();
         services.AddSingleton<IPractitionerProfileStore>(_ => new JsonPractitionerProfileStore(KimonAppPlatform.PractitionerProfilePath, KimonAppPlatform.DefaultProfile));
         services.AddSingleton<IAppStateStore>(_ => new JsonAppStateStore(KimonAppPlatform.AppStatePath));
-        services.AddSingleton<ISaveLocationPicker, NoPicker>();
+        services.AddSingleton<ISaveLocationPicker, OfferedFolderPicker>();
         services.AddSingleton(KimonAppPlatform.CreateDataOptions());
         services.AddSingleton<IApplicationBackupService>(sp =>
             new EncryptedBackupService(sp.GetRequiredService<SqliteDataOptions>().DatabasePath, KimonAppPlatform.BackupFormat));
@@ -141,10 +141,10 @@ public static class TestHost
         public bool Confirm(string title, string message) => true;
     }
 
-    /// <summary>The user cancels every folder choice.</summary>
-    private sealed class NoPicker : ISaveLocationPicker
+    /// <summary>The user accepts the folder each choice offers.</summary>
+    private sealed class OfferedFolderPicker : ISaveLocationPicker
     {
-        public string? PickFolder(string title, string? initialFolder) => null;
+        public string? PickFolder(string title, string? initialFolder) => initialFolder;
     }
 }
 

@@ -240,4 +240,54 @@ public sealed class ShellViewModelTests : IDisposable
         Assert.Equal("氏名を入力してください。", shell.StatusMessage);
         Assert.Null(shell.Presenter);
     }
+
+    [Fact]
+    public async Task BackupRestoresCustomersAndRefusesWrongPassphrase()
+    {
+        var shell = Start();
+        shell.PdfSaveFolder = Directory.CreateDirectory(Path.Combine(_dir, "backup")).FullName;
+        var customer = AddCustomer(shell, "高橋 次郎", "1990/05/05");
+        shell.BackupPassphrase = "kimon-passphrase";
+        await shell.CreateBackupCommand.ExecuteAsync(null);
+        Assert.True(File.Exists(shell.BackupFilePath), shell.BackupStatusMessage);
+        shell.DeleteSelectedCustomerCommand.Execute(null);
+
+        shell.BackupPassphrase = "wrong";
+        await shell.RestoreBackupCommand.ExecuteAsync(null);
+        Assert.StartsWith("復元できませんでした", shell.BackupStatusMessage);
+        Assert.Empty(Start().Customers);
+
+        shell.BackupPassphrase = "kimon-passphrase";
+        await shell.RestoreBackupCommand.ExecuteAsync(null);
+        Assert.Equal(customer.Id, Assert.Single(Start().Customers).CustomerId);
+    }
+
+    [Fact]
+    public void ForgedLicenceTokenIsRefusedAndTrialStays()
+    {
+        var shell = Start();
+        shell.CreateActivationRequestCommand.Execute(null);
+        var output = Path.Combine(_dir, "forged.token");
+        KimonPro.Desktop.Cli.LicenseCli.GenerateKeys(Path.Combine(_dir, "forger.pem"));
+        KimonPro.Desktop.Cli.LicenseCli.IssueToken(Path.Combine(_dir, "forger.pem"), shell.ActivationRequestCode, "purchase", output);
+
+        shell.ActivationKeyInput = File.ReadAllText(output).Trim();
+        shell.ActivateLicenseCommand.Execute(null);
+
+        Assert.False(shell.IsActivated);
+        Assert.False(File.Exists(KimonPro.Desktop.KimonAppPlatform.LicenseTokenPath));
+        Assert.False(Start().IsActivated);
+    }
+
+    [Fact]
+    public async Task PolishingWithoutModelFallsBackToOfflinePolisher()
+    {
+        var shell = Start();
+        shell.ReadingEditorText = "今日は 良い日です.\n\n\n\n西が吉方位です";
+
+        await shell.PolishReadingTextCommand.ExecuteAsync(null);
+
+        Assert.StartsWith("AIを利用できないため", shell.StatusMessage);
+        Assert.StartsWith("今日は良い日です。\n\n西が吉方位です。", shell.ReadingEditorText);
+    }
 }

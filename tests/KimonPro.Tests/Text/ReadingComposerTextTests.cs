@@ -23,6 +23,8 @@ public class ReadingComposerTextTests
             BanKind.Toki, KimonProfilePresets.Standard));
 
         Assert.Equal(8, doc.Palaces.Count);
+        // 天冲（Tensho）と天柱（Tenchu）はそれぞれ自分の本文で名付けられる。
+        Assert.Contains(doc.Palaces, p => p.Star == Star.Tensho);
         foreach (var s in doc.Palaces)
         {
             Assert.Equal(PremiumLibraryKeys.DoorKey(s.Door), s.DoorName);

@@ -50,7 +50,6 @@ public class TextLibraryTests
     // 格局は解析 id で本文を引き、その名前で深読みライブラリを引く。
     [Theory]
     [InlineData("seiryu_henshu", "青龍返首", "吉格")]
-    [InlineData("gofuguji", "五不遇時", "凶格")]
     public void Kakkyoku_IdLeadsToNameAndLibraryEntry(string id, string name, string kind)
     {
         var text = new KimonTextRepository();

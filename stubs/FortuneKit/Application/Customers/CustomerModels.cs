@@ -27,30 +27,6 @@ public sealed record CreateCustomerRequest(
     string Contact,
     string Memo);
 
-/// <summary>保存済みの顧客一件。</summary>
-public sealed record CustomerDetailDto(
-    string CustomerId,
-    string DisplayName,
-    string Kana,
-    DateOnly BirthDate,
-    TimeOnly? BirthTime,
-    Gender Gender,
-    string Contact,
-    string Memo,
-    DateTimeOffset CreatedAt,
-    DateTimeOffset UpdatedAt);
-
-/// <summary>顧客の登録内容の変更。</summary>
-public sealed record UpdateCustomerRequest(
-    string CustomerId,
-    string DisplayName,
-    string Kana,
-    DateOnly BirthDate,
-    TimeOnly? BirthTime,
-    Gender Gender,
-    string Contact,
-    string Memo);
-
 /// <summary>鑑定一回分の記録内容。</summary>
 public sealed record CreateReadingSessionRequest(
     string CustomerId,
@@ -62,18 +38,8 @@ public sealed record CreateReadingSessionRequest(
     string OutputPath,
     string Memo);
 
-/// <summary>保存済みの鑑定記録一件。</summary>
-public sealed record ReadingSessionDto(
-    string SessionId,
-    string CustomerId,
-    string RuleSetId,
-    string Theme,
-    string Question,
-    string ChartSummary,
-    string ReadingText,
-    string OutputPath,
-    string Memo,
-    DateTimeOffset CreatedAt);
+/// <summary>保存済みの鑑定記録一件（流派・テーマ・記録日時）。</summary>
+public sealed record ReadingSessionDto(string RuleSetId, string Theme, DateTimeOffset CreatedAt);
 
 /// <summary>顧客と鑑定記録の保存先。</summary>
 public interface ICustomerRepository
@@ -82,13 +48,11 @@ public interface ICustomerRepository
 
     Task<IReadOnlyList<CustomerListItemDto>> SearchAsync(CustomerSearchQuery query, CancellationToken cancellationToken);
 
-    Task<CustomerDetailDto> CreateAsync(CreateCustomerRequest request, CancellationToken cancellationToken);
-
-    Task<CustomerDetailDto> UpdateAsync(UpdateCustomerRequest request, CancellationToken cancellationToken);
+    Task<CustomerListItemDto> CreateAsync(CreateCustomerRequest request, CancellationToken cancellationToken);
 
     Task DeleteAsync(string customerId, CancellationToken cancellationToken);
 
-    Task<ReadingSessionDto> AddSessionAsync(CreateReadingSessionRequest request, CancellationToken cancellationToken);
+    Task AddSessionAsync(CreateReadingSessionRequest request, CancellationToken cancellationToken);
 
     Task<IReadOnlyList<ReadingSessionDto>> ListSessionsAsync(string customerId, int limit, CancellationToken cancellationToken);
 }

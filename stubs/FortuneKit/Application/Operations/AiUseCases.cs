@@ -7,18 +7,11 @@ namespace FortuneKit.Application.Operations;
 public sealed record PolishedText(string Text, string Mode);
 
 /// <summary>鑑定文を読みやすく整える。AIが使えないときは定型の整形で返す。</summary>
-public sealed class PolishReadingTextUseCase
+public sealed class PolishReadingTextUseCase(ILocalTextPolisher polisher)
 {
-    private readonly ILocalTextPolisher _polisher;
-
-    public PolishReadingTextUseCase(ILocalTextPolisher polisher)
-    {
-        _polisher = polisher;
-    }
-
     public async Task<PolishedText> ExecuteAsync(string source, CancellationToken cancellationToken = default)
     {
-        var outcome = await _polisher.PolishAsync(source, cancellationToken).ConfigureAwait(false);
+        var outcome = await polisher.PolishAsync(source, cancellationToken).ConfigureAwait(false);
         var mode = outcome.UsedAi
             ? "AIで鑑定文を整えました。内容をご確認ください。"
             : "AIを利用できないため、空白・句読点・文末を定型で整えました（内容は変えていません）。";
@@ -27,29 +20,15 @@ public sealed class PolishReadingTextUseCase
 }
 
 /// <summary>アシスタントへの質問に答える。</summary>
-public sealed class AskAiAssistantUseCase
+public sealed class AskAiAssistantUseCase(ILocalAiChat chat)
 {
-    private readonly ILocalAiChat _chat;
-
-    public AskAiAssistantUseCase(ILocalAiChat chat)
-    {
-        _chat = chat;
-    }
-
     public Task<string> ExecuteAsync(string question, string systemPrompt, CancellationToken cancellationToken = default) =>
-        _chat.AskAsync(systemPrompt, question, cancellationToken);
+        chat.AskAsync(systemPrompt, question, cancellationToken);
 }
 
 /// <summary>SNS投稿の下書きを作る。</summary>
-public sealed class GenerateSocialPostUseCase
+public sealed class GenerateSocialPostUseCase(ISocialPostGenerator generator)
 {
-    private readonly ISocialPostGenerator _generator;
-
-    public GenerateSocialPostUseCase(ISocialPostGenerator generator)
-    {
-        _generator = generator;
-    }
-
     public Task<SocialPostDraft> ExecuteAsync(SocialPostInput input, CancellationToken cancellationToken = default) =>
-        _generator.GenerateAsync(input, cancellationToken);
+        generator.GenerateAsync(input, cancellationToken);
 }

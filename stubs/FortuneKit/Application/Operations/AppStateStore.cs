@@ -21,16 +21,10 @@ public interface IAppStateStore
 }
 
 /// <summary>アプリ状態を JSON ファイルで読み書きする。ファイルが無い・壊れているときは初期状態から始める。</summary>
-public sealed class JsonAppStateStore : IAppStateStore
+public sealed class JsonAppStateStore(string path) : IAppStateStore
 {
     private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
-    private readonly string _path;
     private readonly object _gate = new();
-
-    public JsonAppStateStore(string path)
-    {
-        _path = path;
-    }
 
     public AppStateSnapshot Load()
     {
@@ -38,8 +32,8 @@ public sealed class JsonAppStateStore : IAppStateStore
         {
             try
             {
-                return File.Exists(_path)
-                    ? JsonSerializer.Deserialize<AppStateSnapshot>(File.ReadAllText(_path), Options) ?? new AppStateSnapshot()
+                return File.Exists(path)
+                    ? JsonSerializer.Deserialize<AppStateSnapshot>(File.ReadAllText(path), Options) ?? new AppStateSnapshot()
                     : new AppStateSnapshot();
             }
             catch (Exception ex) when (ex is IOException or JsonException or UnauthorizedAccessException or NotSupportedException)
@@ -54,13 +48,13 @@ public sealed class JsonAppStateStore : IAppStateStore
         lock (_gate)
         {
             var next = change(Load());
-            var directory = Path.GetDirectoryName(Path.GetFullPath(_path));
+            var directory = Path.GetDirectoryName(Path.GetFullPath(path));
             if (!string.IsNullOrEmpty(directory))
             {
                 Directory.CreateDirectory(directory);
             }
 
-            File.WriteAllText(_path, JsonSerializer.Serialize(next, Options));
+            File.WriteAllText(path, JsonSerializer.Serialize(next, Options));
         }
     }
 

@@ -43,15 +43,8 @@ public interface IReadingReportPreviewer
 public sealed record ReportDesignThemeInfo(string Id, string DisplayName);
 
 /// <summary>入力を確かめてから、アプリの書き出し処理へ鑑定書の作成を渡す。</summary>
-public sealed class ExportPdfReportUseCase
+public sealed class ExportPdfReportUseCase(IReadingReportExporter exporter)
 {
-    private readonly IReadingReportExporter _exporter;
-
-    public ExportPdfReportUseCase(IReadingReportExporter exporter)
-    {
-        _exporter = exporter;
-    }
-
     public Task<ReportExportResultDto> ExecuteAsync(ReportExportRequest request, CancellationToken cancellationToken = default)
     {
         if (string.IsNullOrWhiteSpace(request.OutputDirectory))
@@ -59,6 +52,6 @@ public sealed class ExportPdfReportUseCase
             throw new ArgumentException("保存先フォルダが指定されていません。", nameof(request));
         }
 
-        return _exporter.ExportAsync(request, cancellationToken);
+        return exporter.ExportAsync(request, cancellationToken);
     }
 }

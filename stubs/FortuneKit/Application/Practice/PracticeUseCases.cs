@@ -2,22 +2,14 @@
 namespace FortuneKit.Application.Practice;
 
 /// <summary>予約台帳の表を用意する。何度呼んでもよい。</summary>
-public sealed class InitializePracticeStoreUseCase
+public sealed class InitializePracticeStoreUseCase(IPracticeRepository repository)
 {
-    private readonly IPracticeRepository _repository;
-
-    public InitializePracticeStoreUseCase(IPracticeRepository repository) => _repository = repository;
-
-    public Task ExecuteAsync(CancellationToken cancellationToken = default) => _repository.EnsureSchemaAsync(cancellationToken);
+    public Task ExecuteAsync(CancellationToken cancellationToken = default) => repository.EnsureSchemaAsync(cancellationToken);
 }
 
 /// <summary>予約を登録し、保存した内容を返す。</summary>
-public sealed class CreateAppointmentUseCase
+public sealed class CreateAppointmentUseCase(IPracticeRepository repository)
 {
-    private readonly IPracticeRepository _repository;
-
-    public CreateAppointmentUseCase(IPracticeRepository repository) => _repository = repository;
-
     public Task<AppointmentDto> ExecuteAsync(CreateAppointmentRequest request, CancellationToken cancellationToken = default)
     {
         if (string.IsNullOrWhiteSpace(request.CustomerName))
@@ -25,39 +17,27 @@ public sealed class CreateAppointmentUseCase
             throw new ArgumentException("予約者名を入力してください。", nameof(request));
         }
 
-        return _repository.CreateAsync(request, cancellationToken);
+        return repository.CreateAsync(request, cancellationToken);
     }
 }
 
 /// <summary>予約を新しい順に、最大 limit 件返す。</summary>
-public sealed class ListAppointmentsUseCase
+public sealed class ListAppointmentsUseCase(IPracticeRepository repository)
 {
-    private readonly IPracticeRepository _repository;
-
-    public ListAppointmentsUseCase(IPracticeRepository repository) => _repository = repository;
-
     public Task<IReadOnlyList<AppointmentDto>> ExecuteAsync(int limit, CancellationToken cancellationToken = default) =>
-        _repository.ListAsync(limit, cancellationToken);
+        repository.ListAsync(limit, cancellationToken);
 }
 
 /// <summary>今月（現地時刻）と通算の件数・売上、今後の予約件数を集計する。</summary>
-public sealed class GetRevenueSummaryUseCase
+public sealed class GetRevenueSummaryUseCase(IPracticeRepository repository)
 {
-    private readonly IPracticeRepository _repository;
-
-    public GetRevenueSummaryUseCase(IPracticeRepository repository) => _repository = repository;
-
     public Task<RevenueSummaryDto> ExecuteAsync(CancellationToken cancellationToken = default) =>
-        _repository.GetSummaryAsync(DateTimeOffset.Now, cancellationToken);
+        repository.GetSummaryAsync(DateTimeOffset.Now, cancellationToken);
 }
 
 /// <summary>今月までの直近 months か月を、古い月から一行ずつ集計する。</summary>
-public sealed class GetMonthlyRevenueUseCase
+public sealed class GetMonthlyRevenueUseCase(IPracticeRepository repository)
 {
-    private readonly IPracticeRepository _repository;
-
-    public GetMonthlyRevenueUseCase(IPracticeRepository repository) => _repository = repository;
-
     public Task<IReadOnlyList<MonthlyRevenueDto>> ExecuteAsync(int months, CancellationToken cancellationToken = default) =>
-        _repository.GetMonthlyAsync(DateTimeOffset.Now, months, cancellationToken);
+        repository.GetMonthlyAsync(DateTimeOffset.Now, months, cancellationToken);
 }

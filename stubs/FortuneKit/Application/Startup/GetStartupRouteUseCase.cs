@@ -12,18 +12,11 @@ public enum StartupRoute
 }
 
 /// <summary>初回診断の済否と認証状態から、最初の画面を決める。</summary>
-public sealed class GetStartupRouteUseCase
+public sealed class GetStartupRouteUseCase(IAppStateStore appState)
 {
-    private readonly IAppStateStore _appState;
-
-    public GetStartupRouteUseCase(IAppStateStore appState)
-    {
-        _appState = appState;
-    }
-
     public StartupRoute Execute(bool isActivated, bool allowTrialUsage)
     {
-        if (!_appState.Load().FirstRunDiagnosticsDone)
+        if (!appState.Load().FirstRunDiagnosticsDone)
         {
             return StartupRoute.Diagnostics;
         }

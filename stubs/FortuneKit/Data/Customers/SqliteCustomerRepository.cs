@@ -10,25 +10,10 @@ namespace FortuneKit.Data.Customers;
 /// 顧客と鑑定記録を暗号化 SQLite に保存する。鑑定記録は顧客の削除と一緒に消える（ON DELETE CASCADE）。
 /// 日時は UTC の往復形式で保存するので、文字列の並びがそのまま時刻の並びになる。
 /// </summary>
-public sealed class SqliteCustomerRepository : ICustomerRepository
+public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connections) : ICustomerRepository
 {
-    private const string CustomerColumns =
-        "c.customer_id, c.display_name, c.kana, c.birth_date, c.birth_time, c.gender, c.contact, c.memo, c.created_at, c.updated_at";
-
-    private const string SessionColumns =
-        "session_id, customer_id, rule_set_id, theme, question, chart_summary, reading_text, output_path, memo, created_at";
-
-    private readonly ISqliteConnectionFactory _connections;
-
-    public SqliteCustomerRepository(ISqliteConnectionFactory connections)
-    {
-        _connections = connections;
-    }
-
-    public async Task EnsureSchemaAsync(CancellationToken cancellationToken)
-    {
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
-        await SqliteValues.ExecuteAsync(connection, """
+    public Task EnsureSchemaAsync(CancellationToken cancellationToken) =>
+        SqliteValues.ExecuteAsync(connections, """
             CREATE TABLE IF NOT EXISTS customers (
                 customer_id  TEXT PRIMARY KEY,
                 display_name TEXT NOT NULL,
@@ -55,15 +40,14 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
             );
             CREATE INDEX IF NOT EXISTS ix_reading_sessions_customer_created
                 ON reading_sessions (customer_id, created_at DESC);
-            """, cancellationToken).ConfigureAwait(false);
-    }
+            """, cancellationToken);
 
     public async Task<IReadOnlyList<CustomerListItemDto>> SearchAsync(CustomerSearchQuery query, CancellationToken cancellationToken)
     {
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
-        command.CommandText = $"""
-            SELECT {CustomerColumns},
+        command.CommandText = """
+            SELECT c.customer_id, c.display_name, c.kana, c.birth_date, c.birth_time, c.gender, c.updated_at,
                    (SELECT s.theme FROM reading_sessions s
                      WHERE s.customer_id = c.customer_id
                      ORDER BY s.created_at DESC, s.rowid DESC LIMIT 1) AS last_theme
@@ -84,66 +68,44 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
         while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
         {
-            var detail = ReadCustomer(reader);
             items.Add(new CustomerListItemDto(
-                detail.CustomerId, detail.DisplayName, detail.Kana, detail.BirthDate, detail.BirthTime, detail.Gender,
-                SqliteValues.ReadNullableString(reader, 10), detail.UpdatedAt));
+                reader.GetString(0), reader.GetString(1), reader.GetString(2), SqliteValues.ReadDate(reader, 3),
+                SqliteValues.ReadTime(reader, 4), (Gender)reader.GetInt32(5),
+                SqliteValues.ReadNullableString(reader, 7), SqliteValues.ReadTimestamp(reader, 6)));
         }
 
         return items;
     }
 
-    public async Task<CustomerDetailDto> CreateAsync(CreateCustomerRequest request, CancellationToken cancellationToken)
+    public async Task<CustomerListItemDto> CreateAsync(CreateCustomerRequest request, CancellationToken cancellationToken)
     {
         var now = DateTimeOffset.UtcNow;
-        var detail = new CustomerDetailDto(
+        var customer = new CustomerListItemDto(
             "C-" + Guid.NewGuid().ToString("N"), request.DisplayName.Trim(), (request.Kana ?? "").Trim(),
-            request.BirthDate, request.BirthTime, request.Gender, request.Contact ?? "", request.Memo ?? "", now, now);
+            request.BirthDate, request.BirthTime, request.Gender, null, now);
 
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         command.CommandText = """
             INSERT INTO customers (customer_id, display_name, kana, birth_date, birth_time, gender, contact, memo, created_at, updated_at)
-            VALUES ($id, $name, $kana, $birthDate, $birthTime, $gender, $contact, $memo, $createdAt, $updatedAt);
+            VALUES ($id, $name, $kana, $birthDate, $birthTime, $gender, $contact, $memo, $now, $now);
             """;
-        AddCustomerParameters(command, detail.CustomerId, detail.DisplayName, detail.Kana, detail.BirthDate, detail.BirthTime,
-            detail.Gender, detail.Contact, detail.Memo, now);
-        command.Parameters.AddWithValue("$createdAt", SqliteValues.Timestamp(now));
+        command.Parameters.AddWithValue("$id", customer.CustomerId);
+        command.Parameters.AddWithValue("$name", customer.DisplayName);
+        command.Parameters.AddWithValue("$kana", customer.Kana);
+        command.Parameters.AddWithValue("$birthDate", SqliteValues.Date(customer.BirthDate));
+        command.Parameters.AddWithValue("$birthTime", SqliteValues.Time(customer.BirthTime));
+        command.Parameters.AddWithValue("$gender", (int)customer.Gender);
+        command.Parameters.AddWithValue("$contact", request.Contact ?? "");
+        command.Parameters.AddWithValue("$memo", request.Memo ?? "");
+        command.Parameters.AddWithValue("$now", SqliteValues.Timestamp(now));
         await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
-        return detail;
-    }
-
-    public async Task<CustomerDetailDto> UpdateAsync(UpdateCustomerRequest request, CancellationToken cancellationToken)
-    {
-        var now = DateTimeOffset.UtcNow;
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
-        await using (var command = connection.CreateCommand())
-        {
-            command.CommandText = """
-                UPDATE customers
-                   SET display_name = $name, kana = $kana, birth_date = $birthDate, birth_time = $birthTime,
-                       gender = $gender, contact = $contact, memo = $memo, updated_at = $updatedAt
-                 WHERE customer_id = $id;
-                """;
-            AddCustomerParameters(command, request.CustomerId, request.DisplayName.Trim(), (request.Kana ?? "").Trim(),
-                request.BirthDate, request.BirthTime, request.Gender, request.Contact ?? "", request.Memo ?? "", now);
-            if (await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false) == 0)
-            {
-                throw new KeyNotFoundException("顧客が見つかりません: " + request.CustomerId);
-            }
-        }
-
-        await using var select = connection.CreateCommand();
-        select.CommandText = $"SELECT {CustomerColumns} FROM customers c WHERE c.customer_id = $id;";
-        select.Parameters.AddWithValue("$id", request.CustomerId);
-        await using var reader = await select.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
-        await reader.ReadAsync(cancellationToken).ConfigureAwait(false);
-        return ReadCustomer(reader);
+        return customer;
     }
 
     public async Task DeleteAsync(string customerId, CancellationToken cancellationToken)
     {
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         command.CommandText = "DELETE FROM customers WHERE customer_id = $id;";
         command.Parameters.AddWithValue("$id", customerId);
@@ -153,33 +115,29 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         }
     }
 
-    public async Task<ReadingSessionDto> AddSessionAsync(CreateReadingSessionRequest request, CancellationToken cancellationToken)
+    public async Task AddSessionAsync(CreateReadingSessionRequest request, CancellationToken cancellationToken)
     {
-        var now = DateTimeOffset.UtcNow;
-        var session = new ReadingSessionDto(
-            "S-" + Guid.NewGuid().ToString("N"), request.CustomerId, request.RuleSetId ?? "", request.Theme ?? "",
-            request.Question ?? "", request.ChartSummary ?? "", request.ReadingText ?? "", request.OutputPath ?? "",
-            request.Memo ?? "", now);
-
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        var now = SqliteValues.Timestamp(DateTimeOffset.UtcNow);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var transaction = (SqliteTransaction)await connection.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
         await using (var insert = connection.CreateCommand())
         {
             insert.Transaction = transaction;
-            insert.CommandText = $"""
-                INSERT INTO reading_sessions ({SessionColumns})
+            insert.CommandText = """
+                INSERT INTO reading_sessions
+                       (session_id, customer_id, rule_set_id, theme, question, chart_summary, reading_text, output_path, memo, created_at)
                 VALUES ($id, $customerId, $ruleSetId, $theme, $question, $chartSummary, $readingText, $outputPath, $memo, $createdAt);
                 """;
-            insert.Parameters.AddWithValue("$id", session.SessionId);
-            insert.Parameters.AddWithValue("$customerId", session.CustomerId);
-            insert.Parameters.AddWithValue("$ruleSetId", session.RuleSetId);
-            insert.Parameters.AddWithValue("$theme", session.Theme);
-            insert.Parameters.AddWithValue("$question", session.Question);
-            insert.Parameters.AddWithValue("$chartSummary", session.ChartSummary);
-            insert.Parameters.AddWithValue("$readingText", session.ReadingText);
-            insert.Parameters.AddWithValue("$outputPath", session.OutputPath);
-            insert.Parameters.AddWithValue("$memo", session.Memo);
-            insert.Parameters.AddWithValue("$createdAt", SqliteValues.Timestamp(now));
+            insert.Parameters.AddWithValue("$id", "S-" + Guid.NewGuid().ToString("N"));
+            insert.Parameters.AddWithValue("$customerId", request.CustomerId);
+            insert.Parameters.AddWithValue("$ruleSetId", request.RuleSetId ?? "");
+            insert.Parameters.AddWithValue("$theme", request.Theme ?? "");
+            insert.Parameters.AddWithValue("$question", request.Question ?? "");
+            insert.Parameters.AddWithValue("$chartSummary", request.ChartSummary ?? "");
+            insert.Parameters.AddWithValue("$readingText", request.ReadingText ?? "");
+            insert.Parameters.AddWithValue("$outputPath", request.OutputPath ?? "");
+            insert.Parameters.AddWithValue("$memo", request.Memo ?? "");
+            insert.Parameters.AddWithValue("$createdAt", now);
             await insert.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
         }
 
@@ -187,21 +145,20 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         {
             touch.Transaction = transaction;
             touch.CommandText = "UPDATE customers SET updated_at = $updatedAt WHERE customer_id = $customerId;";
-            touch.Parameters.AddWithValue("$updatedAt", SqliteValues.Timestamp(now));
-            touch.Parameters.AddWithValue("$customerId", session.CustomerId);
+            touch.Parameters.AddWithValue("$updatedAt", now);
+            touch.Parameters.AddWithValue("$customerId", request.CustomerId);
             await touch.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
         }
 
         await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
-        return session;
     }
 
     public async Task<IReadOnlyList<ReadingSessionDto>> ListSessionsAsync(string customerId, int limit, CancellationToken cancellationToken)
     {
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
-        command.CommandText = $"""
-            SELECT {SessionColumns} FROM reading_sessions
+        command.CommandText = """
+            SELECT rule_set_id, theme, created_at FROM reading_sessions
              WHERE customer_id = $customerId
              ORDER BY created_at DESC, rowid DESC
              LIMIT $limit;
@@ -213,38 +170,9 @@ public sealed class SqliteCustomerRepository : ICustomerRepository
         await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
         while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
         {
-            sessions.Add(new ReadingSessionDto(
-                reader.GetString(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), reader.GetString(4),
-                reader.GetString(5), reader.GetString(6), reader.GetString(7), reader.GetString(8),
-                SqliteValues.ReadTimestamp(reader, 9)));
+            sessions.Add(new ReadingSessionDto(reader.GetString(0), reader.GetString(1), SqliteValues.ReadTimestamp(reader, 2)));
         }
 
         return sessions;
     }
-
-    private static void AddCustomerParameters(SqliteCommand command, string id, string name, string kana, DateOnly birthDate,
-        TimeOnly? birthTime, Gender gender, string contact, string memo, DateTimeOffset updatedAt)
-    {
-        command.Parameters.AddWithValue("$id", id);
-        command.Parameters.AddWithValue("$name", name);
-        command.Parameters.AddWithValue("$kana", kana);
-        command.Parameters.AddWithValue("$birthDate", SqliteValues.Date(birthDate));
-        command.Parameters.AddWithValue("$birthTime", SqliteValues.Time(birthTime));
-        command.Parameters.AddWithValue("$gender", (int)gender);
-        command.Parameters.AddWithValue("$contact", contact);
-        command.Parameters.AddWithValue("$memo", memo);
-        command.Parameters.AddWithValue("$updatedAt", SqliteValues.Timestamp(updatedAt));
-    }
-
-    private static CustomerDetailDto ReadCustomer(SqliteDataReader reader) => new(
-        reader.GetString(0),
-        reader.GetString(1),
-        reader.GetString(2),
-        SqliteValues.ReadDate(reader, 3),
-        SqliteValues.ReadTime(reader, 4),
-        Enum.IsDefined((Gender)reader.GetInt32(5)) ? (Gender)reader.GetInt32(5) : Gender.Unknown,
-        reader.GetString(6),
-        reader.GetString(7),
-        SqliteValues.ReadTimestamp(reader, 8),
-        SqliteValues.ReadTimestamp(reader, 9));
 }

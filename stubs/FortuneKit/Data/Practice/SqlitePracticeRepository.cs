@@ -9,21 +9,12 @@ namespace FortuneKit.Data.Practice;
 /// <summary>
 /// 予約を暗号化 SQLite に保存し、売上を集計する。予約日時は UTC で保存し、月の区切りは現地時刻で数える。
 /// </summary>
-public sealed class SqlitePracticeRepository : IPracticeRepository
+public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connections) : IPracticeRepository
 {
     private const string Columns = "appointment_id, customer_name, scheduled_at, fee, theme, status, memo";
 
-    private readonly ISqliteConnectionFactory _connections;
-
-    public SqlitePracticeRepository(ISqliteConnectionFactory connections)
-    {
-        _connections = connections;
-    }
-
-    public async Task EnsureSchemaAsync(CancellationToken cancellationToken)
-    {
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
-        await SqliteValues.ExecuteAsync(connection, """
+    public Task EnsureSchemaAsync(CancellationToken cancellationToken) =>
+        SqliteValues.ExecuteAsync(connections, """
             CREATE TABLE IF NOT EXISTS appointments (
                 appointment_id TEXT PRIMARY KEY,
                 customer_name  TEXT NOT NULL,
@@ -35,8 +26,7 @@ public sealed class SqlitePracticeRepository : IPracticeRepository
                 created_at     TEXT NOT NULL
             );
             CREATE INDEX IF NOT EXISTS ix_appointments_scheduled ON appointments (scheduled_at);
-            """, cancellationToken).ConfigureAwait(false);
-    }
+            """, cancellationToken);
 
     public async Task<AppointmentDto> CreateAsync(CreateAppointmentRequest request, CancellationToken cancellationToken)
     {
@@ -44,7 +34,7 @@ public sealed class SqlitePracticeRepository : IPracticeRepository
             "A-" + Guid.NewGuid().ToString("N"), request.CustomerName.Trim(), request.ScheduledAt, request.Fee,
             request.Theme ?? "", request.Status ?? "", request.Memo ?? "");
 
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         command.CommandText = $"""
             INSERT INTO appointments ({Columns}, created_at)
@@ -65,7 +55,7 @@ public sealed class SqlitePracticeRepository : IPracticeRepository
     /// <summary>登録の新しい順（同時刻は後から登録した方が先）。</summary>
     public async Task<IReadOnlyList<AppointmentDto>> ListAsync(int limit, CancellationToken cancellationToken)
     {
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         command.CommandText = $"SELECT {Columns} FROM appointments ORDER BY created_at DESC, rowid DESC LIMIT $limit;";
         command.Parameters.AddWithValue("$limit", limit > 0 ? limit : -1);
@@ -86,7 +76,7 @@ public sealed class SqlitePracticeRepository : IPracticeRepository
     {
         var monthStart = LocalMonthStart(now, 0);
         var nextMonthStart = LocalMonthStart(now, 1);
-        await using var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         command.CommandText = """
             SELECT COUNT(CASE WHEN scheduled_at >= $monthStart AND scheduled_at < $nextMonthStart THEN 1 END),
@@ -114,7 +104,7 @@ public sealed class SqlitePracticeRepository : IPracticeRepository
         var rangeStart = LocalMonthStart(now, 1 - months);
         var rangeEnd = LocalMonthStart(now, 1);
         var rows = new List<(DateTimeOffset ScheduledAt, long Fee)>();
-        await using (var connection = await _connections.OpenAsync(cancellationToken).ConfigureAwait(false))
+        await using (var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false))
         await using (var command = connection.CreateCommand())
         {
             command.CommandText = "SELECT scheduled_at, fee FROM appointments WHERE scheduled_at >= $from AND scheduled_at < $to;";

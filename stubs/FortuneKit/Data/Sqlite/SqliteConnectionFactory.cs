@@ -17,20 +17,14 @@ public interface ISqliteConnectionFactory
 /// 開いた直後の最初の文で PRAGMA key を当て、続けて外部キー制約を有効にする。
 /// 接続プールは使わない（復元でファイルを置き換えるとき、開いたままの接続を残さないため）。
 /// </summary>
-public sealed class SqliteConnectionFactory : ISqliteConnectionFactory
+public sealed class SqliteConnectionFactory(SqliteDataOptions options) : ISqliteConnectionFactory
 {
     private static readonly object InitGate = new();
     private static bool _initialized;
-    private readonly SqliteDataOptions _options;
     private string? _keyPragma;
 
-    public SqliteConnectionFactory(SqliteDataOptions options)
-    {
-        _options = options;
-    }
-
     /// <summary>SQLite3MC のネイティブライブラリを一度だけ読み込む。</summary>
-    internal static void EnsureProvider()
+    private static void EnsureProvider()
     {
         lock (InitGate)
         {
@@ -45,8 +39,8 @@ public sealed class SqliteConnectionFactory : ISqliteConnectionFactory
     public async Task<SqliteConnection> OpenAsync(CancellationToken cancellationToken = default)
     {
         EnsureProvider();
-        var keyPragma = _keyPragma ??= BuildKeyPragma(_options.PassphraseOrKey);
-        var fullPath = Path.GetFullPath(_options.DatabasePath);
+        var keyPragma = _keyPragma ??= BuildKeyPragma(options.PassphraseOrKey);
+        var fullPath = Path.GetFullPath(options.DatabasePath);
         var directory = Path.GetDirectoryName(fullPath);
         if (!string.IsNullOrEmpty(directory))
         {

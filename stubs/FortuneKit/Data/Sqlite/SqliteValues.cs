@@ -31,8 +31,10 @@ internal static class SqliteValues
     public static string ContainsPattern(string keyword) =>
         "%" + keyword.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%";
 
-    public static async Task ExecuteAsync(SqliteConnection connection, string sql, CancellationToken cancellationToken)
+    /// <summary>接続を開き、SQL（表の用意など値を取らない文）を流す。</summary>
+    public static async Task ExecuteAsync(ISqliteConnectionFactory connections, string sql, CancellationToken cancellationToken)
     {
+        await using var connection = await connections.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         command.CommandText = sql;
         await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);

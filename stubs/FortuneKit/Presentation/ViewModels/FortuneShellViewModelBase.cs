@@ -45,7 +45,6 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
     private string? _pdfStatusMessage;
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(PdfSaveFolderDisplay))]
     private string _pdfSaveFolder = "";
 
     [ObservableProperty]
@@ -208,7 +207,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
 
     // ---- PDF・デザイン・プロフィール ----
 
-    public string PdfSaveFolderDisplay => string.IsNullOrWhiteSpace(PdfSaveFolder)
+    private string PdfSaveFolderDisplay => string.IsNullOrWhiteSpace(PdfSaveFolder)
         ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DocumentsFolderName, "PDF")
         : PdfSaveFolder;
 
@@ -362,9 +361,8 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         try
         {
             var path = Path.Combine(folder, $"{DocumentsFolderName}-backup-{DateTime.Now:yyyyMMdd-HHmmss}.bak");
-            var result = await _createBackup.ExecuteAsync(path, BackupPassphrase);
-            BackupFilePath = result.FilePath;
-            BackupStatusMessage = "バックアップを作成しました: " + result.FilePath;
+            BackupFilePath = await _createBackup.ExecuteAsync(path, BackupPassphrase);
+            BackupStatusMessage = "バックアップを作成しました: " + BackupFilePath;
         }
         catch (Exception ex)
         {

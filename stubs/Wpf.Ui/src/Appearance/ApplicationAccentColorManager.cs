@@ -10,20 +10,13 @@ namespace Wpf.Ui.Appearance;
 
 public enum ApplicationTheme
 {
-    Unknown,
-    Dark,
-    Light,
-    HighContrast
+    Light
 }
 
 public static class ApplicationAccentColorManager
 {
-    /// <summary>The accent colour last applied.</summary>
-    public static Color SystemAccent { get; private set; } = Color.FromRgb(0, 120, 212);
-
-    public static void Apply(Color systemAccent, ApplicationTheme applicationTheme = ApplicationTheme.Light, bool systemGlassColor = false)
+    public static void Apply(Color systemAccent, ApplicationTheme applicationTheme)
     {
-        SystemAccent = systemAccent;
         if (System.Windows.Application.Current is { } app)
         {
             app.Resources["SystemAccentColor"] = systemAccent;

@@ -28,6 +28,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         [new(ReportDesignThemes.Classic.Id, ReportDesignThemes.Classic.DisplayName)];
 
     private readonly GetStartupRouteUseCase _startupRoute;
+    private readonly GetLicenseStatusUseCase _licenseStatus;
     private readonly ActivateLicenseUseCase _activateLicense;
     private readonly CreateManualActivationRequestUseCase _createActivationRequest;
     private readonly RunFirstDiagnosticsUseCase _firstDiagnostics;
@@ -92,6 +93,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         ISaveLocationPicker saveLocationPicker)
     {
         _startupRoute = startupRoute;
+        _licenseStatus = licenseStatus;
         _activateLicense = activateLicense;
         _createActivationRequest = createActivationRequest;
         _firstDiagnostics = firstDiagnostics;
@@ -174,12 +176,16 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
 
     // ---- 認証 ----
 
-    /// <summary>設定すると、値が同じでも <see cref="OnActivationStateChanged"/> をその場で呼ぶ。</summary>
+    /// <summary>
+    /// 設定すると、値が同じでも <see cref="OnActivationStateChanged"/> をその場で呼ぶ。
+    /// 認証済みにできるのは、ライセンスが認証済みの端末だけ（それ以外では false のまま）。
+    /// </summary>
     public bool IsActivated
     {
         get => _isActivated;
         set
         {
+            value = value && _licenseStatus.Execute().IsActivated;
             if (SetProperty(ref _isActivated, value))
             {
                 OnPropertyChanged(nameof(IsTrial));

@@ -168,7 +168,7 @@ public sealed class KimonPdfReportExporter
     /// <summary>
     /// Every BanKind other than Toki prints as the day-chart label.
     /// </summary>
-    private static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
+    internal static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
     /// <summary>
     /// Known profile IDs map to readable names. Any other ID is printed as it stands, so a new
     /// profile ID shows its raw identifier until an arm is added here.

@@ -9,7 +9,6 @@ namespace KimonPro.Pdf;
 
 using FortuneKit.Pdf;
 using KimonPro.Application.Operations;
-using KimonPro.Core.Domain;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -33,13 +32,11 @@ public sealed class KimonRulesetComparisonPdfExporter : IKimonRulesetComparisonP
             AddBestTable(container, ctx, c);
             AddPalaceDiffs(container, ctx, c);
             KimonToolPdf.Closing(container, ctx, "ご利用にあたって", "流派比較は、同じ日時の盤を、日の切替え・直使の起点・八門の回し方の違う流派で立て直し、日本標準との違いを並べた資料です。どの流派が正しいかを決めるものではありません。鑑定で用いる流派を選ぶときの目安としてお使いください。");
-        }), request.OutputDirectory, $"流派比較_{c.Moment:yyyyMMdd_HHmm}_{KindLabel(c.Kind)}_{BizPdf.Stamp}.pdf");
+        }), request.OutputDirectory, $"流派比較_{c.Moment:yyyyMMdd_HHmm}_{KimonPdfReportExporter.KindLabel(c.Kind)}_{BizPdf.Stamp}.pdf");
         int differing = c.Columns.Count(x => !x.IsStandard && (x.DiffPalaceCount > 0 || x.DifferentBestCount > 0));
         return new KimonRulesetPdfResult(path, bytes, pages, DateTimeOffset.Now,
             $"流派比較PDF（{c.Columns.Count}流派・標準と違う流派{differing}・{pages}頁）を作成しました。");
     }
-
-    private static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
 
     private static void AddCover(IDocumentContainer container, PdfReportContext ctx, KimonRulesetComparisonContent c)
     {
@@ -53,7 +50,7 @@ public sealed class KimonRulesetComparisonPdfExporter : IKimonRulesetComparisonP
                 column.Item().PaddingTop(20).Element(e => BizPdf.KeyValueTable(e, ctx,
                 [
                     ("基準の日時", $"{c.Moment:yyyy年M月d日 H時mm分}"),
-                    ("盤の種類", KindLabel(c.Kind)),
+                    ("盤の種類", KimonPdfReportExporter.KindLabel(c.Kind)),
                     ("比較した流派", $"{c.Columns.Count}流派（先頭が日本標準）"),
                     ("宮の配置が違う流派", $"{c.Columns.Count(x => x.DiffPalaceCount > 0)}流派（違い {c.PalaceDiffs.Count}件）"),
                     ("最良方位が違う流派", $"{c.Columns.Count(x => x.DifferentBestCount > 0)}流派"),
@@ -68,47 +65,37 @@ public sealed class KimonRulesetComparisonPdfExporter : IKimonRulesetComparisonP
     private static void AddBoardTable(IDocumentContainer container, PdfReportContext ctx, KimonRulesetComparisonContent c)
     {
         PdfPalette p = ctx.Palette;
-        container.Page(page =>
+        LandscapeTablePage(container, ctx, "流派ごとの盤", "局数・直符・直使と、日本標準との違いの数", table =>
         {
-            PdfReportComponents.ConfigurePage(page, ctx);
-            page.Size(PageSizes.A4.Landscape());
-            page.Content().Column(column =>
+            table.ColumnsDefinition(cols =>
             {
-                PdfReportComponents.AddHeading(column, ctx, "流派ごとの盤", "局数・直符・直使と、日本標準との違いの数");
-                column.Item().PaddingTop(8).Table(table =>
-                {
-                    table.ColumnsDefinition(cols =>
-                    {
-                        cols.RelativeColumn(2.6f);
-                        cols.ConstantColumn(60);
-                        cols.RelativeColumn(1.6f);
-                        cols.RelativeColumn(1.6f);
-                        cols.ConstantColumn(64);
-                        cols.ConstantColumn(74);
-                    });
-                    table.Header(h =>
-                    {
-                        KimonToolPdf.Header(h.Cell(), p, "流派");
-                        KimonToolPdf.Header(h.Cell(), p, "局", true);
-                        KimonToolPdf.Header(h.Cell(), p, "直符");
-                        KimonToolPdf.Header(h.Cell(), p, "直使");
-                        KimonToolPdf.Header(h.Cell(), p, "違う宮", true);
-                        KimonToolPdf.Header(h.Cell(), p, "違う最良方位", true);
-                    });
-                    for (int i = 0; i < c.Columns.Count; i++)
-                    {
-                        KimonRulesetColumn col = c.Columns[i];
-                        string bg = col.IsStandard ? p.Washi : i % 2 == 0 ? "#F7F7F5" : "#FFFFFF";
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.Label, 8.8f, bold: col.IsStandard, color: col.IsStandard ? p.Navy : null);
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.DunJu, 8.8f, true);
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.ZhiFu, 8.6f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.ZhiShi, 8.6f);
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.IsStandard ? "基準" : $"{col.DiffPalaceCount}宮", 8.8f, true, col.DiffPalaceCount > 0, col.DiffPalaceCount > 0 ? p.Enji : null);
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.IsStandard ? "基準" : $"{col.DifferentBestCount}件", 8.8f, true, col.DifferentBestCount > 0, col.DifferentBestCount > 0 ? p.Enji : null);
-                    }
-                });
+                cols.RelativeColumn(2.6f);
+                cols.ConstantColumn(60);
+                cols.RelativeColumn(1.6f);
+                cols.RelativeColumn(1.6f);
+                cols.ConstantColumn(64);
+                cols.ConstantColumn(74);
             });
-            PdfReportComponents.AddFooter(page, ctx);
+            table.Header(h =>
+            {
+                KimonToolPdf.Header(h.Cell(), p, "流派");
+                KimonToolPdf.Header(h.Cell(), p, "局", true);
+                KimonToolPdf.Header(h.Cell(), p, "直符");
+                KimonToolPdf.Header(h.Cell(), p, "直使");
+                KimonToolPdf.Header(h.Cell(), p, "違う宮", true);
+                KimonToolPdf.Header(h.Cell(), p, "違う最良方位", true);
+            });
+            for (int i = 0; i < c.Columns.Count; i++)
+            {
+                KimonRulesetColumn col = c.Columns[i];
+                string bg = RowBackground(p, col, i);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.Label, 8.8f, bold: col.IsStandard, color: col.IsStandard ? p.Navy : null);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.DunJu, 8.8f, true);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.ZhiFu, 8.6f);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.ZhiShi, 8.6f);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.IsStandard ? "基準" : $"{col.DiffPalaceCount}宮", 8.8f, true, col.DiffPalaceCount > 0, col.DiffPalaceCount > 0 ? p.Enji : null);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.IsStandard ? "基準" : $"{col.DifferentBestCount}件", 8.8f, true, col.DifferentBestCount > 0, col.DifferentBestCount > 0 ? p.Enji : null);
+            }
         });
     }
 
@@ -116,46 +103,56 @@ public sealed class KimonRulesetComparisonPdfExporter : IKimonRulesetComparisonP
     {
         PdfPalette p = ctx.Palette;
         IReadOnlyList<string> standardBest = c.Columns.FirstOrDefault(x => x.IsStandard)?.BestByPurpose ?? [];
+        LandscapeTablePage(container, ctx, "目的別の最良方位", "日本標準と違う欄は色を変えています", table =>
+        {
+            // One label column and one column per purpose; every row must emit exactly
+            // PurposeLabels.Count + 1 cells.
+            table.ColumnsDefinition(cols =>
+            {
+                cols.RelativeColumn(2.2f);
+                foreach (string _ in c.PurposeLabels)
+                    cols.RelativeColumn(1);
+            });
+            table.Header(h =>
+            {
+                KimonToolPdf.Header(h.Cell(), p, "流派");
+                foreach (string label in c.PurposeLabels)
+                    KimonToolPdf.Header(h.Cell(), p, label, true);
+            });
+            for (int i = 0; i < c.Columns.Count; i++)
+            {
+                KimonRulesetColumn col = c.Columns[i];
+                string bg = RowBackground(p, col, i);
+                KimonToolPdf.Body(table.Cell(), p, bg, col.Label, 8.2f, bold: col.IsStandard, color: col.IsStandard ? p.Navy : null);
+                for (int k = 0; k < c.PurposeLabels.Count; k++)
+                {
+                    string best = k < col.BestByPurpose.Count ? col.BestByPurpose[k] : "―";
+                    bool changed = !col.IsStandard && k < standardBest.Count && best != standardBest[k];
+                    KimonToolPdf.Body(table.Cell(), p, bg, best, 8f, true, changed, changed ? p.Enji : null);
+                }
+            }
+        });
+    }
+
+    /// <summary>A landscape page holding a heading and one table, with the footer.</summary>
+    private static void LandscapeTablePage(IDocumentContainer container, PdfReportContext ctx, string title, string subtitle, Action<TableDescriptor> table)
+    {
         container.Page(page =>
         {
             PdfReportComponents.ConfigurePage(page, ctx);
             page.Size(PageSizes.A4.Landscape());
             page.Content().Column(column =>
             {
-                PdfReportComponents.AddHeading(column, ctx, "目的別の最良方位", "日本標準と違う欄は色を変えています");
-                column.Item().PaddingTop(8).Table(table =>
-                {
-                    // One label column and one column per purpose; every row must emit exactly
-                    // PurposeLabels.Count + 1 cells.
-                    table.ColumnsDefinition(cols =>
-                    {
-                        cols.RelativeColumn(2.2f);
-                        foreach (string _ in c.PurposeLabels)
-                            cols.RelativeColumn(1);
-                    });
-                    table.Header(h =>
-                    {
-                        KimonToolPdf.Header(h.Cell(), p, "流派");
-                        foreach (string label in c.PurposeLabels)
-                            KimonToolPdf.Header(h.Cell(), p, label, true);
-                    });
-                    for (int i = 0; i < c.Columns.Count; i++)
-                    {
-                        KimonRulesetColumn col = c.Columns[i];
-                        string bg = col.IsStandard ? p.Washi : i % 2 == 0 ? "#F7F7F5" : "#FFFFFF";
-                        KimonToolPdf.Body(table.Cell(), p, bg, col.Label, 8.2f, bold: col.IsStandard, color: col.IsStandard ? p.Navy : null);
-                        for (int k = 0; k < c.PurposeLabels.Count; k++)
-                        {
-                            string best = k < col.BestByPurpose.Count ? col.BestByPurpose[k] : "―";
-                            bool changed = !col.IsStandard && k < standardBest.Count && best != standardBest[k];
-                            KimonToolPdf.Body(table.Cell(), p, bg, best, 8f, true, changed, changed ? p.Enji : null);
-                        }
-                    }
-                });
+                PdfReportComponents.AddHeading(column, ctx, title, subtitle);
+                column.Item().PaddingTop(8).Table(table);
             });
             PdfReportComponents.AddFooter(page, ctx);
         });
     }
+
+    // The standard column is washi-coloured; the others alternate grey and white.
+    private static string RowBackground(PdfPalette p, KimonRulesetColumn col, int i) =>
+        col.IsStandard ? p.Washi : i % 2 == 0 ? "#F7F7F5" : "#FFFFFF";
 
     private static void AddPalaceDiffs(IDocumentContainer container, PdfReportContext ctx, KimonRulesetComparisonContent c)
     {

@@ -495,7 +495,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         }
         // 毎回確認する設定なら保存先を選ばせ、選んだ場所を次回の保存先として記録する。
         var folder = string.IsNullOrWhiteSpace(PdfSaveFolder)
-            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DocumentsFolderName, "Exports")
+            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), DocumentsFolderName, "PDF")
             : PdfSaveFolder;
         // When asking each time, cancelling returns before any folder setting is changed.
         if (AskPdfLocationEachTime)

@@ -3,6 +3,8 @@
  * sentence joined from a door phrase, a purpose scene and the tone that follows the door's
  * classification (吉門, 平門 or 凶門). Find matches the "door|purpose" key exactly.
  */
+using KimonPro.Core.Services;
+
 namespace KimonPro.Text.Library;
 
 /// <summary>八門と目的の組み合わせの読み（8×7＝56通り）。</summary>
@@ -49,17 +51,17 @@ public static class HachimonPurposeLibrary
     }
 }
 
-/// <summary>目的ラベル（PremiumLibraryKeys.PurposeKey と同じ文字列）とその場面の言い回し。</summary>
+/// <summary>目的ラベル（PremiumLibraryKeys.PurposeKey の文字列）とその場面の言い回し。</summary>
 internal static class PurposeScenes
 {
-    public static readonly (string Purpose, string Scene)[] All =
-    [
-        ("総合", "日々の行動全般"),
-        ("求財", "お金や仕事の取引"),
-        ("恋愛", "出会いや恋の進展"),
-        ("交渉", "話し合いや契約"),
-        ("健康", "体調の管理"),
-        ("学業", "勉強や試験"),
-        ("旅行", "移動や旅"),
-    ];
+    public static readonly (string Purpose, string Scene)[] All = new (HoiPurpose Purpose, string Scene)[]
+    {
+        (HoiPurpose.General, "日々の行動全般"),
+        (HoiPurpose.Wealth, "お金や仕事の取引"),
+        (HoiPurpose.Love, "出会いや恋の進展"),
+        (HoiPurpose.Negotiation, "話し合いや契約"),
+        (HoiPurpose.Health, "体調の管理"),
+        (HoiPurpose.Study, "勉強や試験"),
+        (HoiPurpose.Travel, "移動や旅"),
+    }.Select(s => (PremiumLibraryKeys.PurposeKey(s.Purpose), s.Scene)).ToArray();
 }

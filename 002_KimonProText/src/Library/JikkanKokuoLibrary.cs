@@ -3,6 +3,9 @@
  * sentence chosen by the five-element relation of the two stems (比和, 生, 剋 in either direction).
  * Find matches the "heaven|earth" key of two single stem kanji exactly.
  */
+using KimonPro.Core.Domain;
+using KimonPro.Core.Services;
+
 namespace KimonPro.Text.Library;
 
 /// <summary>十干剋応の読み（天盤干×地盤干＝100通り）。</summary>
@@ -16,7 +19,6 @@ public static class JikkanKokuoLibrary
     public static PremiumReadingEntry? Find(string heavenKanji, string earthKanji) =>
         Entries.FirstOrDefault(e => e.Key == $"{heavenKanji}|{earthKanji}");
 
-    private const string Stems = "甲乙丙丁戊己庚辛壬癸";
     // 五行は 木火土金水 の順。干 i の五行は i / 2。
     private const string Elements = "木火土金水";
 
@@ -26,7 +28,7 @@ public static class JikkanKokuoLibrary
         for (var h = 0; h < 10; h++)
             for (var e = 0; e < 10; e++)
             {
-                var (hs, es) = (Stems[h].ToString(), Stems[e].ToString());
+                var (hs, es) = (((Stem)h).ToKanji(), ((Stem)e).ToKanji());
                 var (he, ee) = (h / 2, e / 2);
                 var (hx, ex) = ($"天盤の{hs}（{Elements[he]}）", $"地盤の{es}（{Elements[ee]}）");
                 // 相生は木→火→土→金→水→木、相剋は木→土→水→火→金→木（二つ先）。

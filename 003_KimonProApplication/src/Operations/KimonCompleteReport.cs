@@ -314,7 +314,7 @@ public static class KimonCompleteReport
 
     // === 本文（アプリ層が描く・階層はここで決める）===
 
-    private static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
+    internal static string KindLabel(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";
 
     /// <summary>
     /// Any value other than Yin is labelled 陽遁.

@@ -50,8 +50,7 @@ public static class KimonDirectionWheel
 
     /// <summary>The purposes scored on the wheel, in column order.</summary>
     public static readonly IReadOnlyList<HoiPurpose> Purposes =
-        new[] { HoiPurpose.General, HoiPurpose.Wealth, HoiPurpose.Love, HoiPurpose.Negotiation,
-                HoiPurpose.Health, HoiPurpose.Study, HoiPurpose.Travel };
+        Enum.GetValues<HoiPurpose>();
 
     /// <summary>
     /// Clockwise from 北 — the radial layout of the wheel.

@@ -5,7 +5,6 @@
  */
 using FortuneKit.Application.Operations;
 using KimonPro.Application.Readings;
-using KimonPro.Core.Domain;
 
 namespace KimonPro.Application.Operations;
 
@@ -21,7 +20,7 @@ public static class KimonTextReportSummary
         var o = doc.Overview;
         var lines = new List<ReadingLineDto>
         {
-            new(BoardGroup, "鑑定日時", $"{o.MomentJst:yyyy年M月d日 H:mm}", o.Kind == BanKind.Toki ? "時盤" : "日盤"),
+            new(BoardGroup, "鑑定日時", $"{o.MomentJst:yyyy年M月d日 H:mm}", KimonCompleteReport.KindLabel(o.Kind)),
             new(BoardGroup, "節気", o.SolarTermName, ""),
             new(BoardGroup, "局数", $"{KimonToolLabels.DunLabel(o.Dun)}{o.JuNumber}局・{KimonToolLabels.YuanLabel(o.Yuan)}", ""),
             new(BoardGroup, "符頭・旬首の儀", $"{o.FuTouKanji}・{o.XunshuGiKanji}", ""),

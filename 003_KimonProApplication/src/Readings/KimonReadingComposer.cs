@@ -31,8 +31,7 @@ public sealed class KimonReadingComposer
     /// Fixed list and order of purposes for the best-direction sections; each entry yields exactly
     /// one section, in this order.
     /// </summary>
-    private static readonly IReadOnlyList<HoiPurpose> AllPurposes =
-        [HoiPurpose.General, HoiPurpose.Wealth, HoiPurpose.Love, HoiPurpose.Negotiation, HoiPurpose.Health, HoiPurpose.Study, HoiPurpose.Travel];
+    private static readonly IReadOnlyList<HoiPurpose> AllPurposes = Enum.GetValues<HoiPurpose>();
 
     public KimonReadingComposer(
         IKimonChartCalculator chartCalculator,

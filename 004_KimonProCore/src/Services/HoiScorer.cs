@@ -20,8 +20,8 @@ public sealed class HoiScorer : IHoiScorer
     private const string MaStarId = "mastar";
     private const string KuBoHalfId = "kubo_half";
 
-    /// <summary>Per-palace flag ids. The analyzer also lists them among the palace kakkyoku ids, so
-    /// they are counted once, from the flag.</summary>
+    /// <summary>Per-palace flag ids, in the order of IsMonpaku, IsGekikei and IsNyubo. The analyzer
+    /// also lists them among the palace kakkyoku ids, so they are counted once, from the flag.</summary>
     private static readonly string[] FlagIds = ["monpaku", "rokugi_gekikei", "sanki_nyubo"];
 
     private readonly IKimonAnalyzer _analyzer;
@@ -113,11 +113,13 @@ public sealed class HoiScorer : IHoiScorer
                 score += points;
             }
 
+            void CountPoints(string id) => Count(id, _points[id]);
+
             // 総合: door + star + deity points.
             var door = chart.Doors[palace];
-            Count(DoorId(door), _points[DoorId(door)]);
-            Count(StarId(chart.Stars[palace]), _points[StarId(chart.Stars[palace])]);
-            Count(DeityId(chart.Deities[palace]), _points[DeityId(chart.Deities[palace])]);
+            CountPoints(DoorId(door));
+            CountPoints(StarId(chart.Stars[palace]));
+            CountPoints(DeityId(chart.Deities[palace]));
 
             if (_yojin.TryGetValue((purpose, door), out var yojin))
             {
@@ -129,24 +131,15 @@ public sealed class HoiScorer : IHoiScorer
                 Count("kakkyoku:" + id, KakkyokuScore(id));
             }
 
-            if (reading.IsMonpaku)
+            bool[] flags = [reading.IsMonpaku, reading.IsGekikei, reading.IsNyubo];
+            foreach (var id in FlagIds.Where((_, i) => flags[i]))
             {
-                Count(FlagIds[0], KakkyokuScore(FlagIds[0]));
-            }
-
-            if (reading.IsGekikei)
-            {
-                Count(FlagIds[1], KakkyokuScore(FlagIds[1]));
-            }
-
-            if (reading.IsNyubo)
-            {
-                Count(FlagIds[2], KakkyokuScore(FlagIds[2]));
+                Count(id, KakkyokuScore(id));
             }
 
             if (palace == maStarPalace)
             {
-                Count(MaStarId, _points[MaStarId]);
+                CountPoints(MaStarId);
             }
 
             // 空亡 halves a positive total (integer division, so 5 becomes 2); a total of zero or

@@ -74,9 +74,12 @@ public sealed class SystemEnvironmentProbe(string productName) : IEnvironmentPro
 
     private static IReadOnlyList<string> FindJapaneseFonts()
     {
-        var roots = new List<string> { Environment.GetFolderPath(Environment.SpecialFolder.Fonts) };
-        roots.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "Fonts"));
-        roots.AddRange(["/usr/share/fonts", "/usr/local/share/fonts", "/Library/Fonts", "/System/Library/Fonts"]);
+        string[] roots =
+        [
+            Environment.GetFolderPath(Environment.SpecialFolder.Fonts),
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "Fonts"),
+            "/usr/share/fonts", "/usr/local/share/fonts", "/Library/Fonts", "/System/Library/Fonts",
+        ];
         var wanted = new HashSet<string>(JapaneseFontFiles, StringComparer.OrdinalIgnoreCase);
         var found = new List<string>();
         foreach (var root in roots.Where(r => !string.IsNullOrEmpty(r) && Directory.Exists(r)).Distinct())

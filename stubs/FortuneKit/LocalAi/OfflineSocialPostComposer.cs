@@ -17,17 +17,17 @@ public sealed class OfflineSocialPostComposer : ISocialPostGenerator
 
     private string Compose(SocialPostInput input)
     {
+        if (string.IsNullOrWhiteSpace(input.TopicSummary))
+        {
+            return "まだ鑑定が実行されていません。鑑定を実行すると、その盤の内容から投稿の下書きを作ります。";
+        }
+
         var forbidden = input.ForbiddenTerms.Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => t.Trim()).ToList();
         var tags = string.Join(" ", input.HashtagSeeds
             .Select(s => new string(s.Where(c => !char.IsWhiteSpace(c) && c != '#').ToArray()))
             .Where(s => s.Length > 0 && !forbidden.Any(f => s.Contains(f, StringComparison.OrdinalIgnoreCase)))
             .Distinct()
             .Select(s => "#" + s));
-
-        if (string.IsNullOrWhiteSpace(input.TopicSummary))
-        {
-            return "まだ鑑定が実行されていません。鑑定を実行すると、その盤の内容から投稿の下書きを作ります。";
-        }
 
         var art = "占い";
         var items = new List<string>();

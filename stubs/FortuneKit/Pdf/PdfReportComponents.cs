@@ -19,7 +19,7 @@ public static class PdfReportComponents
     {
         var sb = new StringBuilder(fileName.Length);
         foreach (var ch in fileName)
-            sb.Append(char.IsControl(ch) || InvalidFileNameChars.Contains(ch) || Array.IndexOf(Path.GetInvalidFileNameChars(), ch) >= 0 ? '_' : ch);
+            sb.Append(char.IsControl(ch) || InvalidFileNameChars.Contains(ch) ? '_' : ch);
         return sb.ToString();
     }
 
@@ -156,10 +156,11 @@ public static class PdfReportComponents
                     {
                         var background = ctx.PremiumInnerPages && i % 2 == 1 ? p.Washi : "#FFFFFF";
                         var r = rows[i];
-                        table.Cell().Background(background).BorderBottom(0.6f).BorderColor(p.Line).Padding(4).Text(r.Group).FontSize(9).FontColor(p.SubInk);
-                        table.Cell().Background(background).BorderBottom(0.6f).BorderColor(p.Line).Padding(4).Text(r.Label).FontSize(9.5f).SemiBold();
-                        table.Cell().Background(background).BorderBottom(0.6f).BorderColor(p.Line).Padding(4).Text(r.Value).FontSize(9.5f).LineHeight(1.4f);
-                        table.Cell().Background(background).BorderBottom(0.6f).BorderColor(p.Line).Padding(4).Text(r.Note).FontSize(8.8f).LineHeight(1.4f).FontColor(p.SubInk);
+                        IContainer Cell() => table.Cell().Background(background).BorderBottom(0.6f).BorderColor(p.Line).Padding(4);
+                        Cell().Text(r.Group).FontSize(9).FontColor(p.SubInk);
+                        Cell().Text(r.Label).FontSize(9.5f).SemiBold();
+                        Cell().Text(r.Value).FontSize(9.5f).LineHeight(1.4f);
+                        Cell().Text(r.Note).FontSize(8.8f).LineHeight(1.4f).FontColor(p.SubInk);
                     }
                 });
             });
@@ -263,8 +264,7 @@ public static class PdfReportComponents
         });
     }
 
-    private static bool Matches(string heading, string key) =>
-        heading.StartsWith(key, StringComparison.Ordinal) || heading.Contains(key, StringComparison.Ordinal);
+    private static bool Matches(string heading, string key) => heading.Contains(key, StringComparison.Ordinal);
 
     private static string Brand(PractitionerProfile profile) =>
         string.IsNullOrWhiteSpace(profile.ProfessionalName) ? profile.BusinessName : $"{profile.BusinessName}　{profile.ProfessionalName}";

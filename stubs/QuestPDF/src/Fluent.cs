@@ -112,12 +112,7 @@ namespace QuestPDF.Fluent
 
         public void Header(Action<TableCellDescriptor> handler) => handler(new TableCellDescriptor(Element.HeaderCells));
 
-        public ITableCellContainer Cell()
-        {
-            var cell = new CellSlot();
-            Element.Cells.Add(cell);
-            return cell;
-        }
+        public ITableCellContainer Cell() => new TableCellDescriptor(Element.Cells).Cell();
     }
 
     public sealed class TableColumnsDefinitionDescriptor

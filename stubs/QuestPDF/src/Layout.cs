@@ -40,7 +40,7 @@ internal abstract class Element
         foreach (var child in Children) child.Prepare(style);
     }
 
-    protected static void At(RenderContext c, float x, float y, Action draw)
+    internal static void At(RenderContext c, float x, float y, Action draw)
     {
         c.Canvas.Save();
         c.Canvas.Translate(x, y);
@@ -50,6 +50,14 @@ internal abstract class Element
 
     internal static SKColor ParseColor(string? hex) =>
         hex is not null && SKColor.TryParse(hex, out var color) ? color : SKColors.Black;
+}
+
+/// <summary>An element whose drawing pass is its measuring pass with drawing switched on.</summary>
+internal abstract class FlowElement : Element
+{
+    public override Plan Measure(RenderContext c, float w, float h) => Walk(c, w, h, draw: false);
+    public override void Draw(RenderContext c, float w, float h) => Walk(c, w, h, draw: true);
+    protected abstract Plan Walk(RenderContext c, float w, float h, bool draw);
 }
 
 /// <summary>A container slot holding at most one child; an empty slot takes no space.</summary>
@@ -175,18 +183,14 @@ internal sealed class Line(float thickness) : Element, ILine
 }
 
 /// <summary>Items stacked top to bottom; the page may break between items or inside one that can split.</summary>
-internal sealed class ColumnElement : Element
+internal sealed class ColumnElement : FlowElement
 {
     public readonly List<Slot> Items = [];
     int _first;
 
     public override IEnumerable<Element> Children => Items;
 
-    public override Plan Measure(RenderContext c, float w, float h) => Walk(c, w, h, draw: false);
-
-    public override void Draw(RenderContext c, float w, float h) => Walk(c, w, h, draw: true);
-
-    Plan Walk(RenderContext c, float w, float h, bool draw)
+    protected override Plan Walk(RenderContext c, float w, float h, bool draw)
     {
         float y = 0, width = 0;
         for (var i = _first; i < Items.Count; i++)
@@ -199,8 +203,7 @@ internal sealed class ColumnElement : Element
             }
             if (draw)
             {
-                var top = y;
-                At(c, 0, top, () => Items[i].Draw(c, w, p.H));
+                At(c, 0, y, () => Items[i].Draw(c, w, p.H));
                 _first = p.Kind == Fit.Full ? i + 1 : i;
             }
             y += p.H;
@@ -213,7 +216,7 @@ internal sealed class ColumnElement : Element
 }
 
 /// <summary>Items side by side at constant, relative or natural width, all stretched to the row's height.</summary>
-internal sealed class RowElement : Element
+internal sealed class RowElement : FlowElement
 {
     public enum Kind { Constant, Relative, Auto }
     public readonly List<(Kind Kind, float Size, Slot Slot)> Items = [];
@@ -239,11 +242,7 @@ internal sealed class RowElement : Element
         return widths;
     }
 
-    public override Plan Measure(RenderContext c, float w, float h) => Walk(c, w, h, draw: false);
-
-    public override void Draw(RenderContext c, float w, float h) => Walk(c, w, h, draw: true);
-
-    Plan Walk(RenderContext c, float w, float h, bool draw)
+    protected override Plan Walk(RenderContext c, float w, float h, bool draw)
     {
         _done ??= new bool[Items.Count];
         var widths = Widths(c, w, h);
@@ -261,11 +260,9 @@ internal sealed class RowElement : Element
         if (draw)
         {
             float x = 0;
-            var rowHeight = height;
             for (var i = 0; i < Items.Count; i++)
             {
-                var (left, index) = (x, i);
-                if (!_done[i]) At(c, left, 0, () => Items[index].Slot.Draw(c, widths[index], rowHeight));
+                if (!_done[i]) At(c, x, 0, () => Items[i].Slot.Draw(c, widths[i], height));
                 if (plans[i].Kind == Fit.Full) _done[i] = true;
                 x += widths[i];
             }
@@ -279,7 +276,7 @@ internal sealed class RowElement : Element
 /// A table: cells fill the columns left to right and wrap to a new row; cells of one row share its height;
 /// the page breaks between rows and the header rows repeat on every page the table reaches.
 /// </summary>
-internal sealed class TableElement : Element
+internal sealed class TableElement : FlowElement
 {
     public readonly List<(bool Relative, float Size)> Columns = [];
     public readonly List<CellSlot> HeaderCells = [];
@@ -345,11 +342,7 @@ internal sealed class TableElement : Element
         }
     }
 
-    public override Plan Measure(RenderContext c, float w, float h) => Walk(c, w, h, draw: false);
-
-    public override void Draw(RenderContext c, float w, float h) => Walk(c, w, h, draw: true);
-
-    Plan Walk(RenderContext c, float w, float h, bool draw)
+    protected override Plan Walk(RenderContext c, float w, float h, bool draw)
     {
         _header ??= Place(HeaderCells);
         _rows ??= Place(Cells);

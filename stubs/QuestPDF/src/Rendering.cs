@@ -22,12 +22,16 @@ internal sealed class SvgElement(string svg) : Element
         if (_loaded is { } l && l.Session == c.Fonts) return (l.Svg, l.Box);
         // SVG text is drawn in the document's font, with the same subsets as the rest of the page.
         var provider = new Provider(_style.Family, c.Fonts);
-        try
+        // Only the pass that collects characters for the subsets needs the SVG's text.
+        if (c.Fonts.Collects)
         {
-            foreach (var text in XDocument.Parse(svg).Descendants().Where(e => e.Name.LocalName == "text"))
-                provider.Record(text.Value, (string?)text.Attribute("font-weight") == "bold" ? 700 : 400);
+            try
+            {
+                foreach (var text in XDocument.Parse(svg).Descendants().Where(e => e.Name.LocalName == "text"))
+                    provider.Record(text.Value, (string?)text.Attribute("font-weight") == "bold" ? 700 : 400);
+            }
+            catch (System.Xml.XmlException) { }
         }
-        catch (System.Xml.XmlException) { }
         var result = new SKSvg();
         result.Settings.TypefaceProviders = [provider];
         var picture = result.FromSvg(svg);
@@ -161,11 +165,10 @@ internal static class Renderer
                     using var paint = new SKPaint { Color = Element.ParseColor(page.Color) };
                     c.Canvas.DrawRect(0, 0, page.Width, page.Height, paint);
                 }
-                Place(c, page.Left, page.Top, () => page.Header?.Draw(c, w, header));
-                Place(c, page.Left, page.Top + header, () => content.Draw(c, w, body));
-                Place(c, page.Left, page.Top + h - footer, () => page.Footer?.Draw(c, w, footer));
-                Place(c, page.Left, page.Top, () => page.Foreground?.Draw(c, w, h));
-                c.Force = false;
+                Element.At(c, page.Left, page.Top, () => page.Header?.Draw(c, w, header));
+                Element.At(c, page.Left, page.Top + header, () => content.Draw(c, w, body));
+                Element.At(c, page.Left, page.Top + h - footer, () => page.Footer?.Draw(c, w, footer));
+                Element.At(c, page.Left, page.Top, () => page.Foreground?.Draw(c, w, h));
                 sink.EndPage();
                 if (plan.Kind == Fit.Full) break;
             }
@@ -178,13 +181,5 @@ internal static class Renderer
         if (slot is null) return 0;
         var plan = slot.Measure(c, w, h);
         return plan.Fits ? plan.H : 0;
-    }
-
-    static void Place(RenderContext c, float x, float y, Action draw)
-    {
-        c.Canvas.Save();
-        c.Canvas.Translate(x, y);
-        draw();
-        c.Canvas.Restore();
     }
 }

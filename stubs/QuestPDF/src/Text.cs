@@ -84,6 +84,9 @@ internal static class FontStore
 /// </summary>
 internal sealed class FontSession(bool collect)
 {
+    /// <summary>Whether this pass records the characters drawn (only the first pass of a PDF does).</summary>
+    public bool Collects => collect;
+
     readonly Dictionary<SKTypeface, HashSet<int>> _used = [];
     readonly Dictionary<SKTypeface, SKTypeface> _subsets = [];
 
@@ -174,11 +177,12 @@ internal static class FontSubsetter
 internal enum TextPiece { PageNumber, TotalPages }
 
 /// <summary>A block of text in one style, wrapped to the width and split between pages at line boundaries.</summary>
-internal sealed class TextElement : Element
+internal sealed class TextElement : FlowElement
 {
     public readonly List<object> Pieces = [];
     public TextStyle Own = new();
     TextStyle _style = TextStyle.Default;
+    (float LineHeight, float Baseline)? _metrics;
     int _line;
     // Layout cache: the text and width it was made for.
     string? _text;
@@ -187,13 +191,9 @@ internal sealed class TextElement : Element
     Face[] _faces = [];
     float[] _advances = [];
 
-    public override void Prepare(TextStyle style) => _style = Own.Over(style);
+    public override void Prepare(TextStyle style) => (_style, _metrics) = (Own.Over(style), null);
 
     float Size => _style.Size ?? 12f;
-
-    public override Plan Measure(RenderContext c, float w, float h) => Walk(c, w, h, draw: false);
-
-    public override void Draw(RenderContext c, float w, float h) => Walk(c, w, h, draw: true);
 
     string Resolve(RenderContext c) => string.Concat(Pieces.Select(p => p switch
     {
@@ -202,16 +202,18 @@ internal sealed class TextElement : Element
         _ => p.ToString()
     }));
 
+    /// <summary>Line height and baseline of the style, worked out once per rendering pass.</summary>
     (float LineHeight, float Baseline) Metrics()
     {
+        if (_metrics is { } known) return known;
         using var font = new SKFont(FontStore.Resolve(_style.Family, _style.Weight ?? 400).Typeface, Size);
         var m = font.Metrics;
         var natural = m.Descent - m.Ascent;
         var line = _style.Height is { } factor ? Size * factor : natural + Math.Max(0, m.Leading);
-        return (line, (line - natural) / 2 - m.Ascent);
+        return (_metrics = (line, (line - natural) / 2 - m.Ascent)).Value;
     }
 
-    Plan Walk(RenderContext c, float w, float h, bool draw)
+    protected override Plan Walk(RenderContext c, float w, float h, bool draw)
     {
         Layout(c, w);
         var (lineHeight, baseline) = Metrics();
@@ -222,14 +224,13 @@ internal sealed class TextElement : Element
             if (!c.Force) return Plan.Wrap;
             n = 1;
         }
+        var full = _line + n >= _lines.Count;
         if (draw)
         {
             for (var i = 0; i < n; i++) DrawLine(c, _lines[_line + i], i * lineHeight + baseline);
-            _line += n;
-            if (_line >= _lines.Count) _line = 0;
-            return new Plan(_line == 0 ? Fit.Full : Fit.Partial, _widest, n * lineHeight);
+            _line = full ? 0 : _line + n;
         }
-        return new Plan(_line + n >= _lines.Count ? Fit.Full : Fit.Partial, _widest, n * lineHeight);
+        return new Plan(full ? Fit.Full : Fit.Partial, _widest, n * lineHeight);
     }
 
     void DrawLine(RenderContext c, (int Start, int End, float Width) line, float y)
@@ -274,15 +275,17 @@ internal sealed class TextElement : Element
         {
             for (var i = 0; i < text.Length; i++)
             {
+                // A line break takes no width and draws nothing.
+                if (text[i] == '\n') { _faces[i] = primary; continue; }
                 var pair = char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]);
                 var cp = pair ? char.ConvertToUtf32(text[i], text[i + 1]) : text[i];
                 var face = primary;
-                if (cp != '\n' && !FontStore.Has(primary.Typeface, cp) && FontStore.ForCharacter(cp) is { } other) face = primary with { Typeface = other };
+                if (!FontStore.Has(primary.Typeface, cp) && FontStore.ForCharacter(cp) is { } other) face = primary with { Typeface = other };
                 if (!fonts.TryGetValue(face, out var font)) fonts[face] = font = new SKFont(face.Typeface, Size) { Embolden = face.FakeBold, Subpixel = true };
                 var s = pair ? text.Substring(i, 2) : text[i].ToString();
                 _faces[i] = face;
-                _advances[i] = cp == '\n' ? 0 : font.MeasureText(s);
-                if (cp != '\n') c.Fonts.Use(face.Typeface, s);
+                _advances[i] = font.MeasureText(s);
+                c.Fonts.Use(face.Typeface, s);
                 if (pair) { _faces[i + 1] = face; i++; }
             }
         }

@@ -29,7 +29,7 @@ public sealed class LicenseCliTests : IDisposable
         Assert.True(File.Exists(LicenseCli.PublicKeyPath(key)));
         var embedded = Manager(KimonAppPlatform.LicensePublicKeyPem, At("embedded.token"));
         var requestCode = new CreateManualActivationRequestUseCase(embedded)
-            .Execute("PRO-LICENSE", Environment.MachineName + "|" + Environment.UserName).RequestCode;
+            .Execute("PRO-LICENSE", new LicenseService().CurrentDeviceFingerprint()).RequestCode;
         File.WriteAllText(At("request.txt"), requestCode);
 
         LicenseCli.IssueToken(key, At("request.txt"), "purchase", At("token.txt"));

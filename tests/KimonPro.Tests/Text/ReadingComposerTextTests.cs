@@ -14,10 +14,8 @@ public class ReadingComposerTextTests
     [Fact]
     public void ComposedReading_NamesEachPalacesDoorStarDeityAndJikkanKokuo()
     {
-        var analyzer = Masters.Analyzer;
-        var scorer = new HoiScorer(analyzer, Masters.Kimon("m_hoi_score.csv"), Masters.Kimon("m_yojin.csv"), Masters.Kimon("m_kakkyoku.csv"));
-        var composer = new KimonReadingComposer(Masters.Charts, analyzer, scorer,
-            new TakujitsuScanner(Masters.Charts, scorer), new KimonTextRepository());
+        var composer = new KimonReadingComposer(Masters.Charts, Masters.Analyzer, Masters.Scorer,
+            new TakujitsuScanner(Masters.Charts, Masters.Scorer), new KimonTextRepository());
 
         var doc = composer.Compose(new KimonReadingRequest("テスト", null, new DateTime(2024, 1, 1, 12, 0, 0),
             BanKind.Toki, KimonProfilePresets.Standard));

@@ -8,7 +8,7 @@ namespace KimonPro.Tests.Text;
 
 public class TextLibraryTests
 {
-    private static readonly string Stems = "甲乙丙丁戊己庚辛壬癸";
+    private static readonly string[] Stems = Enum.GetValues<Stem>().Select(s => s.ToKanji()).ToArray();
     private static readonly string[] Directions = ["北", "北東", "東", "南東", "南", "南西", "西", "北西"];
 
     // 深読みが組み立てるキー（PremiumLibraryKeys）で全組み合わせが引け、未知のキーは null になる。
@@ -39,8 +39,8 @@ public class TextLibraryTests
         foreach (var h in Stems)
             foreach (var e in Stems)
             {
-                Assert.NotNull(JikkanKokuoLibrary.Find(h.ToString(), e.ToString()));
-                Assert.NotNull(text.FindJikkanKokuo(h.ToString(), e.ToString()));
+                Assert.NotNull(JikkanKokuoLibrary.Find(h, e));
+                Assert.NotNull(text.FindJikkanKokuo(h, e));
             }
         Assert.Equal("青龍返首", text.FindJikkanKokuo("戊", "丙")!.Name);
         Assert.Null(JikkanKokuoLibrary.Find("甲/乙", "丙"));

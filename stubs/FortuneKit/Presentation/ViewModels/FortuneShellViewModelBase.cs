@@ -235,11 +235,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
     /// </summary>
     protected void ApplyStartupRoute()
     {
-        if (ChatMessages.Count == 0)
-        {
-            ChatMessages.Add(new ChatMessageItem(AssistantIntroText, IsUser: false, IsWelcome: true));
-        }
-
+        AddWelcome();
         switch (_startupRoute.Execute(IsActivated, AllowTrialUsage))
         {
             case StartupRoute.Diagnostics:
@@ -251,6 +247,15 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
             default:
                 NavigateToDashboard();
                 break;
+        }
+    }
+
+    /// <summary>会話が空なら、アシスタントの最初のあいさつを置く。</summary>
+    private void AddWelcome()
+    {
+        if (ChatMessages.Count == 0)
+        {
+            ChatMessages.Add(new ChatMessageItem(AssistantIntroText, IsUser: false, IsWelcome: true));
         }
     }
 
@@ -303,11 +308,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
             return;
         }
 
-        if (ChatMessages.Count == 0)
-        {
-            ChatMessages.Add(new ChatMessageItem(AssistantIntroText, IsUser: false, IsWelcome: true));
-        }
-
+        AddWelcome();
         ChatMessages.Add(new ChatMessageItem(question, IsUser: true, IsWelcome: false));
         ChatInput = "";
         string answer;

@@ -65,14 +65,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         // 認証系の画面は一覧に無いので、体験版は鑑定入力、製品版はダッシュボードで標示する。どれにも当たらなければ一覧先頭に揃える
         var startFallback = IsTrial ? AppScreen.IntakeExecution : AppScreen.Dashboard;
-        // サブ画面はサイドナビに項目がないので親項目で標示する
-        var target = SelectedScreen switch
-        {
-            AppScreen.FirstRunDiagnostics or AppScreen.ManualActivation => startFallback,
-            AppScreen.ChartDetails => AppScreen.ChartWorkbench,
-            AppScreen.MasterDataManagement => AppScreen.RuleSetSettings,
-            _ => SelectedScreen
-        };
+        var target = NavParent(SelectedScreen);
         // The flag is raised only for the duration of the assignment, and finally clears it even
         // if the assignment throws.
         _isSyncingNav = true;
@@ -86,6 +79,16 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         }
         finally { _isSyncingNav = false; }
     }
+
+    /// <summary>The navigation item a screen is shown under.</summary>
+    private AppScreen NavParent(AppScreen screen) => screen switch
+    {
+        // サブ画面はサイドナビに項目がないので親項目で標示する
+        AppScreen.FirstRunDiagnostics or AppScreen.ManualActivation => IsTrial ? AppScreen.IntakeExecution : AppScreen.Dashboard,
+        AppScreen.ChartDetails => AppScreen.ChartWorkbench,
+        AppScreen.MasterDataManagement => AppScreen.RuleSetSettings,
+        _ => screen
+    };
 
     /// <summary>
     /// Bound to navigation buttons with the target screen as the command parameter.
@@ -377,8 +380,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     }
 
     /// <summary>
-    /// For each selectable year, composes a day chart at noon on January 1 and takes the year
-    /// pillar plus the overall theme's level and score.
+    /// For each selectable year, composes a day chart at noon on February 15 (after 立春, so inside
+    /// that year) and takes the year pillar plus the overall theme's level and score.
     /// </summary>
     private void RefreshYearlyFortunes()
     {
@@ -387,7 +390,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         {
             try
             {
-                var moment = new DateTime(year, 1, 1, 12, 0, 0);
+                var moment = new DateTime(year, 2, 15, 12, 0, 0);
                 var doc = _readingComposer.Compose(new KimonReadingRequest(
                     IntakeDisplayName, null, moment, BanKind.Hi,
                     CurrentSelectedProfile(), HoiPurpose.General, null, null));
@@ -403,8 +406,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     }
 
     /// <summary>
-    /// Builds twelve rows for FortuneYear, each composed at noon on the 1st of the month and using
-    /// the month pillar.
+    /// Builds twelve rows for FortuneYear, each composed at noon on the 15th of the month (after its
+    /// 節入り, so inside that month) and using the month pillar.
     /// </summary>
     private void RefreshMonthlyFortunes()
     {
@@ -416,7 +419,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         {
             try
             {
-                var moment = new DateTime(FortuneYear, m, 1, 12, 0, 0);
+                var moment = new DateTime(FortuneYear, m, 15, 12, 0, 0);
                 var doc = _readingComposer.Compose(new KimonReadingRequest(
                     IntakeDisplayName, null, moment, BanKind.Hi,
                     CurrentSelectedProfile(), HoiPurpose.General, null, null));

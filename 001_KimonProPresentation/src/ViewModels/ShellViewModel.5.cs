@@ -63,8 +63,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             return;
         }
 
-        // A disallowed screen falls back to IntakeExecution in trial mode and to Dashboard otherwise.
-        if (!AppScreenPolicy.IsAllowed(value))
+        // A disallowed screen, and in trial one that the trial menu does not reach (a sub-screen
+        // counts as its parent), falls back to IntakeExecution in trial mode and to Dashboard otherwise.
+        if (!AppScreenPolicy.IsAllowed(value) || IsTrial && TrialNavItems.All(n => n.Screen != NavParent(value)))
         {
             // その環境に無い画面は前の表示を出さずに表示中画面切り替え
             SelectedScreen = IsTrial ? AppScreen.IntakeExecution : AppScreen.Dashboard;

@@ -12,7 +12,7 @@ using KimonPro.Rulesets;
 namespace KimonPro.Core.Services;
 
 /// <summary>
-/// 方位採点。宮ごとに 八門＋九星＋八神 の点、用神の加点、格局の加減点、門迫・六儀撃刑・三奇入墓の減点、
+/// 方位採点。宮ごとに 八門＋九星＋八神 の点、用神の加減点、格局の加減点、門迫・六儀撃刑・三奇入墓の減点、
 /// 駅馬の加点を合計し、空亡宮ではプラスの点を半分にする。
 /// </summary>
 public sealed class HoiScorer : IHoiScorer
@@ -121,9 +121,13 @@ public sealed class HoiScorer : IHoiScorer
             CountPoints(StarId(chart.Stars[palace]));
             CountPoints(DeityId(chart.Deities[palace]));
 
+            // The 用神 is worth its bonus only in a favourable palace (door + star + deity above zero
+            // and none of 門迫・撃刑・入墓・空亡) and counts against an unfavourable one (below zero or
+            // flagged); a neutral palace gives it no points. Its id is kept either way.
             if (_yojin.TryGetValue((purpose, door), out var yojin))
             {
-                Count("yojin:" + yojin.Role, yojin.Bonus);
+                var flagged = reading.IsMonpaku || reading.IsGekikei || reading.IsNyubo || reading.IsKuBo;
+                Count("yojin:" + yojin.Role, (score > 0 && !flagged ? 1 : score < 0 || flagged ? -1 : 0) * yojin.Bonus);
             }
 
             foreach (var id in reading.KakkyokuIds.Where(k => !FlagIds.Contains(k)).Concat(analysis.GlobalKakkyokuIds))

@@ -86,18 +86,18 @@ public class ApplicationBuilderTests
     public void FollowUp_DetectsBestDirectionChangesAndBirthday()
     {
         var analyzer = new KimonMonthAnalyzer(Profile, Masters.Charts, Masters.Scorer);
-        var events = KimonFollowUpDetector.Detect(analyzer, "C1", "山田 花子", new DateOnly(1992, 2, 29), HoiPurpose.Wealth, new DateOnly(2024, 1, 15), 3);
+        var events = KimonFollowUpDetector.Detect(analyzer, "C1", "山田 花子", new DateOnly(1992, 2, 29), HoiPurpose.Wealth, new DateOnly(2028, 1, 15), 3);
 
         var expected = new List<DateOnly>();
         for (var m = 2; m <= 4; m++)
         {
-            if (analyzer.Get(2024, m).Stat(HoiPurpose.Wealth).Best.Palace != analyzer.Get(2024, m - 1).Stat(HoiPurpose.Wealth).Best.Palace)
-                expected.Add(new DateOnly(2024, m, 1));
+            if (analyzer.Get(2028, m).Stat(HoiPurpose.Wealth).Best.Palace != analyzer.Get(2028, m - 1).Stat(HoiPurpose.Wealth).Best.Palace)
+                expected.Add(new DateOnly(2028, m, 1));
         }
         Assert.InRange(expected.Count, 1, 2); // both a change and a month without one
         Assert.Equal(expected, events.Where(e => e.Kind == KimonFollowUpDetector.DirectionChangeKind).Select(e => e.Date));
         var birthday = Assert.Single(events, e => e.Kind == KimonFollowUpDetector.BirthdayKind);
-        Assert.Equal((new DateOnly(2024, 2, 29), "32歳を迎えられます。"), (birthday.Date, birthday.Detail));
+        Assert.Equal((new DateOnly(2028, 2, 29), "36歳を迎えられます。"), (birthday.Date, birthday.Detail));
         Assert.Equal(events.OrderBy(e => e.Date), events);
     }
 
@@ -110,5 +110,23 @@ public class ApplicationBuilderTests
         var analyzer = new KimonMonthAnalyzer(Profile, Masters.Charts, Masters.Scorer);
         Assert.Throws<ArgumentOutOfRangeException>(() =>
             KimonFollowUpDetector.Detect(analyzer, "C1", "山田 花子", null, HoiPurpose.General, new DateOnly(2024, 1, 15), 0));
+    }
+
+    // The SNS cards' contents as --export-sns builds them: the day's best 総合 direction, the door
+    // standing in it, and a 格局 of that day's chart.
+    [Fact]
+    public void SnsContents_NameTheDaysBestDirectionItsDoorAndAKakkyoku()
+    {
+        var date = new DateOnly(2024, 3, 25);
+        var composer = new KimonReadingComposer(Masters.Charts, Masters.Analyzer, Masters.Scorer, Scanner.Value, Text.Value);
+        var read = composer.Compose(new KimonReadingRequest("SNS", null, date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, Profile));
+        var best = read.HoiNav[0].BestDirectionName;
+
+        var hoi = KimonSnsContentBuilder.BuildTodayHoi(date, Profile, Masters.Charts, Masters.Scorer);
+        Assert.Equal((best, 7), (hoi.Headline, hoi.Rows.Count));
+        var door = KimonSnsContentBuilder.BuildTodayDoor(date, Profile, Masters.Charts, Masters.Scorer, Text.Value);
+        Assert.Equal(read.Palaces.Single(p => p.DirectionName == best).DoorName, door.Headline);
+        var kakkyoku = KimonSnsContentBuilder.BuildTodayKakkyoku(date, Profile, composer);
+        Assert.Contains(kakkyoku.Headline, read.GlobalKakkyoku.Concat(read.Palaces.SelectMany(p => p.Kakkyoku)).Select(k => k.Name));
     }
 }

@@ -57,4 +57,21 @@ public class HoiScorerTests
         Assert.Equal(ruledScore, hit.Score);
         Assert.Equal(best, Best(board).Palace);
     }
+
+    // 択日 follows where each purpose's 用神 stands that day: over January 2027 求財 (生門) and 旅行 (開門)
+    // rank other days first, and each top day counts its 用神.
+    [Fact]
+    public void DayScanFollowsEachPurposesYojin()
+    {
+        var scanner = new TakujitsuScanner(Masters.Charts, Masters.Scorer);
+        List<TakujitsuCandidate> Top(HoiPurpose purpose) => scanner
+            .ScanDays(new DateOnly(2027, 1, 1), new DateOnly(2027, 1, 31), purpose, Profile)
+            .OrderByDescending(c => c.Score).Take(5).ToList();
+        var wealth = Top(HoiPurpose.Wealth);
+        var travel = Top(HoiPurpose.Travel);
+
+        Assert.NotEqual(wealth.Select(c => c.Date).Order(), travel.Select(c => c.Date).Order());
+        Assert.Contains("yojin:primary", wealth[0].RationaleIds);
+        Assert.Contains("yojin:primary", travel[0].RationaleIds);
+    }
 }

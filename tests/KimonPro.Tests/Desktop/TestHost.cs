@@ -26,7 +26,8 @@ namespace KimonPro.Tests.Desktop;
 
 /// <summary>
 /// Builds the container as App.ConfigureServices does, less the WPF-only services (window, dialogs,
-/// card renderer), with KIMON_PRO_DATA_DIR, HOME and the local app data pointed at temporary folders.
+/// card renderer), with KIMON_PRO_DATA_DIR, HOME and the local app data pointed at temporary folders
+/// (the local app data inside the data folder).
 /// </summary>
 public static class TestHost
 {
@@ -38,7 +39,8 @@ public static class TestHost
     public static ServiceProvider Build(string dataDir)
     {
         Environment.SetEnvironmentVariable("HOME", Home);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
+        // Per data folder, so each test starts as a first run; it must exist, or the program's local app data path is empty.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(dataDir, "local")).FullName);
         Environment.SetEnvironmentVariable("KIMON_PRO_DATA_DIR", dataDir);
         var services = new ServiceCollection();
         Configure(services);

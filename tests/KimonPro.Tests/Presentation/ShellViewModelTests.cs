@@ -36,11 +36,11 @@ public sealed class ShellViewModelTests : IDisposable
         return (shell.SelectedCustomer!.CustomerId, shell.StatusMessage);
     }
 
-    private static async Task Read(ShellViewModel shell, string name = "山田 花子")
+    private static async Task Read(ShellViewModel shell, string name = "山田 花子", string time = "12:00")
     {
         shell.IntakeDisplayName = name;
         shell.IntakeMomentDateText = "2024/03/25";
-        shell.IntakeMomentTimeText = "12:00";
+        shell.IntakeMomentTimeText = time;
         await shell.ExecuteReadingCommand.ExecuteAsync(null);
     }
 
@@ -146,7 +146,6 @@ public sealed class ShellViewModelTests : IDisposable
 
         shell.ExecuteCompatibilityCommand.Execute(null);
 
-        Assert.Equal(AppScreen.Compatibility, shell.SelectedScreen);
         Assert.Equal("田中 太郎", shell.LastCompatibility!.Subject.PersonB.DisplayName);
         Assert.Equal("田中 次子", shell.LastCompatibility.Subject.PersonA.DisplayName);
     }
@@ -247,6 +246,8 @@ public sealed class ShellViewModelTests : IDisposable
         var shell = Start();
         shell.PdfSaveFolder = Directory.CreateDirectory(Path.Combine(_dir, "backup")).FullName;
         var customer = AddCustomer(shell, "高橋 次郎", "1990/05/05");
+        await shell.CreateBackupCommand.ExecuteAsync(null);
+        Assert.Equal("バックアップに失敗しました: バックアップのパスフレーズを入力してください。", shell.BackupStatusMessage);
         shell.BackupPassphrase = "kimon-passphrase";
         await shell.CreateBackupCommand.ExecuteAsync(null);
         Assert.True(File.Exists(shell.BackupFilePath), shell.BackupStatusMessage);
@@ -289,5 +290,109 @@ public sealed class ShellViewModelTests : IDisposable
 
         Assert.StartsWith("AIを利用できないため", shell.StatusMessage);
         Assert.StartsWith("今日は良い日です。\n\n西が吉方位です。", shell.ReadingEditorText);
+    }
+
+    [Fact]
+    public void FirstStartShowsDiagnosticsOnceThenTheTrialStartScreen()
+    {
+        var shell = Start();
+        Assert.Equal(AppScreen.FirstRunDiagnostics, shell.SelectedScreen);
+        Assert.NotEmpty(shell.DiagnosticsLines);
+        Assert.False(string.IsNullOrWhiteSpace(shell.RecommendedAiMode));
+
+        shell.StartWorkCommand.Execute(null);
+
+        Assert.Equal(AppScreen.IntakeExecution, shell.SelectedScreen);
+        Assert.Equal(AppScreen.IntakeExecution, Start().SelectedScreen);
+    }
+
+    // In trial only the trial menu's screens open, a sub-screen going with its parent.
+    [Fact]
+    public void TrialOpensOnlyTheTrialMenusScreens()
+    {
+        var shell = Start();
+        foreach (var (screen, shown) in new[]
+        {
+            (AppScreen.ChartWorkbench, AppScreen.ChartWorkbench), (AppScreen.CustomerManagement, AppScreen.IntakeExecution),
+            (AppScreen.ChartDetails, AppScreen.ChartDetails), (AppScreen.MasterDataManagement, AppScreen.IntakeExecution),
+        })
+        {
+            shell.SelectedScreen = screen;
+            Assert.Equal(shown, shell.SelectedScreen);
+        }
+    }
+
+    [Fact]
+    public async Task FortuneRowsCarryThePillarsOfTheirYearAndMonth()
+    {
+        var shell = Start();
+        await Read(shell);
+        shell.FortuneYear = 2026;
+
+        Assert.Equal("丙午", shell.YearlyFortunes.Single(r => r.Label == "2026年").GanZhiKanji);
+        Assert.Equal("癸巳", shell.MonthlyFortunes.Single(r => r.Label == "5月").GanZhiKanji);
+        Assert.Contains("吉凶", shell.GlossaryRows.Single(g => g.Term == "八門").Meaning);
+    }
+
+    [Fact]
+    public void LibrarySearchNarrowsTheEntries()
+    {
+        var library = Start().Library;
+        library.SearchText = "開門";
+        Assert.NotEmpty(library.Entries);
+        Assert.All(library.Entries, e => Assert.Contains("開門", e.Title + e.Body));
+        Assert.True(library.Entries.Count < library.TotalCount);
+
+        library.SearchText = " ";
+        Assert.Equal(library.TotalCount, library.Entries.Count);
+    }
+
+    [Fact]
+    public async Task PresentationPagesShowTheReading()
+    {
+        var shell = Start();
+        await Read(shell);
+        var doc = shell.LastDocument!;
+        var pages = shell.Presentation;
+
+        Assert.Equal(doc.HoiNav.Select(n => n.PurposeLabel), pages.BestDirections.Select(b => b.PurposeLabel));
+        Assert.All(doc.HoiNav.Zip(pages.BestDirections), x => Assert.StartsWith(x.First.BestPalaceName, x.Second.Text));
+        Assert.Equal(doc.Palaces.OrderBy(p => (int)p.Palace).Select(p => p.DoorName), pages.Palaces.Select(p => p.Door));
+    }
+
+    // At 23:30 a rule set that starts the day at 23:00 reads the next day's chart.
+    [Fact]
+    public async Task RuleSetComparisonShowsWhereRuleSetsDiffer()
+    {
+        var shell = Start();
+        shell.UserDayBoundary = shell.UserDayBoundaryOptions[1];
+        shell.SaveUserRuleSetCommand.Execute(null);
+        await Read(shell, time: "23:30");
+
+        Assert.Equal(2, shell.RuleSetComparisonRows.Count);
+        var (standard, user) = (shell.RuleSetComparisonRows[0], shell.RuleSetComparisonRows[1]);
+        Assert.Equal(shell.UserDayBoundaryOptions[1], user.DifferenceMemo);
+        Assert.NotEqual((standard.DunLabel, standard.ZhiFuLabel), (user.DunLabel, user.ZhiFuLabel));
+    }
+
+    // The AI jobs stay behind the licence: a trial user's question gets the product notice, an empty
+    // one nothing, and no post draft is written, before or after a reading.
+    [Fact]
+    public async Task AiAssistantAndPostDraftAnswerTrialWithTheProductNotice()
+    {
+        var shell = Start();
+        var before = shell.ChatMessages.Count;
+        shell.ChatInput = " ";
+        await shell.SendChatCommand.ExecuteAsync(null);
+        Assert.Equal(before, shell.ChatMessages.Count);
+        shell.ChatInput = "値符って何？";
+        await shell.SendChatCommand.ExecuteAsync(null);
+        Assert.StartsWith("AIアシスタントは製品版", shell.ChatMessages[^1].Text);
+
+        await shell.GenerateSocialPostCommand.ExecuteAsync(null);
+        await Read(shell);
+        await shell.GenerateSocialPostCommand.ExecuteAsync(null);
+        Assert.StartsWith("SNS投稿の下書きは製品版", shell.StatusMessage);
+        Assert.True(string.IsNullOrEmpty(shell.SocialPostText));
     }
 }

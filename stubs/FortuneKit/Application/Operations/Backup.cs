@@ -23,7 +23,7 @@ public sealed class CreateBackupUseCase(IApplicationBackupService backup)
     {
         if (string.IsNullOrWhiteSpace(passphrase))
         {
-            throw new ArgumentException("バックアップのパスフレーズを入力してください。", nameof(passphrase));
+            throw new ArgumentException("バックアップのパスフレーズを入力してください。");
         }
     }
 }

@@ -83,8 +83,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>The navigation item a screen is shown under.</summary>
     private AppScreen NavParent(AppScreen screen) => screen switch
     {
-        // サブ画面はサイドナビに項目がないので親項目で標示する
         AppScreen.FirstRunDiagnostics or AppScreen.ManualActivation => IsTrial ? AppScreen.IntakeExecution : AppScreen.Dashboard,
+        // サブ画面はサイドナビに項目がないので親項目で標示する
         AppScreen.ChartDetails => AppScreen.ChartWorkbench,
         AppScreen.MasterDataManagement => AppScreen.RuleSetSettings,
         _ => screen

@@ -13,10 +13,16 @@ public partial class LiveCockpitView : UserControl
     public LiveCockpitView()
     {
         InitializeComponent();
+        TickWhileShown(this, () => (DataContext as LiveCockpitViewModel)?.Tick());
+    }
+
+    /// <summary>Calls tick once a second while the view is shown; the presentation screen uses it too.</summary>
+    internal static void TickWhileShown(UserControl view, Action tick)
+    {
         var timer = new DispatcherTimer();
         timer.Interval = TimeSpan.FromSeconds(1);
-        timer.Tick += (_, _) => (DataContext as LiveCockpitViewModel)?.Tick();
-        Loaded += (_, _) => timer.Start();
-        Unloaded += (_, _) => timer.Stop();
+        timer.Tick += (_, _) => tick();
+        view.Loaded += (_, _) => timer.Start();
+        view.Unloaded += (_, _) => timer.Stop();
     }
 }

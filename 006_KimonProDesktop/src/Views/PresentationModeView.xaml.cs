@@ -3,7 +3,6 @@
  * calls the view model's Tick once a second so the elapsed label moves.
  */
 using System.Windows.Controls;
-using System.Windows.Threading;
 using KimonPro.Presentation.ViewModels;
 
 namespace KimonPro.Desktop.Views;
@@ -13,10 +12,6 @@ public partial class PresentationModeView : UserControl
     public PresentationModeView()
     {
         InitializeComponent();
-        var timer = new DispatcherTimer();
-        timer.Interval = TimeSpan.FromSeconds(1);
-        timer.Tick += (_, _) => (DataContext as PresentationModeViewModel)?.Tick();
-        Loaded += (_, _) => timer.Start();
-        Unloaded += (_, _) => timer.Stop();
+        LiveCockpitView.TickWhileShown(this, () => (DataContext as PresentationModeViewModel)?.Tick());
     }
 }

@@ -4,7 +4,7 @@
  * when it is set, master CSVs in a resources folder next to the executable, and the encrypted
  * database options. Every path is a computed property, so each read rebuilds it from the current
  * environment and nothing is cached. The database key comes from KIMON_PRO_DB_KEY or, if that is
- * unset, is derived from the user and machine names.
+ * unset, is a random key kept for the user in the local application data folder.
  */
 using System.IO;
 using System.Security.Cryptography;
@@ -13,6 +13,7 @@ using FortuneKit.Application.Operations;
 using FortuneKit.Data.Sqlite;
 using FortuneKit.LocalAi;
 using FortuneKit.Security;
+using Microsoft.Data.Sqlite;
 
 namespace KimonPro.Desktop;
 
@@ -100,7 +101,7 @@ internal static class KimonAppPlatform
     public static string KakkyokuCsvPath => Path.Combine(ResourcesRoot, "kimon", "m_kakkyoku.csv");
 
     /// <summary>
-    /// 暗号化データベースの接続オプション。鍵は環境変数から受け取り、無ければ実行環境から導出する。
+    /// 暗号化データベースの接続オプション。鍵は環境変数から受け取り、無ければユーザーごとの乱数鍵を使う。
     /// </summary>
     public static SqliteDataOptions CreateDataOptions()
     {
@@ -115,18 +116,56 @@ internal static class KimonAppPlatform
         // The file name is fixed, so an existing database is found again only under this exact
         // name.
         var databasePath = Path.Combine(baseDir, "kimon-pro.db");
-        // 鍵はコードに埋めず外部から渡す運用 — 未提供時は実行ユーザー＋マシン名から鍵を導出する。
+        // 鍵はコードに埋めず外部から渡す運用 — 未提供時はユーザーごとに作った乱数鍵を使う。
         var envKey = Environment.GetEnvironmentVariable("KIMON_PRO_DB_KEY");
-        // A non-blank KIMON_PRO_DB_KEY, trimmed, takes priority. Otherwise the derived key is
-        // used, and it changes with the user or machine name, so a database written under one pair
-        // gets a different key under another.
-        var passphraseOrKey = string.IsNullOrWhiteSpace(envKey) ? DeriveLocalDevelopmentKey() : envKey.Trim();
+        // A non-blank KIMON_PRO_DB_KEY, trimmed, takes priority. Otherwise the user's own key is
+        // used, so a database written under one user gets a different key under another.
+        var passphraseOrKey = string.IsNullOrWhiteSpace(envKey) ? LocalDatabaseKey(databasePath) : envKey.Trim();
         return new SqliteDataOptions(databasePath, passphraseOrKey);
     }
 
     /// <summary>
+    /// Returns the user's database key as 64 uppercase hex characters: 32 random bytes made on first
+    /// use and kept in LocalAppDataRoot, protected for the Windows user. A database still under the
+    /// key derived from the user and machine names (written by an earlier version) is re-keyed to
+    /// it; one under any other key fails that step and is left as it is.
+    /// </summary>
+    private static string LocalDatabaseKey(string databasePath)
+    {
+        var keyPath = Path.Combine(LocalAppDataRoot, "database.key");
+        if (!File.Exists(keyPath))
+        {
+            var fresh = RandomNumberGenerator.GetBytes(32);
+            Directory.CreateDirectory(LocalAppDataRoot);
+            File.WriteAllBytes(keyPath, OperatingSystem.IsWindows() ? ProtectedData.Protect(fresh, null, DataProtectionScope.CurrentUser) : fresh);
+        }
+
+        var stored = File.ReadAllBytes(keyPath);
+        var key = Convert.ToHexString(OperatingSystem.IsWindows() ? ProtectedData.Unprotect(stored, null, DataProtectionScope.CurrentUser) : stored);
+        if (File.Exists(databasePath))
+        {
+            try
+            {
+                using var connection = new SqliteConnectionFactory(new SqliteDataOptions(databasePath, DeriveLocalDevelopmentKey())).OpenAsync().GetAwaiter().GetResult();
+                using var command = connection.CreateCommand();
+                command.CommandText = "SELECT quote($key);";
+                command.Parameters.AddWithValue("$key", key);
+                command.CommandText = "PRAGMA rekey = " + (string)command.ExecuteScalar()! + ";";
+                command.ExecuteNonQuery();
+            }
+            catch (SqliteException)
+            {
+                // Not under the derived key: re-keyed already, or written under another key.
+            }
+        }
+
+        return key;
+    }
+
+    /// <summary>
     /// Builds the seed "user|machine|KimonPro", hashes its UTF-8 bytes with SHA-256 and returns the
-    /// 32-byte digest as 64 uppercase hex characters. The same names always give the same key.
+    /// 32-byte digest as 64 uppercase hex characters. The same names always give the same key, so
+    /// it serves only to open a database written by an earlier version.
     /// </summary>
     private static string DeriveLocalDevelopmentKey()
     {

@@ -320,9 +320,9 @@ public static class KimonChartSvgBuilder
             sb.Append($"<text x='{F(scoreX)}' y='{F(y + 14)}' text-anchor='{anchor}' font-size='11' fill='{Sub}'>{scoreLabel}</text>");
             if (row.IsBest)
             {
-                // The best-direction mark is right-aligned at a fixed x of 508, independent of the
-                // bar length.
-                sb.Append($"<text x='{F(508)}' y='{F(y + 16)}' text-anchor='end' font-size='10' fill='{Accent}'>最良方位</text>");
+                // The best-direction mark sits under the direction label, clear of the bar and the
+                // score whatever their length.
+                sb.Append($"<text x='16' y='{F(y + 29)}' font-size='10' fill='{Accent}'>最良方位</text>");
             }
         }
         sb.Append("</svg>");
@@ -480,9 +480,9 @@ public static class KimonChartSvgBuilder
         const double width = 480;
         const double lineHeight = 22;
         var notes = doc.RelationshipNotes;
-        // Each note is given two 22-pixel lines, plus 54 pixels for the header and 24 below the
-        // notes.
-        double height = 54 + notes.Count * lineHeight * 2 + 24;
+        // Each note is given its wrapped lines, at least two of 22 pixels, plus 54 pixels for the
+        // header and 24 below the notes.
+        double height = 54 + notes.Sum(n => Math.Max(2, WrapJapanese(n, 34).Count())) * lineHeight + 24;
         var sb = new StringBuilder();
         sb.Append($"<svg xmlns='http://www.w3.org/2000/svg' viewBox='0 0 {F(width)} {F(height)}' font-family='sans-serif'>");
         sb.Append($"<rect x='0' y='0' width='{F(width)}' height='{F(height)}' fill='{White}'/>");

@@ -532,7 +532,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             Customers.Clear();
             GroupMembers.Clear();
             // If any call throws, the catch leaves whatever was added before the failure, which
-            // may be nothing after the clears.
+            // may be nothing after the clears, and says so in the status line.
             foreach (var item in _searchCustomers.ExecuteAsync(new CustomerSearchQuery("", 100, 0)).GetAwaiter().GetResult())
             {
                 var customer = new CustomerListItem(
@@ -543,6 +543,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 GroupMembers.Add(new SelectableMember(customer));
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            StatusMessage = "顧客一覧の読み込みに失敗しました: " + ex.Message;
+        }
     }
 }

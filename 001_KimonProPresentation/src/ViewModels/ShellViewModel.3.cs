@@ -89,7 +89,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             RikkouMonths.Add(new RikkouMonthRow(
                 MonthLabel: RikkouLabels.GanZhi(pillars.Month) + "月",
                 PeriodLabel: $"{monthBoard.ValidFrom:M/d}〜{monthBoard.ValidTo.AddDays(-1):M/d}",
-                JuLabel: RikkouLabels.Ju(monthBoard.Chart),
+                JuLabel: RikkouLabels.Ju(yearBoard.Chart),
                 DirectionName: PalaceGeography.DirectionOf(best),
                 YearScore: y, MonthScore: m, Total: y + m,
                 Verdict: RikkouVerdict.Of(y, m),

@@ -3,8 +3,8 @@
  * from the calendar and derives an effective year and a position in a 180-step cycle. That
  * position gives a center star and a yuan, which go to the chart calculator with Dun.Yin. The
  * center is then spread through the nine palaces to form the Kyusei map, and a validity span is
- * read back from solar-term onsets. The monthly board returns a center taken from a branch-group
- * table, not the value it passed to the chart.
+ * read back from solar-term onsets. The monthly board returns the center of a branch-group table,
+ * which is the value it passed to the chart.
  */
 using KimonPro.Core.Domain;
 using KimonPro.Rulesets;
@@ -97,9 +97,10 @@ public sealed class RikkouBanCalculator : IRikkouBanCalculator
         // used both in the month count below and as the MonthCenterTable column.
         int monthBranch = Mod((int)pillars.Month.Branch - 2, 12);
         int sexagenary = Mod((effectiveYear - MonthAnchorYear) * 12 + monthBranch, 180);
-        // Example: 2024 with monthBranch 0 gives 480 mod 180 = 120 and a center of Mod1To9(1 - 12)
-        // = 7, with yuan Lower. This center goes only to the chart.
-        int center = Mod1To9(1 - sexagenary / 10);
+        // The center steps back one star a month from 8 at the 寅 month of 1984. Example: 2024 with
+        // monthBranch 0 gives 480 mod 180 = 120 and a center of Mod1To9(8 - 120) = 5, with yuan
+        // Lower; this is the MonthCenterTable value below.
+        int center = Mod1To9(8 - sexagenary);
         Yuan yuan = YuanOf(sexagenary / 60);
 
         KimonChart chart = _chartCalculator.BuildBoard(

@@ -317,10 +317,10 @@ internal static class PremiumOfficeCli {
         // Ordinal sorting gives a culture-independent, repeatable letter order.
         IOrderedEnumerable<CustomerListItemDto> byName = customers.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
         foreach (CustomerListItemDto c in byName) {
-            // Customers with a blank display name are not analyzed; only their ids are collected
-            // and handed to the exporter as the noDate list.
-            if (string.IsNullOrWhiteSpace(c.DisplayName)) {
-                noDate.Add(c.CustomerId);
+            // Customers with no birth date are not analyzed; only their names are collected and
+            // handed to the exporter as the noDate list.
+            if (c.BirthDate == default) {
+                noDate.Add(c.DisplayName);
                 continue;
             }
 

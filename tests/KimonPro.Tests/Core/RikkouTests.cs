@@ -21,7 +21,7 @@ public class RikkouTests
         Assert.Equal((centre, kan, ri), (b.Kyusei[Palace.Chu5], b.Kyusei[Palace.Kan1], b.Kyusei[Palace.Ri9]));
     }
 
-    // 卯年 丑月 六白; 辰年 寅月 五黄, 卯月 四緑; a month runs from its 節 to the next 節, also when asked in its 中気.
+    // 卯年 丑月 六白; 辰年 寅月 五黄, 卯月 四緑 (the chart's 局 is that centre too); a month runs from its 節 to the next 節, also when asked in its 中気.
     [Theory]
     [InlineData("2024-01-15 12:00", 6, "2024-01-06 05:49", "2024-02-04 17:27")]
     [InlineData("2024-02-10 12:00", 5, "2024-02-04 17:27", "2024-03-05 11:23")]
@@ -29,6 +29,6 @@ public class RikkouTests
     public void MonthBoard(string moment, int centre, string from, string to)
     {
         var b = Rikkou.CalculateMonth(At(moment), KimonProfilePresets.Standard);
-        Assert.Equal((centre, At(from), At(to)), (b.CenterKyusei, b.ValidFrom, b.ValidTo));
+        Assert.Equal((centre, centre, At(from), At(to)), (b.CenterKyusei, b.Chart.JuNumber, b.ValidFrom, b.ValidTo));
     }
 }

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using FortuneKit.Application.Customers;
 using FortuneKit.Application.Practice;
 using FortuneKit.Domain;
+using KimonPro.Application.Operations;
 using KimonPro.Desktop.Cli;
 using KimonPro.Tests.Desktop;
 using Microsoft.Extensions.DependencyInjection;
@@ -161,11 +162,26 @@ public sealed class ExportJobTests(ExportJobHost host) : IClassFixture<ExportJob
         Assert.True(Pdf(dir, json.GetProperty("Result")) >= 2);
     }
 
-    [Fact]
-    public void FollowUp_WritesOneLetterPerCustomerWithEvents()
+    /// <summary>The program's services, with the request to the follow-up exporter kept as it is handed on.</summary>
+    private sealed class FollowUpRecorder(IServiceProvider inner) : IServiceProvider, IFollowUpCenterPdfExporter
     {
+        public FollowUpCenterPdfRequest? Request;
+        public object? GetService(Type type) => type == typeof(IFollowUpCenterPdfExporter) ? this : inner.GetService(type);
+        public FollowUpCenterPdfResult Export(FollowUpCenterPdfRequest request) => inner.GetRequiredService<IFollowUpCenterPdfExporter>().Export(Request = request);
+    }
+
+    [Fact]
+    public async Task FollowUp_WritesOneLetterPerCustomerWithEvents()
+    {
+        // A customer with no birth date gets no letter and is named as left out.
+        var customers = P.GetRequiredService<ICustomerRepository>();
+        var undated = await customers.CreateAsync(new("山田 次郎", "", default, null, Gender.Male, "", ""), default);
         var dir = host.Dir("followup");
-        Assert.True(PremiumOfficeCli.ExportFollowUp(P, dir, "6"));
+        var recorder = new FollowUpRecorder(P);
+        try { Assert.True(PremiumOfficeCli.ExportFollowUp(recorder, dir, "6")); }
+        finally { await customers.DeleteAsync(undated.CustomerId, default); }
+        Assert.Equal(["山田 次郎"], recorder.Request!.SkippedCustomerNames);
+        Assert.DoesNotContain(recorder.Request.Letters, l => l.CustomerName == "山田 次郎");
         var json = Json(dir, "followup-result.json");
         Assert.Equal(3, json.GetProperty("Months").GetInt32());
         var letters = json.GetProperty("LetterCount").GetInt32();

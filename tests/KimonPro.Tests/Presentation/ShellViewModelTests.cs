@@ -1,7 +1,14 @@
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 using FortuneKit.Application.Customers;
+using FortuneKit.Data.Customers;
+using FortuneKit.Data.Sqlite;
+using FortuneKit.Domain;
 using KimonPro.Presentation.Navigation;
 using KimonPro.Presentation.ViewModels;
 using KimonPro.Tests.Desktop;
+using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -84,6 +91,17 @@ public sealed class ShellViewModelTests : IDisposable
         var sessions = await _providers[^1].GetRequiredService<ListReadingSessionsUseCase>()
             .ExecuteAsync(customer.Id, 10, CancellationToken.None);
         Assert.Empty(sessions);
+
+        // The file is not keyed from the user and machine names; one that still is (an older install's) is re-keyed at start.
+        var path = _providers[0].GetRequiredService<SqliteDataOptions>().DatabasePath;
+        var named = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes($"{Environment.UserName}|{Environment.MachineName}|KimonPro")));
+        SqliteCustomerRepository Named() => new(new SqliteConnectionFactory(new(path, named)));
+        await Assert.ThrowsAsync<SqliteException>(() => Named().SearchAsync(new("", 10, 0), default));
+        File.Delete(path);
+        await Named().EnsureSchemaAsync(default);
+        await Named().CreateAsync(new("高橋 三郎", "", new DateOnly(1960, 5, 5), null, Gender.Male, "", ""), default);
+        Assert.Equal("高橋 三郎", Assert.Single(Start().Customers).DisplayName);
+        await Assert.ThrowsAsync<SqliteException>(() => Named().SearchAsync(new("", 10, 0), default));
     }
 
     [Fact]
@@ -148,6 +166,10 @@ public sealed class ShellViewModelTests : IDisposable
 
         Assert.Equal("田中 太郎", shell.LastCompatibility!.Subject.PersonB.DisplayName);
         Assert.Equal("田中 次子", shell.LastCompatibility.Subject.PersonA.DisplayName);
+        // A note that wraps to four lines is drawn inside the picture's height.
+        var svg = KimonChartSvgBuilder.CompatibilitySvg("a", "b", shell.LastCompatibility with { RelationshipNotes = [new string('相', 120)] });
+        var height = double.Parse(Regex.Match(svg, "viewBox='0 0 \\S+ ([^']+)'").Groups[1].Value);
+        Assert.All(Regex.Matches(svg, "<text x='16' y='([^']+)'"), m => Assert.True(double.Parse(m.Groups[1].Value) < height));
     }
 
     [Fact]

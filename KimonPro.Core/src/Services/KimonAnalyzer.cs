@@ -175,12 +175,12 @@ public sealed class KimonAnalyzer : IKimonAnalyzer
             }
         }
 
-        var hasDrag = Array.Exists(heavenStems, h => h is Stem.Kinoto or Stem.Hinoe or Stem.Hinoto);
+        var hasSanki = Array.Exists(heavenStems, h => h is Stem.Kinoto or Stem.Hinoe or Stem.Hinoto);
         // The door and deity patterns are tested only when the chart has both a door and a deity
         // for this palace. The switch below adds at most one id.
         if (chart.Doors.TryGetValue(p, out var paldoor) && chart.Deities.TryGetValue(p, out var paldei))
         {
-            if (paldoor is Door.Kyu or Door.Sei or Door.Kai && hasDrag)
+            if (paldoor is Door.Kyu or Door.Sei or Door.Kai && hasSanki)
             {
                 switch (paldei)
                 {
@@ -196,7 +196,7 @@ public sealed class KimonAnalyzer : IKimonAnalyzer
                 }
             }
 
-            if (paldoor == Door.Kei && paldei == Deity.Kyuten && hasDrag)
+            if (paldoor == Door.Kei && paldei == Deity.Kyuten && hasSanki)
             {
                 list.Add("tenka");
             }

@@ -159,11 +159,11 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
         // palace instead, which makes the shift zero.
         var pillarPalace = isFukugin ? chokufuTarget : FindPalaceOf(diPan, relevantPillar.Stem);
         // 中宮 borrows 坤2 on both ends of the rotation.
-        var deepestTarget = pillarPalace == Palace.Chu5 ? Palace.Kon2 : pillarPalace;
+        var starTarget = pillarPalace == Palace.Chu5 ? Palace.Kon2 : pillarPalace;
         var starSource = chokufuTarget == Palace.Chu5 ? Palace.Kon2 : chokufuTarget;
         // Example: 直符 palace Kan1 (ring index 0) and pillar stem in Ri9 (ring index 4) give a
         // shift of 4, so every outer star and stem moves four ring places.
-        int starShift = Mod8(RingIndex(Ring8, deepestTarget) - RingIndex(Ring8, starSource));
+        int starShift = Mod8(RingIndex(Ring8, starTarget) - RingIndex(Ring8, starSource));
 
         var stars = new Dictionary<Palace, Star>();
         var tianPanLists = new Dictionary<Palace, List<Stem>>();
@@ -191,13 +191,13 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
 
         var zhiFuStar = chokufuTarget == Palace.Chu5 ? Star.Tenkin : StarHome[chokufuTarget];
         // The 直符 star is shown on the pillar's palace, with 中宮 already replaced by 坤2.
-        var zhiFu = (zhiFuStar, deepestTarget);
+        var zhiFu = (zhiFuStar, starTarget);
 
         // 直使: the door of the 直符 palace, walked numerically by the pillar's
         // offset within its 旬 (a landing on 中宮 is shown at 坤).
         var doorSource = chokufuTarget == Palace.Chu5 ? Palace.Kon2 : chokufuTarget;
         var chokushiDoor = DoorHome[doorSource];
-        var walkStart = chokufuTarget == Palace.Chu5 && profile.ZhiShiOrigin == KimonPro.Rulesets.ZhiShiCountOrigin.YadorePalace
+        var walkStart = chokufuTarget == Palace.Chu5 && profile.ZhiShiOrigin == ZhiShiCountOrigin.YadorePalace
             ? Palace.Kon2
             : chokufuTarget;
         int jo = relevantPillar.SexagenaryIndex - xunPillarIndex;
@@ -209,7 +209,7 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
 
         int doorSourceIndex = RingIndex(Ring8, doorSource);
         int chokushiIndex = RingIndex(Ring8, chokushiPalace);
-        bool walkReverse = profile.DoorFollow == KimonPro.Rulesets.DoorFollowMode.ReverseInYin && dun == Dun.Yin;
+        bool walkReverse = profile.DoorFollow == DoorFollowMode.ReverseInYin && dun == Dun.Yin;
 
         var doors = new Dictionary<Palace, Door>();
         foreach (var home in Ring8)
@@ -225,7 +225,7 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
         }
 
         // 八神: 直符 sits where the 直符 star lands, then around the ring.
-        int deityIndexSf = Array.IndexOf(DeityRing, deepestTarget);
+        int deityIndexSf = Array.IndexOf(DeityRing, starTarget);
         int signDeity = dun == Dun.Yang ? -1 : 1;
         var deities = new Dictionary<Palace, Deity>();
         for (int i = 0; i < DeitySequence.Length; i++)
@@ -277,8 +277,8 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
         var dict = new Dictionary<Palace, Stem>();
         for (int i = 0; i < DiPanSequence.Length; i++)
         {
-            int startNumber = dun == Dun.Yang ? Mod1To9(ju + i) : Mod1To9(ju - i);
-            dict[(Palace)startNumber] = DiPanSequence[i];
+            int palaceNumber = dun == Dun.Yang ? Mod1To9(ju + i) : Mod1To9(ju - i);
+            dict[(Palace)palaceNumber] = DiPanSequence[i];
         }
         return dict;
     }

@@ -180,7 +180,7 @@ public sealed class KimonCalendar : IKimonCalendar
     /// 23:30 on the 10th gives (11th, 11th) for LateZiNextDay, (10th, 11th) for ZiSplit, and (10th,
     /// 10th) for any other mode.
     /// </summary>
-    private static (DateTime Dates, DateTime HourDates) ResolveDayDates(DateTime momentJst, DayBoundaryMode mode)
+    private static (DateTime DayDate, DateTime HourDate) ResolveDayDates(DateTime momentJst, DayBoundaryMode mode)
     {
         var date = momentJst.Date;
         if (momentJst.Hour < 23)

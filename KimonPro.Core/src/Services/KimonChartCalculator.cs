@@ -225,12 +225,12 @@ public sealed class KimonChartCalculator : IKimonChartCalculator
         }
 
         // 八神: 直符 sits where the 直符 star lands, then around the ring.
-        int deityIndexSf = Array.IndexOf(DeityRing, starTarget);
+        int chifuRingIndex = Array.IndexOf(DeityRing, starTarget);
         int signDeity = dun == Dun.Yang ? -1 : 1;
         var deities = new Dictionary<Palace, Deity>();
         for (int i = 0; i < DeitySequence.Length; i++)
         {
-            deities[DeityRing[Mod8(deityIndexSf + signDeity * i)]] = DeitySequence[i];
+            deities[DeityRing[Mod8(chifuRingIndex + signDeity * i)]] = DeitySequence[i];
         }
 
         // The table has an entry for all twelve branches, so this lookup cannot miss.

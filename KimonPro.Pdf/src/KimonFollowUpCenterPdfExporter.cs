@@ -4,7 +4,7 @@
  * a disclaimer. One context from KimonToolPdf.CreateContext supplies page setup, palette and
  * footer to every page, so all pages share the same look. The total event count is computed once
  * and reused on the cover and in the result. BizPdf.Save writes the file, and the path, size and
- * section count it returns go into the result and its summary message.
+ * page count it returns go into the result and its summary message.
  */
 using FortuneKit.Pdf;
 using KimonPro.Application.Operations;
@@ -117,15 +117,15 @@ public sealed class KimonFollowUpCenterPdfExporter : IFollowUpCenterPdfExporter
         });
 
         // The file name combines Today in yyyyMMdd form with BizPdf.Stamp, and the returned
-        // sections value is reported as the page count in the message.
-        var (path, size, sections) = BizPdf.Save(document, request.OutputDirectory, $"フォローセンター_{request.Today:yyyyMMdd}_{BizPdf.Stamp}.pdf");
+        // page count is reported in the message.
+        var (path, size, pages) = BizPdf.Save(document, request.OutputDirectory, $"フォローセンター_{request.Today:yyyyMMdd}_{BizPdf.Stamp}.pdf");
         return new FollowUpCenterPdfResult(
             path,
             size,
-            sections,
+            pages,
             request.Letters.Count,
             eventCount,
             DateTimeOffset.Now,
-            $"フォローセンターPDF（対象{request.Letters.Count}名・転機{eventCount}件・{sections}頁）を作成しました。");
+            $"フォローセンターPDF（対象{request.Letters.Count}名・転機{eventCount}件・{pages}頁）を作成しました。");
     }
 }

@@ -39,7 +39,7 @@ public sealed class KimonLecturerKitPdfExporter : ILecturerKitPdfExporter
         }
 
         var ctx = KimonToolPdf.CreateContext(request.Profile, request.IsTrial, request.DesignThemeId);
-        // Any level other than MiddleLevel, Beginner included, gets 初級. The same label appears in
+        // Any level other than Intermediate, Beginner included, gets 初級. The same label appears in
         // the file name, on the cover and in the result message.
         var levelLabel = request.Level == LecturerKitLevel.Intermediate ? "中級" : "初級";
         // This is the number of blanks students must fill, for example 4 when 4 of 10 steps are

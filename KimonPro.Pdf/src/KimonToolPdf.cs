@@ -59,7 +59,7 @@ internal static class KimonToolPdf
     public static void Header(IContainer cell, PdfPalette p, string text, bool center = false, float size = 8.6f)
     {
         var box = cell.Background(p.Navy).Padding(3.5f);
-        TextBlockDescriptor t = (center ? box.AlignCenter() : box).Text(text).FontColor(Colors.White).FontSize(size).SemiBold();
+        (center ? box.AlignCenter() : box).Text(text).FontColor(Colors.White).FontSize(size).SemiBold();
     }
 
     public static void Body(IContainer cell, PdfPalette p, string background, string text, float size = 8.4f, bool center = false, bool bold = false, string? color = null, float pad = 3f)

@@ -13,7 +13,7 @@ using KimonPro.Rulesets;
 
 namespace KimonPro.Application.Operations;
 
-/// <summary>流派比較の内容（[Phase9-解釈流派ごとの宮意味差分] / [Phase8-流派比較プレビュー]）。</summary>
+/// <summary>流派比較の内容（解釈流派ごとの宮意味差分 / 流派比較プレビュー）。</summary>
 /// <param name="Columns">日本標準を先頭とする全プロファイルの列。</param>
 /// <param name="PalaceDiffs">どの宮がどの流派で日本標準とどう違ったか。</param>
 public sealed record KimonRulesetComparisonContent(

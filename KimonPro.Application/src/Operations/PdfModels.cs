@@ -2,14 +2,14 @@ using FortuneKit.Application.Operations;
 
 namespace KimonPro.Application.Operations;
 
-/// <summary>30A-2 ruleset comparison PDF render request.</summary>
+/// <summary>Ruleset comparison PDF render request.</summary>
 public sealed record KimonRulesetPdfRequest(KimonRulesetComparisonContent Content, string OutputDirectory,
     PractitionerProfile? Profile = null, bool IsTrial = false, string? DesignThemeId = null);
 
-/// <summary>30A-2 ruleset comparison PDF output.</summary>
+/// <summary>Ruleset comparison PDF output.</summary>
 public sealed record KimonRulesetPdfResult(string OutputPath, long BytesWritten, int PageCount,
     DateTimeOffset CreatedAt, string Message);
 
-/// <summary>30B family/template PDF render request.</summary>
+/// <summary>Family/template PDF render request.</summary>
 public sealed record KimonFamilyPdfRequest(KimonFamilyMatrixContent Content, string OutputDirectory,
     PractitionerProfile? Profile = null, bool IsTrial = false, string? DesignThemeId = null);

@@ -25,7 +25,7 @@ public sealed record KimonMonthAnalysis(
     IReadOnlyList<KimonTakujitsuDayLine> BestDays)
 {
     /// <summary>目的別の統計。</summary>
-    public KimonMonthPurposeStat Stat(KimonPro.Core.Services.HoiPurpose purpose) => Purposes.First(p => p.Purpose == purpose);
+    public KimonMonthPurposeStat Stat(HoiPurpose purpose) => Purposes.First(p => p.Purpose == purpose);
 }
 
 /// <summary>月スコアを期間・目的ごとに集計する。</summary>

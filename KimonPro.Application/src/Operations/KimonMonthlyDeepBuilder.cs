@@ -31,7 +31,7 @@ public static class KimonMonthlyDeepBuilder
         KimonMonthAnalysis? prev = null;
         foreach (var month in months)
         {
-            var best = month.Stat(KimonPro.Core.Services.HoiPurpose.General).Best;
+            var best = month.Stat(HoiPurpose.General).Best;
             // Month 1 has no predecessor, since prev starts as null, so it only states its best
             // direction and average.
             if (prev is null)
@@ -40,7 +40,7 @@ public static class KimonMonthlyDeepBuilder
             }
             else
             {
-                var prevBest = prev.Stat(KimonPro.Core.Services.HoiPurpose.General).Best;
+                var prevBest = prev.Stat(HoiPurpose.General).Best;
                 // Months are compared by palace, not by name, and the average shown is always the
                 // current month's.
                 trends.Add(prevBest.Palace == best.Palace

@@ -17,7 +17,7 @@ public sealed record TextReportExportRequest(
     IReadOnlyList<ReadingLineDto> SummaryLines,
     string OutputDirectory,
     TextReportFormat Format,
-    FortuneKit.Application.Operations.PractitionerProfile? Profile = null);
+    PractitionerProfile? Profile = null);
 
 /// <summary>
 /// The result reports the path that was written, the byte count, the creation time and a message.

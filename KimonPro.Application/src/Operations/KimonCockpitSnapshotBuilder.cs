@@ -24,7 +24,7 @@ public static class KimonCockpitSnapshotBuilder
         var modeLabel = overview.Kind == BanKind.Toki ? "時盤" : "日盤";
         var header = $"{doc.Subject.DisplayName} 様　{overview.MomentJst:yyyy年M月d日 H時mm分}の{modeLabel}";
         var chartLine = $"{KimonToolLabels.DunLabel(chart.Dun)}{overview.JuNumber}局・{KimonToolLabels.YuanLabel(overview.Yuan)}／節気 {overview.SolarTermName}／符頭 {overview.FuTouKanji}・旬首の儀 {overview.XunshuGiKanji}";
-        var flagLine = $"値符 {overview.ZhiFuText}／値使 {overview.ZhiShiText}";
+        var zhiLine = $"値符 {overview.ZhiFuText}／値使 {overview.ZhiShiText}";
         var flagsLine = overview.SpecialFlagTexts.Count == 0
             ? "全局にかかる特記事項はありません。"
             : string.Join(" ", overview.SpecialFlagTexts);
@@ -33,6 +33,6 @@ public static class KimonCockpitSnapshotBuilder
             .Select(n => new KimonCockpitBest(n.PurposeLabel, $"{n.BestPalaceName}（{n.BestDirectionName}）　{n.BestScore}点・{n.Level}"))
             .ToList();
 
-        return new KimonCockpitSnapshot(header, chartLine, flagLine, flagsLine, bests);
+        return new KimonCockpitSnapshot(header, chartLine, zhiLine, flagsLine, bests);
     }
 }

@@ -136,12 +136,12 @@ public static class KimonCompleteReport
             // where 天禽星 lodges. It is written even when doc.Palaces has no centre section.
             if (palace == Palace.Chu5)
             {
-                var yohome = chart.ChinYadorePalace;
+                var yadorePalace = chart.ChinYadorePalace;
                 rows.Add(new KimonCompleteRow(
                     GroupNinePalaces,
                     KimonTextKeys.KanjiName(palace) + "（" + KimonTextKeys.DirectionName(palace) + "）",
                     "地盤" + KanjiText.ToKanji(chart.DiPan[Palace.Chu5]),
-                    $"天禽星は{KimonTextKeys.KanjiName(yohome)}（{KimonTextKeys.DirectionName(yohome)}）に寄宮。中宮には八門・八神は配されません。"));
+                    $"天禽星は{KimonTextKeys.KanjiName(yadorePalace)}（{KimonTextKeys.DirectionName(yadorePalace)}）に寄宮。中宮には八門・八神は配されません。"));
                 continue;
             }
 

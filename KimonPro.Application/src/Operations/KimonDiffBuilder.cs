@@ -47,25 +47,25 @@ public static class KimonDiffBuilder
             else boardChanges.Add(new KimonDiffChange(category, item, b, a));
         }
 
-        var b0 = before.Chart;
-        var a0 = after.Chart;
-        Compare("局", "盤種", ChartKind(b0.Kind), ChartKind(a0.Kind));
+        var beforeChart = before.Chart;
+        var afterChart = after.Chart;
+        Compare("局", "盤種", ChartKind(beforeChart.Kind), ChartKind(afterChart.Kind));
         // Escape type and number are joined into one string, so a change in either shows as a
         // single row.
         Compare("局", "遁・局数",
-            $"{KimonToolLabels.DunLabel(b0.Dun)}{b0.JuNumber}局", $"{KimonToolLabels.DunLabel(a0.Dun)}{a0.JuNumber}局");
-        Compare("局", "三元", KimonToolLabels.YuanLabel(b0.Yuan), KimonToolLabels.YuanLabel(a0.Yuan));
-        Compare("局", "節気", b0.SolarTerm.TermName, a0.SolarTerm.TermName);
-        Compare("局", "符頭", b0.FuTou.ToKanji(), a0.FuTou.ToKanji());
-        Compare("局", "旬首の儀", b0.XunshuGi.ToKanji(), a0.XunshuGi.ToKanji());
+            $"{KimonToolLabels.DunLabel(beforeChart.Dun)}{beforeChart.JuNumber}局", $"{KimonToolLabels.DunLabel(afterChart.Dun)}{afterChart.JuNumber}局");
+        Compare("局", "三元", KimonToolLabels.YuanLabel(beforeChart.Yuan), KimonToolLabels.YuanLabel(afterChart.Yuan));
+        Compare("局", "節気", beforeChart.SolarTerm.TermName, afterChart.SolarTerm.TermName);
+        Compare("局", "符頭", beforeChart.FuTou.ToKanji(), afterChart.FuTou.ToKanji());
+        Compare("局", "旬首の儀", beforeChart.XunshuGi.ToKanji(), afterChart.XunshuGi.ToKanji());
         Compare("値符・値使", "値符", before.Overview.ZhiFuText, after.Overview.ZhiFuText);
         Compare("値符・値使", "値使", before.Overview.ZhiShiText, after.Overview.ZhiShiText);
         Compare("旬空・駅馬",
-            "旬空", string.Join("・", b0.KongWang.Select(b => b.ToKanji())),
-            string.Join("・", a0.KongWang.Select(b => b.ToKanji())));
-        Compare("旬空・駅馬", "駅馬", b0.MaStar.ToKanji(), a0.MaStar.ToKanji());
-        Compare("特記", "全局伏吟（六甲時）", b0.IsFukugin ? "あり" : "なし", a0.IsFukugin ? "あり" : "なし");
-        Compare("特記", "五不遇時", b0.IsGofuguji ? "あり" : "なし", a0.IsGofuguji ? "あり" : "なし");
+            "旬空", string.Join("・", beforeChart.KongWang.Select(b => b.ToKanji())),
+            string.Join("・", afterChart.KongWang.Select(b => b.ToKanji())));
+        Compare("旬空・駅馬", "駅馬", beforeChart.MaStar.ToKanji(), afterChart.MaStar.ToKanji());
+        Compare("特記", "全局伏吟（六甲時）", beforeChart.IsFukugin ? "あり" : "なし", afterChart.IsFukugin ? "あり" : "なし");
+        Compare("特記", "五不遇時", beforeChart.IsGofuguji ? "あり" : "なし", afterChart.IsGofuguji ? "あり" : "なし");
 
         var palaceRows = new List<KimonDiffPalaceRow>();
         // ToDictionary throws if the earlier reading lists the same palace twice.
@@ -115,7 +115,7 @@ public static class KimonDiffBuilder
                 bn is null || bn.BestPalace != n.BestPalace));
         }
 
-        return new KimonDiffContent(customerName, true, b0.Moment, a0.Moment,
+        return new KimonDiffContent(customerName, true, beforeChart.Moment, afterChart.Moment,
             Summarize(before), Summarize(after), after.ProfileDisplayName,
             boardChanges, unchanged, palaceRows, unchangedPalaces, kakChanges, purpose);
     }

@@ -33,45 +33,45 @@ public static class KimonLecturerKitContentBuilder
         var c = doc.Chart;
         var o = doc.Overview;
         // This requires some palace to hold the Chifu deity; First throws when none does.
-        var value = doc.Palaces.First(p => p.Deity == Deity.Chifu);
+        var chifuPalace = doc.Palaces.First(p => p.Deity == Deity.Chifu);
         var palaceList = string.Join("／", doc.Palaces
             .OrderBy(p => p.Palace)
             .Select(p => $"{p.PalaceNameKanji}（{p.DirectionName}）＝{p.StarName}・{p.DoorName}・{p.DeityName}"));
 
         // Returns the glossary meaning when the term is found and the fallback otherwise; the step
         // 2 reason passes an empty fallback, so nothing is appended there for a missing term.
-        string G(string term, string fallback) => text.FindGlossaryTerm(term)?.Meaning ?? fallback;
+        string GlossaryMeaning(string term, string fallback) => text.FindGlossaryTerm(term)?.Meaning ?? fallback;
 
         // Array position fixes the step number (index + 1), and BeginnerMaskedSteps refers to
         // those numbers, so reordering entries changes which steps are hidden.
         var steps = new (string Title, string Body, string Reason, string Answer)[]
         {
             ("節気と三元",
-                G("符頭", "甲または己にあたる日を符頭とし、三元（上元・中元・下元）の判定基準にします。"),
+                GlossaryMeaning("符頭", "甲または己にあたる日を符頭とし、三元（上元・中元・下元）の判定基準にします。"),
                 $"鑑定基準日時 {o.MomentJst:yyyy年M月d日 H時mm分} の直前の節気は「{o.SolarTermName}」。符頭（甲・己の日）は{o.FuTouKanji}です。",
                 $"{o.SolarTermName}・{KimonToolLabels.YuanLabel(o.Yuan)}"),
             ("遁と局数",
-                G("局", "節気と三元の組合せから局が一つに定まります。"),
-                $"{o.SolarTermName}・{KimonToolLabels.YuanLabel(o.Yuan)}の組合せから局数表を引く。{G(c.Dun == Dun.Yang ? "陽遁" : "陰遁", "")}",
+                GlossaryMeaning("局", "節気と三元の組合せから局が一つに定まります。"),
+                $"{o.SolarTermName}・{KimonToolLabels.YuanLabel(o.Yuan)}の組合せから局数表を引く。{GlossaryMeaning(c.Dun == Dun.Yang ? "陽遁" : "陰遁", "")}",
                 $"{KimonToolLabels.DunLabel(o.Dun)}{o.JuNumber}局"),
             ("旬首の儀",
-                G("旬首", "六十干支を十日ごとに区切った旬の最初の干支が旬首です。"),
+                GlossaryMeaning("旬首", "六十干支を十日ごとに区切った旬の最初の干支が旬首です。"),
                 $"符頭 {o.FuTouKanji} を基準にその旬の旬首を定め、対応する儀（戊己庚辛壬癸）を取ります。",
                 $"{o.XunshuGiKanji}（符頭 {o.FuTouKanji}）"),
             ("値符（九星の起点）",
-                FirstSentence(G("値符", "その時刻を象徴する九星です。")),
+                FirstSentence(GlossaryMeaning("値符", "その時刻を象徴する九星です。")),
                 "旬首の儀が位置する宮の定位九星が値符となり、時干の宮へ移って盤全体の中心的な星として働きます。",
                 $"{o.ZhiFuText}"),
             ("値使（八門の起点）",
-                FirstSentence(G("値使", "その時刻を象徴する八門です。")),
+                FirstSentence(GlossaryMeaning("値使", "その時刻を象徴する八門です。")),
                 "旬首の儀が位置する宮の定位門が値使門となり、時辰の数え分だけ移動した宮に落ち着きます。",
                 $"{o.ZhiShiText}"),
             ("直符（八神の起点）",
                 text.FindHasshin("chokufu")?.Meaning is { } chifu ? FirstSentence(chifu) : "直符は八神の筆頭で、他の七神が巡る起点です。",
                 "値符の宮に直符が置かれ、そこを起点に残りの七神が順に巡ります。",
-                $"直符は{value.PalaceNameKanji}（{value.DirectionName}）"),
+                $"直符は{chifuPalace.PalaceNameKanji}（{chifuPalace.DirectionName}）"),
             ("八門・九星・八神の全配置",
-                G("九宮", "盤面を囲む9つの区画に、八門・九星・八神を配置します。"),
+                GlossaryMeaning("九宮", "盤面を囲む9つの区画に、八門・九星・八神を配置します。"),
                 "起点（値符・値使・直符）が決まると、八宮の星・門・神が順に定まります。",
                 palaceList),
         };

@@ -208,7 +208,7 @@ public static class KimonPremiumChapters
         // the document.
         foreach (var s in doc.Palaces.OrderBy(p => (int)p.Palace))
         {
-            var star = s.StarName + "・" + s.DoorName + "・" + s.DeityName;
+            var placement = s.StarName + "・" + s.DoorName + "・" + s.DeityName;
             var door = text.FindHachimon(KimonTextKeys.ToTextId(s.Door));
             var flags = FlagText(s);
             foreach (var (domain, purpose, textKey) in Domains)
@@ -228,7 +228,7 @@ public static class KimonPremiumChapters
                     GroupDomain,
                     s.PalaceNameKanji + "（" + s.DirectionName + "）",
                     string.Join(DomainSeparator,
-                        [domain, point.ToString(InvariantCulture), LevelOf3(point), star]),
+                        [domain, point.ToString(InvariantCulture), LevelOf3(point), placement]),
                     note));
             }
         }

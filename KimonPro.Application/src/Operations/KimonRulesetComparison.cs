@@ -103,12 +103,12 @@ public static class KimonRulesetComparisonBuilder
                     // Palaces are matched by their palace value, not by position. First throws if
                     // the standard reading lacks that palace.
                     var s = standard.Palaces.First(p => p.Palace == palace.Palace);
-                    var base1 = PalaceText(s);
+                    var standardText = PalaceText(s);
                     var alt = PalaceText(palace);
-                    if (base1 != alt)
+                    if (standardText != alt)
                     {
                         diffCount++;
-                        diffs.Add(new KimonRulesetPalaceDiff(label, palace.PalaceNameKanji + "（" + palace.DirectionName + "）", base1, alt));
+                        diffs.Add(new KimonRulesetPalaceDiff(label, palace.PalaceNameKanji + "（" + palace.DirectionName + "）", standardText, alt));
                     }
                 }
             }

@@ -89,11 +89,11 @@ public static class KimonSnsContentBuilder
 
     public static SnsCardContent BuildTodayKakkyoku(DateOnly date, KimonProfile profile, KimonReadingComposer composer)
     {
-        KimonReadingDocument read = composer.Compose(new KimonReadingRequest("SNS", null, date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile));
+        KimonReadingDocument doc = composer.Compose(new KimonReadingRequest("SNS", null, date.ToDateTime(new TimeOnly(12, 0)), BanKind.Hi, profile));
         // Global formations come before per-palace ones. Duplicates by Id keep their first
         // occurrence, so unique[0] is a global formation whenever one exists.
-        var unique = read.GlobalKakkyoku.Concat(read.Palaces.SelectMany(p => p.Kakkyoku)).GroupBy(k => k.Id).Select(g => g.First()).ToList();
-        KimonOverviewSection ov = read.Overview;
+        var unique = doc.GlobalKakkyoku.Concat(doc.Palaces.SelectMany(p => p.Kakkyoku)).GroupBy(k => k.Id).Select(g => g.First()).ToList();
+        KimonOverviewSection ov = doc.Overview;
         if (unique.Count == 0)
             return new SnsCardContent($"{date:yyyy年M月d日}の格局", "特記なし", $"{KimonToolLabels.DunLabel(ov.Dun)}{ov.JuNumber}局・{KimonToolLabels.YuanLabel(ov.Yuan)}",
                 new[] { ("値符", ov.ZhiFuText), ("値使", ov.ZhiShiText) }, "この日の日盤には、特に取り上げる格局は成立していません。", "※ 格局は傾向を読むための目安です。");

@@ -80,7 +80,7 @@ public static class KimonDeepReading
         var stars = new List<KimonDeepReadingItem>();
         var deities = new List<KimonDeepReadingItem>();
         var jikkan = new List<KimonDeepReadingItem>();
-        var formats = new List<KimonDeepReadingItem>();
+        var kakkyoku = new List<KimonDeepReadingItem>();
 
         foreach (var palace in palaces)
         {
@@ -109,12 +109,12 @@ public static class KimonDeepReading
             // the first occurrence, a pattern already found in a palace keeps that palace as its
             // place and the 盤全体 pass adds nothing for it.
             foreach (var k in s.Kakkyoku)
-                AddItem(formats, KakkyokuLibrary.Find(k.Name), where);
+                AddItem(kakkyoku, KakkyokuLibrary.Find(k.Name), where);
         }
 
         // 全局（盤全体）の格局
         foreach (var k in doc.GlobalKakkyoku)
-            AddItem(formats, KakkyokuLibrary.Find(k.Name), "盤全体");
+            AddItem(kakkyoku, KakkyokuLibrary.Find(k.Name), "盤全体");
 
         var directions = new List<KimonDeepReadingItem>();
         var yojin = new List<KimonDeepReadingItem>();
@@ -147,7 +147,7 @@ public static class KimonDeepReading
         // roles in main, secondary, none order.
         AddRoleItems(yojin, roleBuckets);
 
-        return Groups(doors, stars, deities, jikkan, formats, directions, yojin);
+        return Groups(doors, stars, deities, jikkan, kakkyoku, directions, yojin);
     }
 
     // ── 方位名から（単一方位の鑑定） ───────────────────────────────
@@ -160,27 +160,27 @@ public static class KimonDeepReading
         // with the same palace.
         if (!Enabled || !chart.Doors.ContainsKey(bestPalace)) return [];
         var place = KimonTextKeys.KanjiName(bestPalace) + "・" + KimonTextKeys.DirectionName(bestPalace);
-        var pk = PremiumLibraryKeys.PurposeKey(purpose);
+        var purposeKey = PremiumLibraryKeys.PurposeKey(purpose);
 
         var doors = new List<KimonDeepReadingItem>();
         var deities = new List<KimonDeepReadingItem>();
         var directions = new List<KimonDeepReadingItem>();
         var yojin = new List<KimonDeepReadingItem>();
-        AddItem(doors, HachimonPurposeLibrary.Find(PremiumLibraryKeys.DoorKey(chart.Doors[bestPalace]), pk), place);
-        AddItem(deities, HasshinPurposeLibrary.Find(PremiumLibraryKeys.DeityKey(chart.Deities[bestPalace]), pk), place);
+        AddItem(doors, HachimonPurposeLibrary.Find(PremiumLibraryKeys.DoorKey(chart.Doors[bestPalace]), purposeKey), place);
+        AddItem(deities, HasshinPurposeLibrary.Find(PremiumLibraryKeys.DeityKey(chart.Deities[bestPalace]), purposeKey), place);
         // Unlike the reading path, the direction passage is looked up with the purpose key rather
         // than a purpose label.
-        AddItem(directions, DirectionPurposeLibrary.Find(KimonTextKeys.DirectionName(bestPalace), pk), place);
+        AddItem(directions, DirectionPurposeLibrary.Find(KimonTextKeys.DirectionName(bestPalace), purposeKey), place);
 
         // 用神の読み（級＋役割）：best が指定宮のときだけ
         if (best is not null && best.Palace == bestPalace)
         {
             // This string serves only as the place text shown after the level item's title.
-            var lvlKey = pk + "の最良方位";
+            var levelPlace = purposeKey + "の最良方位";
             // The score is mapped to three levels, so 5 gives 吉, -4 gives 凶 and 3 gives 平.
-            AddItem(yojin, YojinLevelLibrary.FindLevel(pk, LevelOf3(best.Score)), lvlKey);
+            AddItem(yojin, YojinLevelLibrary.FindLevel(purposeKey, LevelOf3(best.Score)), levelPlace);
             var buckets = new Dictionary<string, List<string>>();
-            AddToRoleBucket(buckets, RoleKeyOf(best), pk);
+            AddToRoleBucket(buckets, RoleKeyOf(best), purposeKey);
             AddRoleItems(yojin, buckets);
         }
         return Groups(doors, [], deities, [], [], directions, yojin);

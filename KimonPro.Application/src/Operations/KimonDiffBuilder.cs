@@ -103,7 +103,7 @@ public static class KimonDiffBuilder
         foreach (var k in kakBefore.Except(kakAfter).OrderBy(x => x, StringComparer.Ordinal))
             kakChanges.Add(new KimonDiffChange("格局", k.Replace("@", "（") + "）", "成立", "なし"));
 
-        var purpose = new List<KimonDiffPurposeRow>();
+        var purposeRows = new List<KimonDiffPurposeRow>();
         foreach (var n in after.HoiNav)
         {
             // The earlier entry is matched by purpose. If there is none, the old text is "―" and
@@ -111,13 +111,13 @@ public static class KimonDiffBuilder
             var bn = before.HoiNav.FirstOrDefault(x => x.Purpose == n.Purpose);
             var newText = $"{n.BestPalaceName}（{n.BestDirectionName}）{n.BestScore}点";
             var oldText = bn is null ? "―" : $"{bn.BestPalaceName}（{bn.BestDirectionName}）{bn.BestScore}点";
-            purpose.Add(new KimonDiffPurposeRow(n.PurposeLabel, oldText, newText,
+            purposeRows.Add(new KimonDiffPurposeRow(n.PurposeLabel, oldText, newText,
                 bn is null || bn.BestPalace != n.BestPalace));
         }
 
         return new KimonDiffContent(customerName, true, beforeChart.Moment, afterChart.Moment,
             Summarize(before), Summarize(after), after.ProfileDisplayName,
-            boardChanges, unchanged, palaceRows, unchangedPalaces, kakChanges, purpose);
+            boardChanges, unchanged, palaceRows, unchangedPalaces, kakChanges, purposeRows);
     }
 
     private static string ChartKind(BanKind kind) => kind == BanKind.Toki ? "時盤" : "日盤";

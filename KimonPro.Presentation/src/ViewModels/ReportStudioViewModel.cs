@@ -18,7 +18,7 @@ using KimonPro.Presentation.Navigation;
 namespace KimonPro.Presentation.ViewModels;
 
 /// <summary>
-/// 鑑定書スタジオ(Premium ✨5-3 / ⑧⑤)。標準鑑定書 / 完全鑑定書の2プリセットごとに、章の ON/OFF・並び順・独自章を編集して保存する。
+/// 鑑定書スタジオ(Premium)。標準鑑定書 / 完全鑑定書の2プリセットごとに、章の ON/OFF・並び順・独自章を編集して保存する。
 /// </summary>
 public sealed partial class ReportStudioViewModel : ObservableObject
 {

@@ -16,7 +16,7 @@ using KimonPro.Presentation.Models;
 namespace KimonPro.Presentation.ViewModels;
 
 /// <summary>
-/// 立向星学の盤面(3×3+中央)を、PDF(⑦)と印刷(⑬) の両方で使う単一の SVG文字列として組み立てる。
+/// 立向星学の盤面(3×3+中央)を、PDFと印刷の両方で使う単一の SVG文字列として組み立てる。
 /// どちらの出力経路でも同じ盤面デザインになる（PDFと印刷の見た目を一致させる、読みやすさ向上）。
 /// </summary>
 public static class RikkouSvgBuilder

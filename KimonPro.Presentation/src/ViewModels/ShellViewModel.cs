@@ -39,7 +39,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     // Takujitsu scanner.
     private readonly ITakujitsuScanner _takujitsuScanner;
     private readonly ExportPdfReportUseCase _exportPdf;
-    // Phase 125: in-app PDF preview.
+    // In-app PDF preview.
     private readonly IReadingReportPreviewer _previewer;
     // Trial quota of customers.
     public const int TrialCustomerLimit = 5;
@@ -47,13 +47,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private readonly IConfirmationDialog _confirmationDialog;
     // Reading-text polish.
     private readonly PolishReadingTextUseCase _polishText;
-    // Single customer store shared by registration, search and alerts (Issue 2).
+    // Single customer store shared by registration, search and alerts.
     private readonly InitializeCustomerStoreUseCase _initializeCustomerStore;
     private readonly SearchCustomersUseCase _searchCustomers;
     private readonly CreateCustomerUseCase _createCustomer;
     private readonly CreateReadingSessionUseCase _createReadingSession;
     private readonly ListReadingSessionsUseCase _listReadingSessions;
-    // Phase 30: reservation & revenue management.
+    // Reservation & revenue management.
     private readonly InitializePracticeStoreUseCase _initializePractice;
     private readonly CreateAppointmentUseCase _createAppointment;
     private readonly ListAppointmentsUseCase _listAppointments;
@@ -67,7 +67,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     // The subject of the displayed chart.
     private string? _readingSubjectKey;
 
-    // Phase 114 (Issue 1): the ruleset profile the user has configured (date
+    // The ruleset profile the user has configured (date
     // boundary / zhishi origin / door follow). Never the Standard preset --
     // the Standard ruleset is shown with its preset profile.
     private KimonProfile _userProfile;
@@ -82,7 +82,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty]
     private string? _selectedRuleSetId;
 
-    // Phase 116: masterdata rows of the selected ruleset.
+    // Masterdata rows of the selected ruleset.
     [ObservableProperty]
     private IReadOnlyList<MasterRow> _masterRows = [];
 
@@ -549,7 +549,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
     public IReadOnlyList<GlossaryEntry> GlossaryRows { get; }
 
-    // Phase 116: masterdata rows of the selected ruleset (Standard = preset;
+    // Masterdata rows of the selected ruleset (Standard = preset;
     // user-defined = the configured axes).
     private void RebuildMasterRows()
     {

@@ -143,10 +143,10 @@ public static class MailDraftBuilder
             }
         }
 
-        var text2 = Compose(chosen.Values);
+        var draft = Compose(chosen.Values);
         return new MailDraftResult(
-            Text: text2,
-            CharCount: text2.Length,
+            Text: draft,
+            CharCount: draft.Length,
             TargetChars: targetChars,
             LowerBound: lower,
             UpperBound: upper,

@@ -303,9 +303,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         // Standard chart SVGs come first; in premium builds the direction wheel is appended as the
         // final page.
-        var pans = KimonChartSvgBuilder.Build(presenter);
-        if (!AppEdition.IsPremium) return pans;
-        return [.. pans, KimonChartSvgBuilder.DirectionWheelSvg(KimonDirectionWheel.Build(presenter.Document))];
+        var chartSvgs = KimonChartSvgBuilder.Build(presenter);
+        if (!AppEdition.IsPremium) return chartSvgs;
+        return [.. chartSvgs, KimonChartSvgBuilder.DirectionWheelSvg(KimonDirectionWheel.Build(presenter.Document))];
     }
 
 

@@ -388,12 +388,12 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // chart SVG is an empty string when no reading is shown.
             if (HoiDirections.Count == 0 && TakujitsuDays.Count == 0) return null;
             var profile = CurrentProfile();
-            var bowl = Presenter is null ? "" : KimonChartSvgBuilder.ChartGridSvg(Presenter);
+            var chartSvg = Presenter is null ? "" : KimonChartSvgBuilder.ChartGridSvg(Presenter);
             return new ReportExportRequest(
                 Presenter?.Document.Subject.DisplayName ?? IntakeDisplayName,
                 "方位ナビ-択日", SelectedRuleSetName, BuildHoiTakujitsuReportText(),
                 BuildHoiTakujitsuReportLines(), Path.GetTempPath(), reportKind, profile,
-                new[] { bowl,
+                new[] { chartSvg,
                     KimonChartSvgBuilder.HoiScoreSvg(HoiDirections.ToList(), HoiPurposeLabel),
                     KimonChartSvgBuilder.TakujitsuCalendarSvg(
                         TakujitsuDays.ToList(), HoiTimeSlots.ToList(), TakujitsuPurposeLabel) },

@@ -429,13 +429,13 @@ public partial class App : System.Windows.Application
         // sentence.
         services.AddSingleton<ILocalTextPolisher>(sp => new LlamaServerTextPolisher(
             sp.GetRequiredService<LlamaServerHost>(),
-            "あなたは奇門遁甲の鑑定文を整える日本語の編集者です。渡された鑑定文を、意味・事実・占いの判断を一切変えずに、より自然で読みやすい敬体の日本語へ整えてください。局数・陽遁・陰遁・値符・値使・九星・八門・八神・十干剋応・格局・門迫・撃刑・入墓・空亡などの占い専門用語は意味を解釈し直さず、そのままの表記で残すこと。新しい主張・断定・運勢の予言・誇張は決して追加しないこと。同じ内容を繰り返さないこと。セクション見出し【...】と文章の構成はそのまま保つこと。出力は整えた鑑定文の本文のみとし、説明や前置き・箇条書き化は行わないこと。",
-            new OfflineTextPolisher("本鑑定は奇門遁甲上の傾向整理としてお読みください。")));
+            KimonAppPlatform.PolisherSystemPrompt,
+            new OfflineTextPolisher(KimonAppPlatform.OfflinePolisherTrailer)));
         // The chat service is given a fixed Japanese reply saying AI answers are unavailable on
         // this PC. The reply points the user to the in-app guide and the glossary.
         services.AddSingleton<ILocalAiChat>(sp => new LocalAiChatService(
             sp.GetRequiredService<LlamaServerHost>(),
-            "このPCでは軽量AIが利用できないため、AIによる回答はできません。操作方法は「お読みください」ガイド、占いの用語は「流派-マスタ」→「用語辞典」をご覧ください。"));
+            KimonAppPlatform.ChatUnavailableGuidance));
         services.AddTransient<AskAiAssistantUseCase>();
         services.AddSingleton<OfflineSocialPostComposer>();
         // The generator receives the offline composer alongside the host.

@@ -111,19 +111,19 @@ internal static class KimonSvgLiteRenderer
 
     private static void RenderRect(XElement el, DrawingContext ctx)
     {
-        var width = D(el, "width");
-        var height = D(el, "height");
+        var width = Number(el, "width");
+        var height = Number(el, "height");
         // A missing size parses as 0, so a rect without width or height is skipped.
         if (width <= 0 || height <= 0)
         {
             return;
         }
 
-        var x = D(el, "x");
-        var y = D(el, "y");
+        var x = Number(el, "x");
+        var y = Number(el, "y");
         // Only rx is read, and it is used for both corner radii; for example, rx="4" rounds every
         // corner by 4 in each direction.
-        var rx = D(el, "rx");
+        var rx = Number(el, "rx");
         var geometry = rx > 0
             ? new RectangleGeometry(new Rect(x, y, width, height), rx, rx)
             : new RectangleGeometry(new Rect(x, y, width, height));
@@ -134,13 +134,13 @@ internal static class KimonSvgLiteRenderer
 
     private static void RenderCircle(XElement el, DrawingContext ctx)
     {
-        var r = D(el, "r");
+        var r = Number(el, "r");
         if (r <= 0)
         {
             return;
         }
 
-        ctx.DrawEllipse(Fill(el), Stroke(el), new Point(D(el, "cx"), D(el, "cy")), r, r);
+        ctx.DrawEllipse(Fill(el), Stroke(el), new Point(Number(el, "cx"), Number(el, "cy")), r, r);
     }
 
     private static void RenderLine(XElement el, DrawingContext ctx)
@@ -148,7 +148,7 @@ internal static class KimonSvgLiteRenderer
         // Falls back to a black pen 1 wide when stroke is missing or unreadable, so a line always
         // has a pen.
         var pen = Stroke(el) ?? new Pen(System.Windows.Media.Brushes.Black, 1);
-        ctx.DrawLine(pen, new Point(D(el, "x1"), D(el, "y1")), new Point(D(el, "x2"), D(el, "y2")));
+        ctx.DrawLine(pen, new Point(Number(el, "x1"), Number(el, "y1")), new Point(Number(el, "x2"), Number(el, "y2")));
     }
 
     private static void RenderPath(XElement el, DrawingContext ctx)
@@ -218,9 +218,9 @@ internal static class KimonSvgLiteRenderer
             return;
         }
 
-        var x = D(el, "x");
-        var y = D(el, "y");
-        var size = D(el, "font-size", 11);
+        var x = Number(el, "x");
+        var y = Number(el, "y");
+        var size = Number(el, "font-size", 11);
         // Only the exact word bold counts; a numeric weight such as 700 draws as normal.
         var bold = ((string?)el.Attribute("font-weight")) == "bold";
         var brush = Fill(el) ?? System.Windows.Media.Brushes.Black;
@@ -271,7 +271,7 @@ internal static class KimonSvgLiteRenderer
 
         // Width defaults to 1, and zero or negative widths are raised to 1, so a stroke is always
         // at least 1 wide.
-        var width = D(el, "stroke-width", 1);
+        var width = Number(el, "stroke-width", 1);
         return new System.Windows.Media.Pen(brush, width <= 0 ? 1 : width);
     }
 
@@ -297,7 +297,7 @@ internal static class KimonSvgLiteRenderer
     /// Missing attributes and values with units, such as "12px", return the fallback, while "12.5"
     /// gives 12.5.
     /// </summary>
-    private static double D(XElement el, string name, double fallback = 0) =>
+    private static double Number(XElement el, string name, double fallback = 0) =>
         double.TryParse((string?)el.Attribute(name), NumberStyles.Float, Inv, out var parsed) ? parsed : fallback;
 
     /// <summary>

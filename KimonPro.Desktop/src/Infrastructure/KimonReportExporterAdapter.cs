@@ -206,7 +206,7 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
         ReportExportKind.GuardianSummary => BuildSummary(request, ctx),
         ReportExportKind.KimonCompatibility => BuildCompatibility(request, ctx),
         ReportExportKind.HoiTakujitsu when IsComplete(request) => BuildComplete(request, ctx, layoutSettings),
-        ReportExportKind.HoiTakujitsu => BuildAuxiliary(request, ctx),
+        ReportExportKind.HoiTakujitsu => BuildHoiTakujitsu(request, ctx),
         _ => BuildStandard(request, ctx, layoutSettings)
     };
 
@@ -511,11 +511,11 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
                         columns.ConstantColumn(120);
                         foreach (var _ in purposes) columns.RelativeColumn();
                     });
-                    table.Header(header2 =>
+                    table.Header(tableHeader =>
                     {
-                        header2.Cell().Background(p.Navy).Padding(5).Text("宮（方位）").FontSize(9.5f).SemiBold().FontColor(Colors.White);
+                        tableHeader.Cell().Background(p.Navy).Padding(5).Text("宮（方位）").FontSize(9.5f).SemiBold().FontColor(Colors.White);
                         foreach (var purpose in purposes)
-                            header2.Cell().Background(p.Navy).Padding(5).AlignCenter().Text(purpose).FontSize(9.5f).SemiBold().FontColor(Colors.White);
+                            tableHeader.Cell().Background(p.Navy).Padding(5).AlignCenter().Text(purpose).FontSize(9.5f).SemiBold().FontColor(Colors.White);
                     });
                     for (var rowIdx = 0; rowIdx < body.Count; rowIdx++)
                     {
@@ -707,7 +707,6 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
                     var first = true;
                     foreach (var row in indexRows)
                     {
-                        var currentRow = row;
                         // A local snapshot of this row's flag, taken before first is cleared for
                         // the next row.
                         var withHeading = first;
@@ -724,11 +723,11 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
                             {
                                 // The label sits on the left and the value is aligned to its
                                 // baseline on the right, separated by a fixed 8-point gap.
-                                r.AutoItem().Text(currentRow.Label).FontSize(10.6f).Bold().FontColor(p.Enji);
+                                r.AutoItem().Text(row.Label).FontSize(10.6f).Bold().FontColor(p.Enji);
                                 r.ConstantItem(8);
-                                r.RelativeItem().AlignBottom().Text(currentRow.Value).FontSize(8.8f).FontColor(p.SubInk);
+                                r.RelativeItem().AlignBottom().Text(row.Value).FontSize(8.8f).FontColor(p.SubInk);
                             });
-                            item.Item().PaddingTop(2).Text(currentRow.Note).FontSize(9.2f).LineHeight(1.55f);
+                            item.Item().PaddingTop(2).Text(row.Note).FontSize(9.2f).LineHeight(1.55f);
                         });
                     }
                 }
@@ -778,13 +777,13 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
         });
     }
 
-    private static Document BuildAuxiliary(ReportExportRequest request, PdfReportContext ctx)
+    private static Document BuildHoiTakujitsu(ReportExportRequest request, PdfReportContext ctx)
     {
         var lines = request.SummaryLines;
         return Document.Create(container =>
         {
             AddCoverPage(container, request, ctx, "方位・択日鑑定書");
-            AddAuxiliaryChartPage(container, request, ctx);
+            AddHoiTakujitsuChartPage(container, request, ctx);
             // Combines the current-time direction scores and today's favourable time slots into
             // one table, in summary-line order.
             PdfReportComponents.AddGroupTablePage(container, ctx, "方位ナビ（今すぐ）",
@@ -855,7 +854,7 @@ public sealed class KimonReportExporterAdapter : IReadingReportExporter, IReadin
     private static void AddCompatibilityChartPage(IDocumentContainer container, ReportExportRequest request, PdfReportContext ctx) =>
         AddChartPage(container, request, ctx, "相性図解", "お二人の日柱から見る相性関係", "", "");
 
-    private static void AddAuxiliaryChartPage(IDocumentContainer container, ReportExportRequest request, PdfReportContext ctx) =>
+    private static void AddHoiTakujitsuChartPage(IDocumentContainer container, ReportExportRequest request, PdfReportContext ctx) =>
         AddChartPage(container, request, ctx, "遁甲盤", "方位・択日の判断根拠となる盤面", "方位スコア（今すぐ）", "択日カレンダー");
 
     /// <summary>

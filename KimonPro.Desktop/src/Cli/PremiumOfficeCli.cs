@@ -660,25 +660,25 @@ internal static class PremiumOfficeCli {
 
                             case PremiumBatchKind.Diff: {
                                 // 現在より前の直近の鑑定日時。取得に失敗したら前回なしで比較する。
-                                DateTime? lastAtThat;
+                                DateTime? lastReadingAt;
                                 try {
                                     // Up to 50 sessions are read and converted to local time, and
                                     // only those before the batch timestamp count. Casting to
                                     // DateTime? makes FirstOrDefault return null, not
                                     // DateTime.MinValue, when none qualify.
-                                    lastAtThat = listSessions.ExecuteAsync(target.CustomerId, 50).GetAwaiter().GetResult()
+                                    lastReadingAt = listSessions.ExecuteAsync(target.CustomerId, 50).GetAwaiter().GetResult()
                                         .Select(s => s.CreatedAt.ToLocalTime().DateTime)
                                         .Where(t => t < now)
                                         .OrderByDescending(t => t)
                                         .Cast<DateTime?>().FirstOrDefault();
                                 } catch {
-                                    lastAtThat = null;
+                                    lastReadingAt = null;
                                 }
                                 // The current reading uses the batch timestamp. The previous
                                 // reading is recomposed at the last session time, or is null for
                                 // KimonDiffBuilder when there was none.
                                 KimonReadingDocument thisReading = composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, now, BanKind.Toki, KimonProfilePresets.Standard));
-                                KimonReadingDocument? lastReading = lastAtThat is { } at ? composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, at, BanKind.Toki, KimonProfilePresets.Standard)) : null;
+                                KimonReadingDocument? lastReading = lastReadingAt is { } at ? composer.Compose(new KimonReadingRequest(target.DisplayName, target.CustomerId, at, BanKind.Toki, KimonProfilePresets.Standard)) : null;
                                 KimonDiffPdfResult result = diffExporter.Export(new KimonDiffPdfRequest(
                                     KimonDiffBuilder.Build(target.DisplayName, lastReading, thisReading), folder, printProfile, false, DesignThemeId));
                                 generated.Add(new { target.CustomerId, target.DisplayName, Kind = "diff", result.OutputPath, result.PageCount });

@@ -18,7 +18,7 @@ using Microsoft.Data.Sqlite;
 namespace KimonPro.Desktop;
 
 /// <summary>
-/// KimonPro.App.Wpf の起動構成。保存先パス・マスタ台帳の位置・各種既定値など、製品横断の不変条件を持つ。
+/// KimonPro.Desktop の起動構成。保存先パス・マスタ台帳の位置・各種既定値など、製品横断の不変条件を持つ。
 /// </summary>
 internal static class KimonAppPlatform
 {

@@ -11,7 +11,7 @@ namespace KimonPro.Application.Operations;
 public sealed record PremiumBatchTarget(string CustomerId, string DisplayName, string LastReadingTheme);
 
 /// <summary>
-/// Data selection for Tam Seans. Each generated folder is keyed by the saved
+/// Data selection for premium batch runs. Each generated folder is keyed by the saved
 /// customer identity.
 /// </summary>
 public static class PremiumBatchPlanner
